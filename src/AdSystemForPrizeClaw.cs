@@ -58,7 +58,7 @@ public class AdSystemForPrizeClaw : MonoBehaviour {
 		}
 		refresh_ad_profile();
 		AdSystem.banner_position = AdSystemBannerPosition.Bottom;
-		s_device_level_too_low = ( ScalabilityManager.current_device_category_static == ScalabilityManager.DeviceCategories.Low );
+		s_device_level_too_low = ( ScalabilityManager.current_device_category_static == ScalabilityManager.DeviceCategories.LowPerformance );
 
 		SessionManager.OnApplicationResumeEvent += on_application_resume_listener;
 		SessionManager.OnApplicationPauseEvent += on_application_pause_listener;

@@ -888,7 +888,7 @@ public class BonusManager : MonoBehaviour
             Debug.Log("Can't afford power. Bonus Cost = " + bonus.get_bonus_cost() + "Player's coins = " + m_player.get_current_bonus_currency());
             if (sound_manager)
             {
-                sound_manager.play_sound(SoundItem.SoundEnum.SOUND_NO_ENERGY);
+                sound_manager.play_sound(SoundItem.SoundEnum.SOUND_NO_ENERGY, false);
             }
             return false;
         }
@@ -1134,7 +1134,7 @@ public class BonusManager : MonoBehaviour
                     SoundManager sound_manager = SoundManager.get_instance();
                     if (sound_manager)
                     {
-                        sound_manager.play_sound(SoundItem.SoundEnum.SOUND_BOMB_POWER);
+                        sound_manager.play_sound(SoundItem.SoundEnum.SOUND_BOMB_POWER, false);
                     }
 
                     // used to get an event when bomb explodes (do experience points or notify player of consumable being used)
@@ -1192,7 +1192,7 @@ public class BonusManager : MonoBehaviour
             SoundManager sound_manager = SoundManager.get_instance();
             if (sound_manager)
             {
-                sound_manager.play_sound(SoundItem.SoundEnum.SOUND_IRON_GRIP_POWER);
+                sound_manager.play_sound(SoundItem.SoundEnum.SOUND_IRON_GRIP_POWER, false);
             }
             if (m_strong_claw_fx)
             {
@@ -1553,7 +1553,7 @@ public class BonusManager : MonoBehaviour
         SoundManager sound_manager = SoundManager.get_instance();
         if (sound_manager)
         {
-            sound_manager.play_sound(SoundItem.SoundEnum.SOUND_LASER_POWER);
+            sound_manager.play_sound(SoundItem.SoundEnum.SOUND_LASER_POWER, false);
         }
     }
 
@@ -1609,7 +1609,7 @@ public class BonusManager : MonoBehaviour
         SoundManager sound_manager = SoundManager.get_instance();
         if (sound_manager)
         {
-            sound_manager.play_sound(SoundItem.SoundEnum.SOUND_MAGNET_POWER);
+            sound_manager.play_sound(SoundItem.SoundEnum.SOUND_MAGNET_POWER, false);
         }
     }
 
@@ -1795,7 +1795,7 @@ public class BonusManager : MonoBehaviour
                 {
                     if (collection_set_manager)
                     {
-                        collection_set_manager.create_random_prize();
+                        collection_set_manager.create_random_prize(false, false);
                     }
                 }
                 yield return new WaitForSeconds(m_special_item_time_between_spawns);
@@ -1815,7 +1815,7 @@ public class BonusManager : MonoBehaviour
         if (player)
         {
             // With the defaults, 25 XP, or 31.25 with gem boost.
-            player.gain_xp(m_special_item_extra_xp * multiplier);
+            player.gain_xp(m_special_item_extra_xp * multiplier, false);
         }
         MessageManager.display_message_static(MessageManager.MessageTypes.MSG_GEM_COLLECTED);
         MessageManager.display_message_static(MessageManager.MessageTypes.MSG_EXTRA_XP);
@@ -2118,7 +2118,7 @@ public class BonusManager : MonoBehaviour
        SoundManager sound_mgr = SoundManager.get_instance();
         if (sound_mgr != null)
         {
-            sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_FLING_POWER);
+            sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_FLING_POWER, false);
 
         }
 

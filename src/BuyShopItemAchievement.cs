@@ -8,7 +8,7 @@ public class BuyShopItemAchievement : CounterAchievement
 	#region Serialized Data
 
 	[SerializeField]
-	private ShopItemUnlocked.UnlockTypes m_shop_item_type_to_buy = ShopItemUnlocked.UnlockTypes.TOTAL_UNLOCKS;
+	private ShopItemUnlocked.UnlockTypes m_shop_item_type_to_buy = ShopItemUnlocked.UnlockTypes.UNLOCK_SIZE;
 	
 	#endregion
 

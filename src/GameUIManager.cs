@@ -1560,7 +1560,7 @@ public class GameUIManager : UIPanelManager
         // Only the frame to machine unlock types map to a named shop panel, indexed straight by
         // their enum value, so SHOP_PANEL_NAMES must follow that enum order; anything else resets
         // the target and opens the IAP shop.
-        if (MathHelper.within_inclusive((int)m_shop_panel_to_go_to, (int)ShopItemUnlocked.UnlockTypes.UNLOCK_FRAME, (int)ShopItemUnlocked.UnlockTypes.UNLOCK_MACHINE))
+        if (MathHelper.within_inclusive((int)m_shop_panel_to_go_to, (int)ShopItemUnlocked.UnlockTypes.UNLOCK_BACKGROUND, (int)ShopItemUnlocked.UnlockTypes.UNLOCK_MACHINE_FRAMES))
         {
             if (m_shop_screen)
             {

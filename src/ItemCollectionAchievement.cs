@@ -8,7 +8,7 @@ public class ItemCollectionAchievement : CounterAchievement
 	#region Serialized Data
 
 	[SerializeField]
-	private ItemBase.ItemType m_item_type = ItemBase.ItemType.TOTAL_ITEM_TYPES;
+	private ItemBase.ItemType m_item_type = ItemBase.ItemType.ITEM_SIZE;
 	
 	#endregion
 

@@ -260,7 +260,7 @@ public class MainMenu : MonoBehaviour
         }
         else if (SaveSystem.get_int("ADS_DISABLED_PURCHASED", 0) == 0 && PlayerPrefs.GetInt("GameBase::number_of_runs", 0) > 1)
         {
-            Notification.set_ignore_pause(ignore_pause: true);
+            Notification.set_ignore_pause(ignore: true);
             StartCoroutine(black_screen_coroutine(m_quit_timeout_value));
         }
         // Interstitials are shown only on the initial init from Start, never on a resume-triggered

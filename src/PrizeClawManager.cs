@@ -242,7 +242,7 @@ public class PrizeClawManager : MonoBehaviour
     {
         ScalabilityManager.DeviceCategories current_device = ScalabilityManager.instance.current_device_category;
         
-        if (current_device == ScalabilityManager.DeviceCategories.LOW)
+        if (current_device == ScalabilityManager.DeviceCategories.LowPerformance)
         {
             Destroy(m_claw_parent.rigidbody);
             Destroy(m_claw_parent.collider);

@@ -425,8 +425,8 @@ public class PrizesScreen : MonoBehaviour {
         }
 
         PrizeTradeInButton trade_in_prize_rarity_btn = null;
-        for (int rarity_idx = (int)CollectionSetManager.RarityTypes.EXTREMELY_COMMON;
-                                rarity_idx <= (int)CollectionSetManager.RarityTypes.EXTREMELY_RARE;
+        for (int rarity_idx = (int)CollectionSetManager.RarityTypes.VERY_COMMON;
+                                rarity_idx <= (int)CollectionSetManager.RarityTypes.VERY_RARE;
                                ++rarity_idx) {
             trade_in_prize_rarity_btn = col_set_template.get_prize_trade_in_btn_from_rarity((CollectionSetManager.RarityTypes)rarity_idx);
             if (!trade_in_prize_rarity_btn) {

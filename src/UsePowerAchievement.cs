@@ -8,7 +8,7 @@ public class UsePowerAchievement : CounterAchievement
 	#region Serialized Data
 
 	[SerializeField]
-	private BonusManager.BonusTypes m_bonus_type = BonusManager.BonusTypes.NUM_BONUS_TYPES;
+	private BonusManager.BonusTypes m_bonus_type = BonusManager.BonusTypes.BONUS_SIZE;
 	
 	#endregion
 

@@ -1,14 +1,14 @@
 using UnityEngine;
 using System;
 
-public class PCMathHelper : MonoBehaviour 
+public static class MathHelper
 {
     //Conversion
     private const float SECONDS_PER_MINUTE = 60.0f;
     private const float SECONDS_PER_HOUR = 60.0f * SECONDS_PER_MINUTE;
 
     //Compare the value between the min and max variables.
-    public static bool within(int index, int min_var, int max_var)
+    public static bool within(this int index, int min_var, int max_var)
     {
         // Half-open range: min is included and max excluded, so within(5, 0, 5) is false.
         return index >= min_var && index < max_var;
@@ -119,13 +119,13 @@ public class PCMathHelper : MonoBehaviour
     }
     
     //Detect a NAN Vector3.
-    public static bool is_vector3_nan(UnityEngine.Vector3 vect)
+    public static bool is_nan(UnityEngine.Vector3 vect)
     {
         return float.IsNaN(vect.x) || float.IsNaN(vect.y) || float.IsNaN(vect.z);
     }
 
     //Detects a NAN quaternion.
-    public static bool is_quaternion_nan(UnityEngine.Quaternion quat)
+    public static bool is_nan(UnityEngine.Quaternion quat)
     {
         return float.IsNaN(quat.w) || float.IsNaN(quat.x) || float.IsNaN(quat.y) || float.IsNaN(quat.z);
     }

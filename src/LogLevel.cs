@@ -1,0 +1,6 @@
+// How much the studio's systems write to the log.
+public enum LogLevel
+{
+    Log,
+    Verbose
+}

@@ -1,0 +1,8 @@
+// The platforms the game is built for.
+public enum Platform
+{
+    Android,
+    iPhone,
+    iPad,
+    STANDALONE
+}

@@ -1,0 +1,17 @@
+// Stand-in for EZ GUI's UVAnimation: one sprite animation, a number of frames shown at a frame
+// rate, once or looping.
+using System;
+
+[Serializable]
+public class UVAnimation
+{
+    public string name = "";
+    public int frameCount = 1;
+    public float framerate = 15f;
+    public bool loop;
+
+    public int GetFrameCount()
+    {
+        return frameCount;
+    }
+}
