@@ -29,10 +29,10 @@ public static class ABVariables
         return IAP_COOLDOWN;
     }
 
-    // A prize line is unlocked up to this level, so by default at every level.
+    // The level a prize line unlocks at: by default the first.
     public static int get_prizeline_level_unlocked(string prize_line_name)
     {
-        return int.MaxValue;
+        return 1;
     }
 
     public static bool get_interstitial_placement_enabled(string placement_name)

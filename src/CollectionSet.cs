@@ -574,15 +574,15 @@ public class CollectionSet : MonoBehaviour, IEnumerable
     }
 
     /// <summary>
-    /// A set counts as unlocked while the player's level is not above m_level_unlocked; with no
-    /// player it is always unlocked.
+    /// A set counts as unlocked once the player's level reaches m_level_unlocked; with no player it
+    /// is always unlocked.
     /// </summary>
     public bool is_collection_set_unlocked()
     {
         Player player = Player.get_instance();
         if(player)
         {
-            return (m_level_unlocked >= player.get_current_level());
+            return (player.get_current_level() >= m_level_unlocked);
         }
         return true;
     }

@@ -30,13 +30,13 @@ public static partial class MachineScene
         build_collections();
         BonusManager bonus_manager = build_bonuses(claw_manager);
         build_puzzles();
-        build_missions();
         build_messages();
         build_fx();
         build_small_managers();
         GameObject prize_box = build_machine();
         Main main_script = SceneKit.add<Main>(main, "m_scene_number", scene_number);
         UIRefs ui = build_ui(main_script, claw_manager, bonus_manager);
+        build_missions(ui.main_panel, ui.hideable_panel);
 
         GameClawz game = SceneKit.add<GameClawz>(main,
             "m_game_name", scene_number == 0 ? "Arcade" : "Space",

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 // The machine scene's spawner, collections, powers, puzzles, missions, messages and effects, and the prefabs
@@ -278,22 +279,56 @@ public static partial class MachineScene
         SceneKit.set_items(manager, "m_puzzle_roots", roots);
     }
 
-    // The mission system and its loop: one list of missions with ids, targets and rewards.
-    static void build_missions()
+    // The mission system and its loop: one list with a mission of each type (ids, targets, rewards): collect
+    // coins, win prizes of the Toy Box, press the shop and help buttons, buy a claw, use the bomb, put a given
+    // prize in the bin. The buy and power missions point at their indicators on the hideable buttons.
+    static void build_missions(GameObject main_panel, GameObject hideable_panel)
     {
         GameObject go = root("MissionSystem", Vector3.zero);
         GameObject list = child(go, "MissionList0", Vector3.zero);
-        CollectItemMission coins = SceneKit.add<CollectItemMission>(child(list, "CollectCoins", Vector3.zero),
-            "m_collection_item_type", ItemBase.ItemType.ITEM_COIN,
-            "m_mission_id", 0, "m_completion_amount", 25, "m_xp_value", 10, "m_coin_value", 20,
-            "m_mission_description", "Collect \\total coins");
-        CollectItemMission prizes = SceneKit.add<CollectItemMission>(child(list, "CollectPrizes", Vector3.zero),
-            "m_collection_item_type", ItemBase.ItemType.ITEM_PRIZE,
-            "m_collection_set", s_toy_box,
-            "m_mission_id", 1, "m_completion_amount", 2, "m_xp_value", 20, "m_grab_value", 3,
-            "m_mission_description", "Win \\total Toy Box prizes");
-        SceneKit.add<MissionList>(list, "m_mission_list_id", 0, "m_mission_list", new MissionBase[] { coins, prizes });
+        MissionBase[] missions =
+        {
+            mission<CollectItemMission>(list, "CollectCoins", 0, 25, "Collect \\total coins", "m_xp_value", 10, "m_coin_value", 20,
+                "m_collection_item_type", ItemBase.ItemType.ITEM_COIN),
+            mission<CollectItemMission>(list, "CollectPrizes", 1, 2, "Win \\total Toy Box prizes", "m_xp_value", 20, "m_grab_value", 3,
+                "m_collection_item_type", ItemBase.ItemType.ITEM_PRIZE, "m_collection_set", s_toy_box),
+            mission<PressButtonsMission>(list, "PressButtons", 2, 2, "Open the shop and the help", "m_coin_value", 10,
+                "m_buttons_to_press", new UIButton[] { control<UIButton>(main_panel, "ShopButton"), control<UIButton>(main_panel, "HelpButton") }),
+            mission<BuyItemMission>(list, "BuyClaw", 3, 1, "Buy a new claw", "m_xp_value", 30, "m_energy_value", 10,
+                "m_shop_item_bought", ShopItemUnlocked.UnlockTypes.UNLOCK_CLAW, "m_mission_indicator", indicator(hideable_panel, "ShopMissionIndicator")),
+            mission<UsePowerMission>(list, "UseBomb", 4, 1, "Use a bomb", "m_grab_value", 2,
+                "m_power_to_use", BonusManager.BonusTypes.BONUS_BOMB, "m_mission_indicator", indicator(hideable_panel, "PowerMissionIndicator")),
+            mission<PrizeInBinMission>(list, "PrizeInBin", 5, 1, "Win the glowing prize", "m_coin_value", 50)
+        };
+        SceneKit.add<MissionList>(list, "m_mission_list_id", 0, "m_mission_list", missions);
         SceneKit.add<MissionSystemPrizeClaw>(go, "m_mission_loop", new MissionList[] { list.GetComponent<MissionList>() });
+    }
+
+    // A mission of that type: its id, target and description (in which \total stands for the target), its
+    // rewards and own fields.
+    static T mission<T>(GameObject list, string name, int id, int target, string description, params object[] fields) where T : MissionBase
+    {
+        T m = SceneKit.add<T>(child(list, name, Vector3.zero), fields);
+        SceneKit.set_all(m, "m_mission_id", id, "m_completion_amount", target, "m_mission_description", description);
+        return m;
+    }
+
+    // The "!" a mission shows on the control it asks for (kept off by its panel until its mission starts).
+    static MissionIndicator indicator(GameObject parent, string name)
+    {
+        return SceneKit.add<MissionIndicator>(SceneKit.text(parent, name, "!").gameObject);
+    }
+
+    // The control of that name under parent (a button the UI builder made), given a collider for its taps'
+    // hit reports.
+    static T control<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = parent.transform.Find(name).gameObject;
+        if (!go.collider)
+        {
+            SceneKit.add<BoxCollider>(go, "size", new Vector3(0.3f, 0.3f, 0.05f));
+        }
+        return go.GetComponent<T>();
     }
 
     // The message manager: its ten locations and a message prefab for every message type.
@@ -301,7 +336,7 @@ public static partial class MachineScene
     {
         GameObject go = root("MessageManager", new Vector3(0f, 0f, -1f));
         MessageManager.MessageTypes[] types = (MessageManager.MessageTypes[])System.Enum.GetValues(typeof(MessageManager.MessageTypes));
-        System.Collections.Generic.List<MessageItem> messages = new System.Collections.Generic.List<MessageItem>();
+        List<MessageItem> messages = new List<MessageItem>();
         foreach (MessageManager.MessageTypes type in types)
         {
             if (type == MessageManager.MessageTypes.MSG_NONE || type == MessageManager.MessageTypes.MSG_SIZE)
@@ -362,7 +397,7 @@ public static partial class MachineScene
     {
         GameObject go = prefab("GoldClaw");
         go.tag = "Claw";
-        SceneKit.add<BoxCollider>(go, "size", new Vector3(0.3f, 0.3f, 0.3f));
+        box(go, new Vector3(0.3f, 0.3f, 0.3f), true);
         PrizeClaw claw = claw_parts(go, 1);
         SceneKit.set_all(claw, "m_strength_rank", 2, "m_coin_increase_rank", 2);
         return new PrizeClaw[] { claw };

@@ -10,6 +10,7 @@ public static partial class MachineScene
     class UIRefs
     {
         public GameObject main_panel;
+        public GameObject hideable_panel;
         public ForceDeactivate rotate_left;
         public ForceDeactivate rotate_right;
         public ForceDeactivate rotate_left_text;
@@ -147,6 +148,7 @@ public static partial class MachineScene
         // pause closes the options with).
         GameObject sub_hud = child(main_panel, "MainSubHUD", Vector3.zero);
         GameObject hideable = panel(sub_hud, "HideableButtonsPanel");
+        refs.hideable_panel = hideable;
         GameObject options = panel(sub_hud, "OptionsPanel");
         MainSubHUDManager sub_hud_manager = SceneKit.add<MainSubHUDManager>(sub_hud,
             "m_hideable_hud", hideable.GetComponent<UIPanel>(),
