@@ -103,7 +103,8 @@ public class BonusManager : MonoBehaviour
     [SerializeField]
     private float m_special_item_fast_claw_factor = 1.5f;
     private float m_special_item_fast_claw_timer = 0f;
-    private int m_money_and_xp_multiplier = 1;
+    // The boosts add to 0 (none active reads as 1): x2 doubles, x5 multiplies by five.
+    private int m_money_and_xp_multiplier = 0;
     [SerializeField]
     private float m_x2_money_and_xp_duration = 300f;
     [SerializeField]
@@ -627,8 +628,8 @@ public class BonusManager : MonoBehaviour
             {
                 m_x2_money_and_xp_active = false;
                 // Removes exactly what activation added, so overlapping x2 and x5 unwind
-                // correctly. For example, with both active the value is 1 + 2 + 5 = 8. When x2
-                // ends it drops to 6, and when x5 ends it returns to 1.
+                // correctly. For example, with both active the value is 2 + 5 = 7. When x2
+                // ends it drops to 5, and when x5 ends it returns to 0 (read as 1).
                 m_money_and_xp_multiplier -= 2;
             }
         }
@@ -736,7 +737,7 @@ public class BonusManager : MonoBehaviour
         }
         GameUIManager game_ui_manager = GameUIManager.get_instance();
 
-        // Restored multipliers are added to the current value, which starts at 1. Loading twice in
+        // Restored multipliers are added to the current value, which starts at 0. Loading twice in
         // one session without the timers expiring in between would add them again.
         m_x2_money_and_xp_timer = SaveSystem.get_float("BonusManager::scene_" + scene + "::x2_money_and_xp_timer", 0f);
         if (m_x2_money_and_xp_timer > 0f)

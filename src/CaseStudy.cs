@@ -234,6 +234,7 @@ public class CaseStudy : MonoBehaviour
 		m_my_case = newCase;
 		
 		save_profile_case();
+		send_event();
 	}
 
 	//============================================================================

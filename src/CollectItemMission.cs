@@ -43,7 +43,7 @@ public class CollectItemMission : MissionBase
             PuzzleManager manager = PuzzleManager.get_instance();
             if (manager != null)
             {
-                manager.spawn_specific_puzzle_piece(m_puzzle_piece_prefab.get_collection_identifier(), m_puzzle_piece_prefab.get_item_identifier());
+                manager.spawn_specific_puzzle_piece(m_puzzle_piece_prefab.get_item_identifier(), m_puzzle_piece_prefab.get_collection_identifier());
             }
         }
         return base.start_mission(end_mission_callback, update_mission_callback);

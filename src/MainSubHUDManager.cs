@@ -248,6 +248,20 @@ private IEnumerator show_menu_coroutine(Arrows which, bool bring_in_hidable_hud)
     {
         yield return new WaitForEndOfFrame();
     }
+
+    int index = get_index_for_arrow(which);
+    if (index >= 0)
+    {
+        // An arrow on the hidden button bar comes with the bar: bringing it in turns on the pending arrows.
+        if (bring_in_hidable_hud && m_arrows[index].is_on_hideable_hud() && curPanel != m_hideable_hud)
+        {
+            BringIn(m_hideable_hud);
+            yield break;
+        }
+        m_arrows[index].set_is_showing(true);
+        m_arrows[index].set_arrow_visible(true);
+        start_animating(m_arrows[index]);
+    }
 }
 
 private void start_animating(ArrowInstanceData arrow)

@@ -261,7 +261,7 @@ public abstract class MissionSystemBase : MonoBehaviour
 
 	public void quit_to_main()
 	{
-        m_mission_loop[m_current_mission_loop_index].quit_to_main();
+        m_mission_loop[current_mission_loop_index].quit_to_main();
 	}
 
 	public void save_instance_data(int scene)

@@ -131,7 +131,7 @@ public class Notification : MonoBehaviour
         for (int i = 0; i < 2; i++)
         {
             //Load game values..
-            set_regen_rate ( Mathf.FloorToInt ( PlayerPrefs.GetFloat ( "scene_" + i + "::consumable_offline_regen_rate", GameBase.get_default_offline_time_per_consumable () ) ), i );
+            set_regen_rate ( Mathf.FloorToInt ( GameBase.calculate_consumable_rate_in_seconds ( PlayerPrefs.GetFloat ( "scene_" + i + "::consumable_offline_regen_rate", GameBase.get_default_offline_time_per_consumable () ), GameBase.get_offline_time_unit () ) / 60f ), i );
         }
     }
     
@@ -302,7 +302,7 @@ public class Notification : MonoBehaviour
         for ( int i = 0; i <  ( use_space_machine ? 2 : 1 ); i++ )
         {
             int max_consumables         = SaveSystem.get_int ("scene" + i + "::max_consumables", 20 );
-            int current_consumables     = SaveSystem.get_int ("scene" + i + "::m_current_consumable_count", 0);
+            int current_consumables     = SaveSystem.get_int ("scene" + i + "::m_current_consumable_count", max_consumables);
             int to_max_consumables      = max_consumables - current_consumables;
             
             if ( to_max_consumables <= 0 )

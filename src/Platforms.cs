@@ -8,10 +8,11 @@ public static class Platforms
     public static readonly Platform platform = Platform.STANDALONE;
 #endif
 
+    // Not readonly: a test sets it after the engine's boot to run the Amazon build's paths on this build.
 #if AMAZON
-    public static readonly bool IsAmazon = true;
+    public static bool IsAmazon = true;
 #else
-    public static readonly bool IsAmazon = false;
+    public static bool IsAmazon = false;
 #endif
 
 #if AMAZON_UNLOCKED

@@ -59,12 +59,13 @@ public static class Host
         EngineHost.run(seconds);
     }
 
-    // A tap on the EZ GUI control of that name, else a touch on the object of that name in the scene: a screen
-    // texture (the cheat button) or an object in the machine (what the tractor beam and toss powers wait for).
-    // False when neither is there.
+    // A tap on the EZ GUI control of that name (a clone's by its prefab's name too), else a touch on the object
+    // of that name in the scene: a screen texture (the cheat button) or an object in the machine (what the
+    // tractor beam and toss powers wait for). False when neither is there.
     public static bool tap(string name)
     {
-        if (EZGUIHost.send(name, POINTER_INFO.INPUT_EVENT.TAP, Vector3.zero, Vector3.zero))
+        if (EZGUIHost.send(name, POINTER_INFO.INPUT_EVENT.TAP, Vector3.zero, Vector3.zero)
+            || EZGUIHost.send(name + "(Clone)", POINTER_INFO.INPUT_EVENT.TAP, Vector3.zero, Vector3.zero))
         {
             EngineHost.step();
             return true;
@@ -170,6 +171,13 @@ public static class Host
         return trigger(item_name, "Claw");
     }
 
+    // The physics engine reporting the magnet power's hit box (under the claw, on while the power is) touching
+    // the item of that name.
+    public static bool magnet(string item_name)
+    {
+        return trigger(item_name, "MagnetHitBox");
+    }
+
     // The physics engine reporting the item of that name falling into the prize box.
     public static bool bin(string item_name)
     {
@@ -233,6 +241,12 @@ public static class Host
             if (text && !string.IsNullOrEmpty(text.text) && (!go.renderer || go.renderer.enabled))
             {
                 texts.Append("  ").Append(go.name).Append(": ").Append(text.text.Replace("\n", " ")).Append("\n");
+            }
+            // A switch shows its state.
+            UIStateToggleBtn toggle = go.GetComponent<UIStateToggleBtn>();
+            if (toggle)
+            {
+                texts.Append("  ").Append(go.name).Append(": ").Append(toggle.StateName).Append("\n");
             }
             if (go.GetComponent<ItemBase>())
             {

@@ -12,10 +12,14 @@ public static partial class MachineScene
 
     // Roots in creation order, which is also the order of their Start calls (Main's first).
     static List<GameObject> s_roots;
+    static GameObject s_house_ads;
 
     public static void build(int scene_number)
     {
         s_roots = new List<GameObject>();
+        // The house ads' banner is made first so that its Start (showing one ad) runs before Main's, which
+        // removes the ads for a player who bought them off (GameUIManager.init); the UI builder places it.
+        s_house_ads = SceneKit.make("AdBanner");
         GameObject main = root("Main", Vector3.zero);
         GameObject rotation_point = root("CameraRotationPoint", Vector3.zero);
         Camera main_camera = camera(rotation_point, "MainCamera", new Vector3(0f, 2.5f, -3.5f));
@@ -97,8 +101,10 @@ public static partial class MachineScene
     {
         PackedSprite hint = SceneKit.art<PackedSprite>(parent, "HowToMoveHint");
         Animation animation = SceneKit.add<Animation>(hint.gameObject);
-        animation.AddClip("HandTapMove", 2f);
-        animation.AddClip("HandTapping", 2f);
+        // Both loop until the player has moved and grabbed (the update switches them on IsPlaying): an hour
+        // stands for a looping clip.
+        animation.AddClip("HandTapMove", 3600f);
+        animation.AddClip("HandTapping", 3600f);
         SceneKit.text(hint.gameObject, "SwipeHint", "Swipe to move the claw");
         SceneKit.text(hint.gameObject, "TapHint", "Tap GRAB to drop the claw");
         return hint;
@@ -254,7 +260,7 @@ public static partial class MachineScene
         GameObject achievements = root("AchievementSystem", Vector3.zero);
         SceneKit.add<AchievementSystem>(achievements);
         achievement<BuyShopItemAchievement>(achievements, "Shopper", 1, "m_shop_item_type_to_buy", ShopItemUnlocked.UnlockTypes.UNLOCK_CLAW);
-        achievement<ItemCollectionAchievement>(achievements, "Collector", 10, "m_item_type", ItemBase.ItemType.ITEM_PRIZE);
+        achievement<ItemCollectionAchievement>(achievements, "Collector", 2, "m_item_type", ItemBase.ItemType.ITEM_PRIZE);
         achievement<MissionCompleteAchievement>(achievements, "Missionary", 3);
         achievement<PlayerLevelUpAchievement>(achievements, "Climber", 5);
         achievement<PuzzleCompletionAchievement>(achievements, "Puzzler", 1, "m_puzzle_index", 0);

@@ -5,12 +5,14 @@ using UnityEngine;
 // the code instantiates (items, gems, claws, bomb, messages, effects, link buttons), built outside the scene.
 public static partial class MachineScene
 {
-    static readonly string[] GEM_NAMES = { "BlueGem", "RedGem", "PurpleGem", "GreenGem", "WhiteGem" };
+    // The gems, then the gems of the timed boosts (no other path starts x2/x5, x2 energy or the gem boost).
+    static readonly string[] GEM_NAMES = { "BlueGem", "RedGem", "PurpleGem", "GreenGem", "WhiteGem", "X2Gem", "X5Gem", "X2EnergyGem", "GemBoostGem" };
     static readonly BonusManager.BonusTypes[] GEM_BONUSES =
     {
         BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_BLUE, BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_RED,
         BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_PURPLE, BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_GREEN,
-        BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_WHITE
+        BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_WHITE, BonusManager.BonusTypes.BONUS_X2_MONEY_AND_XP,
+        BonusManager.BonusTypes.BONUS_X5_MONEY_AND_XP, BonusManager.BonusTypes.BONUS_X2_ENERGY, BonusManager.BonusTypes.BONUS_GEM_BOOST
     };
     static readonly string[] PRIZE_NAMES = { "RubberDuck", "ToyCar", "TeddyBear", "Robot", "GoldTrophy" };
     const int PUZZLE_PIECES = 3;
@@ -85,7 +87,8 @@ public static partial class MachineScene
         s_puzzle_pieces[0].CopyTo(pieces, 0);
         s_puzzle_pieces[1].CopyTo(pieces, PUZZLE_PIECES);
         return SceneKit.add<Spawner>(go,
-            "m_spawn_location", child(go, "SpawnLocation", new Vector3(0.2f, 1.4f, 0.2f)).transform,
+            // On the floor: nothing falls in the stand-in engine, so items stay where they spawn (a bomb reaches them).
+            "m_spawn_location", child(go, "SpawnLocation", new Vector3(0.2f, 0.15f, 0.2f)).transform,
             "m_prizes_normal", s_prizes, "m_prizes_low", s_prizes,
             "m_coins_normal", s_coins, "m_coins_low", s_coins,
             "m_puzzle_pieces_normal", pieces, "m_puzzle_pieces_low", pieces,
@@ -274,14 +277,16 @@ public static partial class MachineScene
             };
         }
         PuzzleManager manager = SceneKit.add<PuzzleManager>(go,
-            "m_floor_collider", SceneKit.add<BoxCollider>(child(go, "PuzzleFloor", new Vector3(0f, -2f, 0f)), "size", new Vector3(3f, 0.1f, 3f)),
+            // The machine's floor (level with "Floor"): a spawned piece spirals down onto it.
+            "m_floor_collider", SceneKit.add<BoxCollider>(child(go, "PuzzleFloor", new Vector3(0f, -20f, 0f)), "size", new Vector3(2.4f, 0.1f, 2.4f)),
             "m_switch_puzzles_button", SceneKit.art<UIButton>(go, "SwitchPuzzlesButton"));
         SceneKit.set_items(manager, "m_puzzle_roots", roots);
     }
 
     // The mission system and its loop: one list with a mission of each type (ids, targets, rewards): collect
     // coins, win prizes of the Toy Box, press the shop and help buttons, buy a claw, use the bomb, put a given
-    // prize in the bin. The buy and power missions point at their indicators on the hideable buttons.
+    // prize in the bin, find a puzzle piece (spawned for it). The buy and power missions point at their indicators
+    // on the hideable buttons.
     static void build_missions(GameObject main_panel, GameObject hideable_panel)
     {
         GameObject go = root("MissionSystem", Vector3.zero);
@@ -298,10 +303,21 @@ public static partial class MachineScene
                 "m_shop_item_bought", ShopItemUnlocked.UnlockTypes.UNLOCK_CLAW, "m_mission_indicator", indicator(hideable_panel, "ShopMissionIndicator")),
             mission<UsePowerMission>(list, "UseBomb", 4, 1, "Use a bomb", "m_grab_value", 2,
                 "m_power_to_use", BonusManager.BonusTypes.BONUS_BOMB, "m_mission_indicator", indicator(hideable_panel, "PowerMissionIndicator")),
-            mission<PrizeInBinMission>(list, "PrizeInBin", 5, 1, "Win the glowing prize", "m_coin_value", 50)
+            mission<PrizeInBinMission>(list, "PrizeInBin", 5, 1, "Win the glowing prize", "m_coin_value", 50),
+            mission<CollectItemMission>(list, "FindPiece", 6, 1, "Find the kitten's last piece", "m_xp_value", 10,
+                "m_collection_item_type", ItemBase.ItemType.ITEM_PUZZLE, "m_puzzle_piece_prefab", s_puzzle_pieces[0][2])
         };
         SceneKit.add<MissionList>(list, "m_mission_list_id", 0, "m_mission_list", missions);
-        SceneKit.add<MissionSystemPrizeClaw>(go, "m_mission_loop", new MissionList[] { list.GetComponent<MissionList>() });
+
+        // The prerequisite list (behaviour PREREQUISITES): from level 2 its one mission, winning a gem (the
+        // machine spawns one for it), comes before the loop's next mission, once.
+        GameObject prerequisites = child(go, "PrerequisiteMissions", Vector3.zero);
+        CollectItemMission win_gem = mission<CollectItemMission>(prerequisites, "WinGem", 0, 1, "Win a gem", "m_coin_value", 30,
+            "m_collection_item_type", ItemBase.ItemType.ITEM_SPECIAL_ITEM);
+        SceneKit.set(win_gem, "m_prerequisite_list", new MissionPrerequisite[] { SceneKit.add<LevelPrerequisite>(win_gem.gameObject, "m_level_prerequisite", 2) });
+        SceneKit.add<MissionList>(prerequisites, "m_mission_list_id", 1, "m_mission_behavior", 3, "m_mission_list", new MissionBase[] { win_gem });
+        SceneKit.add<MissionSystemPrizeClaw>(go, "m_mission_loop", new MissionList[] { list.GetComponent<MissionList>() },
+            "m_prerequisite_missions", prerequisites.GetComponent<MissionList>());
     }
 
     // A mission of that type: its id, target and description (in which \total stands for the target), its
@@ -346,8 +362,11 @@ public static partial class MachineScene
             GameObject message = prefab("Message_" + type.ToString().Substring(4));
             SceneKit.add<TextMesh>(message, "text", message_text(type));
             message.AddComponent<MeshRenderer>();
-            messages.Add(SceneKit.add<MessageItem>(message, "m_message_type", type,
-                "m_message_locations", type == MessageManager.MessageTypes.MSG_PRIZE_COLLECTED ? MessageManager.MessageLocations.LOC_TOP : MessageManager.MessageLocations.LOC_CENTER));
+            // The puzzle's messages show on the puzzle screen, below the board (the others wait for the main panel).
+            bool puzzle = type.ToString().Contains("PUZZLE");
+            messages.Add(SceneKit.add<MessageItem>(message, "m_message_type", type, "m_can_pop_up_outside_main", puzzle,
+                "m_message_locations", puzzle ? MessageManager.MessageLocations.LOC_BOTTOM
+                    : type == MessageManager.MessageTypes.MSG_PRIZE_COLLECTED ? MessageManager.MessageLocations.LOC_TOP : MessageManager.MessageLocations.LOC_CENTER));
         }
         string[] locations = { "top", "center", "bottom", "left", "right", "top_left", "top_right", "bottom_left", "bottom_right", "center_rotated" };
         object[] fields = new object[2 * locations.Length + 2];
@@ -431,10 +450,12 @@ public static partial class MachineScene
     {
         LinkBtn[] buttons = new LinkBtn[2];
         string[] ids = { "FacebookLinkBtn", "MarketLinkBtn" };
+        string[] texts = { "Like us: 5 free grabs!", "Rate us: 3 free grabs!" };
         for (int i = 0; i < ids.Length; i++)
         {
             GameObject go = prefab(ids[i]);
             SceneKit.add<UIButton>(go);
+            SceneKit.add<TextMesh>(go, "text", texts[i]);
             go.AddComponent<MeshRenderer>();
             buttons[i] = SceneKit.add<LinkBtn>(go, "m_identifier", ids[i],
                 "m_behavior", i == 0 ? LinkBtn.LinkBtnBehavior.LIKE_US : LinkBtn.LinkBtnBehavior.RATE_US,

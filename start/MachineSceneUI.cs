@@ -52,9 +52,13 @@ public static partial class MachineScene
         GameObject puzzle_panel = panel(go, "PuzzlePanel");
         GameObject help_panel = panel(go, "HelpPanel");
         GameObject shop_panel = panel(go, "ShopPanelIAP");
+        // The tabs a mission's shop trip opens (BuyItemMission): back to the main panel, or on to the IAP panel that
+        // holds every shop item.
         foreach (string name in new string[] { "ShopPanelFrames", "ShopPanelClaws", "ShopPanelJoysticks", "ShopPanelMachines" })
         {
-            change_panel(panel(go, name), name + "BackButton", manager, "MainPanel");
+            GameObject tab = panel(go, name);
+            change_panel(tab, name + "BackButton", manager, "MainPanel");
+            change_panel(tab, "GoToIAPShopButton", manager, "ShopPanelIAP");
         }
 
         // The controls on the main panel: grab, shop, free grabs, help, prizes, puzzle, menu, the hideable
@@ -62,7 +66,7 @@ public static partial class MachineScene
         SceneKit.set(claw_manager, "m_grab_button", button<UIActionBtn>(main_panel, "GrabButton", claw_manager, "drop_claw"));
         button<UIButton>(main_panel, "ShopButton", manager, "bring_in_shop_panel");
         UIButton free_grabs = button<UIButton>(main_panel, "FreeGrabsButton", manager, "show_tapjoy");
-        change_panel(main_panel, "HelpButton", manager, "HelpPanel");
+        UIBtnChangePanel help_button = change_panel(main_panel, "HelpButton", manager, "HelpPanel");
         change_panel(main_panel, "SwitchToPrizesButton", manager, "PrizesPanel");
         change_panel(main_panel, "PuzzleButton", manager, "PuzzlePanel");
         change_panel(main_panel, "MenuButton", manager, "MenuPanel");
@@ -153,6 +157,12 @@ public static partial class MachineScene
         MainSubHUDManager sub_hud_manager = SceneKit.add<MainSubHUDManager>(sub_hud,
             "m_hideable_hud", hideable.GetComponent<UIPanel>(),
             "m_hud_reveal_button", hud_reveal);
+        // The tutorial arrow at the help button (MainSubHUDManager.show_menu), hidden until it is shown.
+        ForceDeactivate help_arrow = SceneKit.add<ForceDeactivate>(SceneKit.text(main_panel, "HelpArrow", "Tap HELP").gameObject);
+        SceneKit.set_items(sub_hud_manager, "m_arrows", new object[]
+        {
+            "m_arrow", help_arrow, "m_pulsating_object", help_button, "m_arrow_type", MainSubHUDManager.Arrows.Help, "m_is_on_hideable_hud", false
+        });
         change_panel(hideable, "OptionsButton", sub_hud_manager, "OptionsPanel", manager, "init_options_screen");
         OptionsScreen options_screen = SceneKit.add<OptionsScreen>(options,
             "m_version_text_mesh", SceneKit.text(options, "VersionText"),
@@ -183,7 +193,49 @@ public static partial class MachineScene
             "m_free_grabs_alert", alert,
             "m_ad_banner", build_house_ads(go));
         build_link_buttons();
+        build_resize(hud);
         return refs;
+    }
+
+    // The layout for the phone's screen shape (AndroidResizeManager, on Awake): the HUD a little lower on
+    // 480x800 screens, lower still on 480x854 ones.
+    static void build_resize(GameObject hud)
+    {
+        GameObject go = root("AndroidResizeManager", Vector3.zero);
+        SceneKit.add<AndroidResizeManager>(go, "m_resize_list", new AndroidResize[]
+        {
+            resize(go, AndroidResize.AspectRatio.NexusOne_480x800, hud, new Vector3(0f, -0.1f, 0f)),
+            resize(go, AndroidResize.AspectRatio.Droid_480x854, hud, new Vector3(0f, -0.2f, 0f))
+        });
+    }
+
+    // One screen shape's entry: the target moved to that local position.
+    static AndroidResize resize(GameObject parent, AndroidResize.AspectRatio ratio, GameObject target, Vector3 position)
+    {
+        GameObject go = child(parent, ratio.ToString(), Vector3.zero);
+        Change change = SceneKit.add<Change>(child(go, "Change", Vector3.zero), "m_change_type", Change.ChangeType.LocalPosition, "m_change_values", position);
+        AndroidResizeItem item = SceneKit.add<AndroidResizeItem>(child(go, target.name, Vector3.zero), "m_game_object", target, "m_change_list", new Change[] { change });
+        return SceneKit.add<AndroidResize>(go, "m_aspect_ratio", ratio, "m_resize_item_list", new AndroidResizeItem[] { item });
+    }
+
+    // The IAP list's layout (IAPLayoutFormatter, when the shop first opens): the offers' titles and buttons
+    // lined up, their cost backgrounds and the grabs offer's savings badge hidden.
+    static void format_iap_list(GameObject shop_panel, ShopItem[] offers)
+    {
+        Transform[] titles = new Transform[offers.Length];
+        Transform[] buttons = new Transform[offers.Length];
+        Transform[] backgrounds = new Transform[offers.Length];
+        for (int i = 0; i < offers.Length; i++)
+        {
+            GameObject slot = offers[i].transform.parent.gameObject;
+            titles[i] = SceneKit.text(slot, offers[i].name + "Title", offers[i].name.Substring(6).Replace('_', ' ')).transform;
+            buttons[i] = offers[i].transform;
+            backgrounds[i] = SceneKit.art<PackedSprite>(slot, offers[i].name + "CostBackground").transform;
+        }
+        GameObject savings = SceneKit.text(offers[0].gameObject, "Savings", "SAVE 20%").gameObject;
+        SceneKit.add<ForceDeactivate>(savings);
+        SceneKit.add<IAPLayoutFormatter>(shop_panel, "m_iap_title", titles, "m_item_button", buttons, "m_cost_background", backgrounds,
+            "m_1000_grabs_savings", savings.transform);
     }
 
     // A camera-rotation arrow: a button kept off while the view cannot turn that way.
@@ -229,7 +281,10 @@ public static partial class MachineScene
     // ads are bought off.
     static GameObject build_house_ads(GameObject parent)
     {
-        GameObject go = child(parent, "AdBanner", Vector3.zero);
+        GameObject go = s_house_ads;
+        go.transform.parent = parent.transform;
+        go.transform.localPosition = Vector3.zero;
+        go.SetActive(true);
         object[][] ads = new object[2][];
         for (int i = 0; i < ads.Length; i++)
         {
@@ -372,6 +427,7 @@ public static partial class MachineScene
             };
         }
         SceneKit.set_items(SceneKit.add<IAPCooldownHandler>(shop_panel), "m_iap_values", cooldowns);
+        format_iap_list(shop_panel, iap_items);
 
         unlock_items(shop_panel, "Claw", ShopItemUnlocked.UnlockTypes.UNLOCK_CLAW, "GoldClaw", 100, 2);
         unlock_items(shop_panel, "Joystick", ShopItemUnlocked.UnlockTypes.UNLOCK_JOYSTICK, "ProJoystick", 150, 3);

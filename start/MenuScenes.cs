@@ -5,15 +5,33 @@ using static SceneKit;
 // components, the values the jobs need, and blanks for the art.
 public static class MenuScenes
 {
-    // LoadScene, and the session and input managers kept for the whole run.
+    // LoadScene, and what is kept for the whole run: the session and input managers, the interstitial rules and
+    // the rewarded videos' payer, the A/B case study.
     public static void boot()
     {
         GameObject services = make("Services");
         add<SessionManager>(services);
         add<InputManager>(services);
+        add<AdSystemForPrizeClaw>(services);
+        add<IncentivizedRewards>(services);
         activate(services);
         GameObject root = make("LoadScene");
         add<LoadScene>(root);
+        activate(root);
+        case_study();
+    }
+
+    // One study of first-session players (every platform, Amazon too), two cases drawn half and half; the drawn
+    // case is saved under "CaseStudy::first_session".
+    static void case_study()
+    {
+        GameObject root = make("CaseStudyManager");
+        GameObject study = make("FirstSessionStudy", root);
+        add<CaseStudyPrizeClawFirstSession>(study, "m_case_study_name", "FirstSession", "m_metrics_key", "ABFirstSession",
+            "m_player_pref_key", "CaseStudy::first_session", "m_affected_platforms", new Platform[0], "m_affects_amazon", true);
+        add<Case>(make("Control", study), "m_playerpref_id", 0, "m_proc_chance", 50, "m_metrics_value", "Control");
+        add<Case>(make("MoreGrabs", study), "m_playerpref_id", 1, "m_proc_chance", 50, "m_metrics_value", "MoreGrabs");
+        add<CaseStudyManagerPrizeClaw>(root);
         activate(root);
     }
 
@@ -27,7 +45,8 @@ public static class MenuScenes
             "m_initial_scene_to_load", "Clawz_Arcade",
             "m_default_scene_to_load", "Clawz_MainScreen",
             "m_hint_strings", new[] { "Use powers to grab the prizes you want!", "Complete a collection to trade it in for a reward." },
-            "dot_text", new[] { "", ".", "..", "..." },
+            // The dots tick every half second: the first tick shows one dot within the load's first second.
+            "dot_text", new[] { ".", "..", "..." },
             "m_hint_text_mesh", text(root, "HintText"),
             "m_dotdotdot", text(root, "LoadingDots"),
             "m_notification_prefab", notification_prefab(),

@@ -8,7 +8,7 @@ using UnityEngine;
 public static class Program
 {
     const string HELP = "commands: wait SECONDS | tap NAME | swipe NAME DX | drag DX DY [SECONDS] | escape | menu"
-        + " | pause | resume | quit | net on|off | cheat LABEL | touch ITEM | bin ITEM | screen | help";
+        + " | pause | resume | quit | net on|off | cheat LABEL | touch ITEM | magnet ITEM | bin ITEM | screen | help";
 
     public static void Main(string[] args)
     {
@@ -82,6 +82,9 @@ public static class Program
                 break;
             case "touch":
                 done = Host.touch(rest);
+                break;
+            case "magnet":
+                done = Host.magnet(rest);
                 break;
             case "bin":
                 done = Host.bin(rest);

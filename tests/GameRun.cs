@@ -25,6 +25,28 @@ public class GameRun : IDisposable
         return Host.screen();
     }
 
+    // Runs frames until the scene of that name is loaded and started, for at most seconds; true if it is.
+    public bool wait_for(string scene, float seconds)
+    {
+        for (float t = 0f; t < seconds && Application.loadedLevelName != scene; t += EngineHost.frame_time)
+        {
+            EngineHost.step();
+        }
+        // The scene's behaviours start in the frame after its load.
+        EngineHost.step();
+        return Application.loadedLevelName == scene;
+    }
+
+    // Saves the moment hours from now under key + "_top"/"_bot" (a time split as TimeHelper does) with the other
+    // PlayerPrefs set since the last quit, for the next start.
+    public void save_time(string key, double hours)
+    {
+        long ticks = DateTime.Now.AddHours(hours).Ticks;
+        PlayerPrefs.SetInt(key + "_top", (int)(ticks >> 32));
+        PlayerPrefs.SetInt(key + "_bot", (int)ticks);
+        PlayerPrefs.Save();
+    }
+
     public void Dispose()
     {
         Directory.Delete(m_data_path, true);

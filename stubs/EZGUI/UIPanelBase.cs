@@ -1,6 +1,7 @@
-// Stand-in for EZ GUI's UIPanelBase and UIPanel: a panel shown and hidden with its children. A
-// bring-in transition shows it and ends at its next Update; a dismiss transition hides it and ends
-// at once. Delegates added with AddTempTransitionDelegate fire once, when the next transition ends.
+// Stand-in for EZ GUI's UIPanelBase and UIPanel: a panel shown and hidden with its children (the panel
+// managers inside it still showing only their current panels). A bring-in transition shows it and ends
+// at its next Update; a dismiss transition hides it and ends at once. Delegates added with
+// AddTempTransitionDelegate fire once, when the next transition ends.
 using UnityEngine;
 
 public class UIPanelBase : ControlBase
@@ -22,6 +23,11 @@ public class UIPanelBase : ControlBase
         if (mode == UIPanelManager.SHOW_MODE.BringInForward)
         {
             gameObject.SetActiveRecursively(true);
+            // The panel managers inside it still show only their current panels.
+            foreach (UIPanelManager manager in GetComponentsInChildren<UIPanelManager>())
+            {
+                manager.hide_others();
+            }
         }
         else
         {

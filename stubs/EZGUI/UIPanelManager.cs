@@ -46,6 +46,12 @@ public class UIPanelManager : MonoBehaviour
         {
             curPanel = initialPanel;
         }
+        hide_others();
+    }
+
+    // Hides the panels other than the current one (also when a panel holding this manager is brought in).
+    internal void hide_others()
+    {
         foreach (UIPanelBase panel in panels())
         {
             if (panel != curPanel)

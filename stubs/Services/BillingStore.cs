@@ -1,5 +1,6 @@
 // Stand-in for the device's billing store (Google Play billing). It never takes money: every purchase answers
-// unpaid, and it reports nothing owned. Only a test's own call may set the two switches below.
+// unpaid (on the next frame update, as the store answers after the call returns), and it reports nothing owned.
+// Only a test's own call may set the two switches below.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -14,13 +15,26 @@ public static class BillingStore
 	public static void purchase( string product_id, Action<string> on_approved, Action<string, string> on_failed )
 	{
 		Debug.Log( "[BillingStore] purchase(" + product_id + ")" );
+		PurchaseAnswer answer = new GameObject( "BillingStore" ).AddComponent<PurchaseAnswer>();
 		if( s_approve_purchases )
 		{
-			on_approved( product_id );
+			answer.m_answer = () => on_approved( product_id );
 		}
 		else
 		{
-			on_failed( product_id, "Purchase not paid: the store stand-in takes no payment" );
+			answer.m_answer = () => on_failed( product_id, "Purchase not paid: the store stand-in takes no payment" );
+		}
+	}
+
+	// Gives the store's answer on its first update and goes away.
+	private class PurchaseAnswer : MonoBehaviour
+	{
+		public Action m_answer;
+
+		void Update()
+		{
+			Destroy( gameObject );
+			m_answer();
 		}
 	}
 

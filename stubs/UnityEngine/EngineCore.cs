@@ -620,6 +620,7 @@ namespace UnityEngine
             }
             broadcast("LateUpdate");
             broadcast("OnGUI");
+            GUI.end_frame();
             resume(false, Coroutine.Wait.EndOfFrame);
             apply_destroys();
             if (s_pending_scene != null && Time.realtimeSinceStartup >= s_load_due)

@@ -32,7 +32,7 @@
 //   fingerId/position/deltaPosition/phase and a constructor with them.
 //   Application.set_reachability(NetworkReachability); Screen.set_size(width, height, dpi) (480x800, 240 dpi);
 //   SystemInfo.deviceModel settable; Random.seed settable.
-//   GUI.click(label): the next GUI.Button with that label returns true, once.
+//   GUI.click(label): the GUI.Button with that label drawn in the next frame returns true, once.
 //   Animation.AddClip(name, length); new AudioClip(name, length); new Texture(width, height);
 //   Collider.center/size (the box, local units); Camera.orthographicSize and Camera.WorldToScreenPoint
 //   (see Camera.cs for the projection).

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's GUI (immediate mode, called from OnGUI): nothing is drawn; Button returns true
-// when the host has clicked a button of that label (GUI.click), once.
+// when the host has clicked a button of that label (GUI.click) drawn in that frame, once.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,10 +18,16 @@ namespace UnityEngine
             return s_clicks.Remove(text);
         }
 
-        // Host: the next GUI.Button with that label reports a click.
+        // Host: the GUI.Button with that label drawn in the next frame's OnGUI reports a click.
         public static void click(string label)
         {
             s_clicks.Add(label);
+        }
+
+        // A click that no button drawn in the frame took is lost, as a tap beside the buttons.
+        internal static void end_frame()
+        {
+            s_clicks.Clear();
         }
 
         internal static void reset()
