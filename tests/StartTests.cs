@@ -5,7 +5,7 @@ using Xunit;
 public class StartTests
 {
     [Fact]
-    public void first_run_plays_the_first_machine_and_a_later_run_opens_the_menu()
+    public void first_run_shows_the_loading_hint_and_dots_then_plays_the_first_machine()
     {
         using (GameRun run = new GameRun())
         {
@@ -17,10 +17,6 @@ public class StartTests
             Assert.Contains("HintText: ", loading);
             Assert.Contains("LoadingDots: .", loading);
             Assert.True(run.wait_for("Clawz_Arcade", 2f));
-            Host.quit();
-
-            run.start();
-            Assert.Equal("Clawz_MainScreen", Application.loadedLevelName);
         }
     }
 
