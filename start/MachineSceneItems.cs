@@ -176,18 +176,10 @@ public static partial class MachineScene
         SceneKit.set(s_toy_box, "m_associated_bonus", toy_box_reward);
 
         GameObject specials = child(go, "SpecialBonuses", Vector3.zero);
-        BonusManager.BonusTypes[] special_types =
+        BonusItem[] special_bonuses = new BonusItem[GEM_BONUSES.Length];
+        for (int i = 0; i < GEM_BONUSES.Length; i++)
         {
-            BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_BLUE, BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_RED,
-            BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_PURPLE, BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_GREEN,
-            BonusManager.BonusTypes.BONUS_SPECIAL_ITEM_WHITE, BonusManager.BonusTypes.BONUS_X2_MONEY_AND_XP,
-            BonusManager.BonusTypes.BONUS_X5_MONEY_AND_XP, BonusManager.BonusTypes.BONUS_X2_ENERGY,
-            BonusManager.BonusTypes.BONUS_GEM_BOOST
-        };
-        BonusItem[] special_bonuses = new BonusItem[special_types.Length];
-        for (int i = 0; i < special_types.Length; i++)
-        {
-            special_bonuses[i] = bonus<BonusItem>(child(specials, special_types[i].ToString(), Vector3.zero), "m_bonus_type", special_types[i]);
+            special_bonuses[i] = bonus<BonusItem>(child(specials, GEM_BONUSES[i].ToString(), Vector3.zero), "m_bonus_type", GEM_BONUSES[i]);
         }
 
         BonusItemWithGenericReward.RewardTypes[] rewards =

@@ -18,12 +18,6 @@ public static partial class MachineScene
         public GameObject[] rotate_arrows_to_hide;
     }
 
-    // A control calling the method of that name on the script when tapped.
-    static T button<T>(GameObject parent, string name, MonoBehaviour script, string method) where T : ControlBase
-    {
-        return SceneKit.art<T>(parent, name, "scriptWithMethodToInvoke", script, "methodToInvoke", method);
-    }
-
     // A button bringing in (or, with no panel name, dismissing) a panel of that manager, and calling the
     // method on the script when given.
     static UIBtnChangePanel change_panel(GameObject parent, string name, UIPanelManager manager, string panel, MonoBehaviour script = null, string method = "")
@@ -33,39 +27,33 @@ public static partial class MachineScene
             "scriptWithMethodToInvoke", script, "methodToInvoke", method);
     }
 
-    // A panel of that panel manager (its direct child).
-    static GameObject panel(GameObject manager, string name)
-    {
-        return SceneKit.child<UIPanel>(manager, name).gameObject;
-    }
-
     // The UI root (GameUIManager and its panels, pop-ups, HUD, sub HUD), wired to the claw, bonus and Main.
     static UIRefs build_ui(Main main_script, PrizeClawManager claw_manager, BonusManager bonus_manager)
     {
         UIRefs refs = new UIRefs();
         GameObject go = root("GameUIManager", new Vector3(0f, 0f, -2f));
         GameUIManager manager = SceneKit.add<GameUIManager>(go);
-        GameObject main_panel = panel(go, "MainPanel");
+        GameObject main_panel = SceneKit.panel(go, "MainPanel");
         refs.main_panel = main_panel;
-        GameObject menu_panel = panel(go, "MenuPanel");
-        GameObject prizes_panel = panel(go, "PrizesPanel");
-        GameObject puzzle_panel = panel(go, "PuzzlePanel");
-        GameObject help_panel = panel(go, "HelpPanel");
-        GameObject shop_panel = panel(go, "ShopPanelIAP");
+        GameObject menu_panel = SceneKit.panel(go, "MenuPanel");
+        GameObject prizes_panel = SceneKit.panel(go, "PrizesPanel");
+        GameObject puzzle_panel = SceneKit.panel(go, "PuzzlePanel");
+        GameObject help_panel = SceneKit.panel(go, "HelpPanel");
+        GameObject shop_panel = SceneKit.panel(go, "ShopPanelIAP");
         // The tabs a mission's shop trip opens (BuyItemMission): back to the main panel, or on to the IAP panel that
         // holds every shop item.
         foreach (string name in new string[] { "ShopPanelFrames", "ShopPanelClaws", "ShopPanelJoysticks", "ShopPanelMachines" })
         {
-            GameObject tab = panel(go, name);
+            GameObject tab = SceneKit.panel(go, name);
             change_panel(tab, name + "BackButton", manager, "MainPanel");
             change_panel(tab, "GoToIAPShopButton", manager, "ShopPanelIAP");
         }
 
         // The controls on the main panel: grab, shop, free grabs, help, prizes, puzzle, menu, the hideable
         // buttons' reveal, the camera arrows, the power buttons (with their bonus items).
-        SceneKit.set(claw_manager, "m_grab_button", button<UIActionBtn>(main_panel, "GrabButton", claw_manager, "drop_claw"));
-        button<UIButton>(main_panel, "ShopButton", manager, "bring_in_shop_panel");
-        UIButton free_grabs = button<UIButton>(main_panel, "FreeGrabsButton", manager, "show_tapjoy");
+        SceneKit.set(claw_manager, "m_grab_button", SceneKit.button<UIActionBtn>(main_panel, "GrabButton", claw_manager, "drop_claw"));
+        SceneKit.button<UIButton>(main_panel, "ShopButton", manager, "bring_in_shop_panel");
+        UIButton free_grabs = SceneKit.button<UIButton>(main_panel, "FreeGrabsButton", manager, "show_tapjoy");
         UIBtnChangePanel help_button = change_panel(main_panel, "HelpButton", manager, "HelpPanel");
         change_panel(main_panel, "SwitchToPrizesButton", manager, "PrizesPanel");
         change_panel(main_panel, "PuzzleButton", manager, "PuzzlePanel");
@@ -110,13 +98,13 @@ public static partial class MachineScene
         PopUpPanelManager pop_up_manager = SceneKit.add<PopUpPanelManager>(pop_ups);
         HelpTipManager help_tips = SceneKit.add<HelpTipManager>(pop_ups);
         build_help_tips(pop_ups, pop_up_manager);
-        GameObject complete = panel(pop_ups, "MissionCompletePanel");
+        GameObject complete = SceneKit.panel(pop_ups, "MissionCompletePanel");
         SceneKit.text(complete, "MissionCompleteTitle", "Mission Complete!");
         MissionCompleteScreen mission_complete = SceneKit.add<MissionCompleteScreen>(complete,
             "m_ok_button", change_panel(complete, "MissionCompleteOkButton", pop_up_manager, null, pop_up_manager, "on_panel_dismiss_with_ok"),
             "m_current_rewards_group", rewards_group(complete, "MissionCompleteRewards"),
             "m_current_rewards_center", child(complete, "RewardsCenter", Vector3.zero).transform);
-        GameObject info = panel(pop_ups, "MissionInfoPanel");
+        GameObject info = SceneKit.panel(pop_ups, "MissionInfoPanel");
         MissionInfoScreen mission_info = SceneKit.add<MissionInfoScreen>(info,
             "m_progress_bar", SceneKit.art<UIProgressBar>(info, "MissionInfoBar"),
             "m_progress_update_speed", 1f,
@@ -138,7 +126,7 @@ public static partial class MachineScene
         // The menu panel: resume, quit to the main menu.
         SceneKit.text(menu_panel, "MenuTitle", "Paused");
         change_panel(menu_panel, "ResumeButton", manager, "MainPanel");
-        button<UIButton>(menu_panel, "QuitButton", main_script, "quit_to_main");
+        SceneKit.button<UIButton>(menu_panel, "QuitButton", main_script, "quit_to_main");
 
         PrizesScreen prizes = build_prizes_screen(prizes_panel, manager, main_panel);
         PuzzleScreen puzzle = SceneKit.add<PuzzleScreen>(puzzle_panel,
@@ -151,9 +139,9 @@ public static partial class MachineScene
         // The sub HUD last, so that it is the last panel manager to start (UIPanelManager.instance, which the
         // pause closes the options with).
         GameObject sub_hud = child(main_panel, "MainSubHUD", Vector3.zero);
-        GameObject hideable = panel(sub_hud, "HideableButtonsPanel");
+        GameObject hideable = SceneKit.panel(sub_hud, "HideableButtonsPanel");
         refs.hideable_panel = hideable;
-        GameObject options = panel(sub_hud, "OptionsPanel");
+        GameObject options = SceneKit.panel(sub_hud, "OptionsPanel");
         MainSubHUDManager sub_hud_manager = SceneKit.add<MainSubHUDManager>(sub_hud,
             "m_hideable_hud", hideable.GetComponent<UIPanel>(),
             "m_hud_reveal_button", hud_reveal);
@@ -241,7 +229,7 @@ public static partial class MachineScene
     // A camera-rotation arrow: a button kept off while the view cannot turn that way.
     static ForceDeactivate rotate_arrow(GameObject parent, string name, Main main, string method)
     {
-        return SceneKit.add<ForceDeactivate>(button<UIButton>(parent, name, main, method).gameObject);
+        return SceneKit.add<ForceDeactivate>(SceneKit.button<UIButton>(parent, name, main, method).gameObject);
     }
 
     // An on/off switch whose states are named as the options screen sets them.
@@ -270,7 +258,7 @@ public static partial class MachineScene
             {
                 continue;
             }
-            GameObject tip = panel(pop_ups, "HelpTip_" + type);
+            GameObject tip = SceneKit.panel(pop_ups, "HelpTip_" + type);
             SceneKit.add<HelpTipItem>(tip, "m_type", type);
             SceneKit.text(tip, "HelpTipText", "Tip: " + type.ToString().ToLowerInvariant().Replace('_', ' '));
             change_panel(tip, "TipOkButton", pop_up_manager, null, pop_up_manager, "on_panel_dismiss_with_ok");
@@ -317,7 +305,7 @@ public static partial class MachineScene
         SceneKit.art<UIScrollList>(prizes_panel, "PrizeList", "viewableArea", new Vector2(2f, 3f), "itemSpacing", 0.1f);
         GameObject sell = child(prizes_panel, "SellConfirmManager", Vector3.zero);
         UIPanelManager sell_manager = SceneKit.add<UIPanelManager>(sell);
-        GameObject sell_panel = panel(sell, "SellConfirmPanel");
+        GameObject sell_panel = SceneKit.panel(sell, "SellConfirmPanel");
         change_panel(sell_panel, "SellCancelButton", sell_manager, null);
         change_panel(prizes_panel, "PrizesBackButton", manager, "MainPanel");
 
@@ -388,8 +376,8 @@ public static partial class MachineScene
             "m_text_mesh", SceneKit.text(help_panel, "HelpText"),
             "m_movement_arrows", new GameObject[] { child(help_panel, "PrevArrow", Vector3.zero), child(help_panel, "NextArrow", Vector3.zero) },
             "m_movement_words", new GameObject[] { SceneKit.text(help_panel, "PrevWord", "Back").gameObject, SceneKit.text(help_panel, "NextWord", "Next").gameObject });
-        button<UIButton>(help_panel, "PrevHelpButton", help, "prev_help_item");
-        button<UIButton>(help_panel, "NextHelpButton", help, "next_help_item");
+        SceneKit.button<UIButton>(help_panel, "PrevHelpButton", help, "prev_help_item");
+        SceneKit.button<UIButton>(help_panel, "NextHelpButton", help, "next_help_item");
         change_panel(help_panel, "HelpBackButton", manager, "MainPanel");
         return help;
     }
@@ -454,10 +442,10 @@ public static partial class MachineScene
             "m_store_grab_count", new TextMesh[] { SceneKit.text(shop_panel, "ShopGrabs") },
             "m_item_purchased_prefab", badge("PurchasedBadge", "Purchased"),
             "m_item_unlocked_prefab", badge("UnlockedBadge", "Unlocked"));
-        button<UIButton>(confirm, "ConfirmPurchaseButton", shop, "confirm_purchase_item");
-        button<UIButton>(confirm, "CancelPurchaseButton", shop, "cancel_purchase_item");
-        button<UIButton>(cannot_afford, "CannotAffordOkButton", shop, "deactivate_cannot_afford_screen");
-        button<UIButton>(cannot_afford, "GetCoinsButton", manager, "bring_in_shop_panel");
+        SceneKit.button<UIButton>(confirm, "ConfirmPurchaseButton", shop, "confirm_purchase_item");
+        SceneKit.button<UIButton>(confirm, "CancelPurchaseButton", shop, "cancel_purchase_item");
+        SceneKit.button<UIButton>(cannot_afford, "CannotAffordOkButton", shop, "deactivate_cannot_afford_screen");
+        SceneKit.button<UIButton>(cannot_afford, "GetCoinsButton", manager, "bring_in_shop_panel");
         confirm.SetActive(false);
         cannot_afford.SetActive(false);
         success.SetActive(false);

@@ -81,11 +81,11 @@ public static class MenuScenes
         UIPanelManager popup_manager = add<UIPanelManager>(popups);
         GameObject quit_message = panel(popups, "QuitGameMessage");
         text(quit_message, "QuitText", "Quit the game?");
-        button(quit_message, "QuitYesButton", menu, "quit_game");
-        button(quit_message, "QuitNoButton", popup_manager, "Dismiss");
+        button<UIButton>(quit_message, "QuitYesButton", menu, "quit_game");
+        button<UIButton>(quit_message, "QuitNoButton", popup_manager, "Dismiss");
         GameObject locked_message = panel(popups, "LockedMessage");
         text(locked_message, "LockedText", "The Space machine is locked.");
-        button(locked_message, "LockedOkButton", popup_manager, "Dismiss");
+        button<UIButton>(locked_message, "LockedOkButton", popup_manager, "Dismiss");
 
         GameObject machines = make("MachinePanels", root);
         UIPanelManager machine_manager = add<UIPanelManager>(machines);
@@ -93,12 +93,12 @@ public static class MenuScenes
         GameObject space = panel(machines, "SpacePanel");
         set(machine_manager, "initialPanel", arcade.GetComponent<UIPanel>());
         GameObject space_locked = make("SpaceLockedObjects", space);
-        button(space_locked, "BuySpaceButton", menu, "display_space_machine_purchase_popup");
+        button<UIButton>(space_locked, "BuySpaceButton", menu, "display_space_machine_purchase_popup");
 
         GameObject purchase_popup = make("SpacePurchasePopup", root);
         text(purchase_popup, "SpacePurchaseText", "Unlock the Space machine now?");
-        button(purchase_popup, "BuySpaceMachineButton", menu, "try_purchase_second_machine");
-        button(purchase_popup, "CancelPurchaseButton", menu, "dismiss_space_machine_purchase_popup");
+        button<UIButton>(purchase_popup, "BuySpaceMachineButton", menu, "try_purchase_second_machine");
+        button<UIButton>(purchase_popup, "CancelPurchaseButton", menu, "dismiss_space_machine_purchase_popup");
         purchase_popup.SetActive(false);
 
         set_all(menu,
@@ -109,10 +109,10 @@ public static class MenuScenes
             "m_machine_panel_manager", machine_manager,
             "m_arcade_panel", arcade,
             "m_space_panel", space,
-            "m_play_arcade_button", button(arcade, "PlayArcadeButton", menu, "load_scene_one"),
-            "m_play_space_button", button(space, "PlaySpaceButton", menu, "load_scene_two"),
-            "m_switch_to_space_button", button(arcade, "SwitchToSpaceButton", null, ""),
-            "m_switch_to_arcade_button", button(space, "SwitchToArcadeButton", null, ""),
+            "m_play_arcade_button", button<UIButton>(arcade, "PlayArcadeButton", menu, "load_scene_one"),
+            "m_play_space_button", button<UIButton>(space, "PlaySpaceButton", menu, "load_scene_two"),
+            "m_switch_to_space_button", button<UIButton>(arcade, "SwitchToSpaceButton", null, ""),
+            "m_switch_to_arcade_button", button<UIButton>(space, "SwitchToArcadeButton", null, ""),
             "m_level_text_mesh_arcade", text(arcade, "ArcadeLevelText"),
             "m_current_grabs_text_mesh_arcade", text(arcade, "ArcadeGrabsText"),
             "m_level_text_mesh_space", text(space, "SpaceLevelText"),
@@ -150,7 +150,7 @@ public static class MenuScenes
             "m_icon_coins", art<PackedSprite>(screen, "CoinsIcon"),
             "m_icon_grabs", art<PackedSprite>(screen, "GrabsIcon"),
             "m_icon_xp", art<PackedSprite>(screen, "XPIcon"));
-        button(screen, "DailyBonusOkButton", manager, "hide_daily_bonus_manager");
+        button<UIButton>(screen, "DailyBonusOkButton", manager, "hide_daily_bonus_manager");
         set_items(manager, "m_daily_bonus_items",
             new object[] { "m_bonus_type", DailyBonusManager.DailyBonusType.Coins, "m_amount", 100 },
             new object[] { "m_bonus_type", DailyBonusManager.DailyBonusType.Grabs, "m_amount", 10 },
@@ -159,18 +159,6 @@ public static class MenuScenes
             new object[] { "m_bonus_type", DailyBonusManager.DailyBonusType.Coins, "m_amount", 200 });
         screen.SetActive(false);
         return manager;
-    }
-
-    // A panel of a UIPanelManager.
-    static GameObject panel(GameObject manager, string name)
-    {
-        return add<UIPanel>(make(name, manager)).gameObject;
-    }
-
-    // A button calling method on script when tapped.
-    static UIButton button(GameObject parent, string name, MonoBehaviour script, string method)
-    {
-        return art<UIButton>(parent, name, "scriptWithMethodToInvoke", script, "methodToInvoke", method);
     }
 
     // An object that starts hidden.

@@ -43,10 +43,16 @@ public static class SceneKit
         return c;
     }
 
-    // A child object named name under parent carrying a T.
-    public static T child<T>(GameObject parent, string name, params object[] fields) where T : Component
+    // A panel of a UIPanelManager (its direct child).
+    public static GameObject panel(GameObject manager, string name)
     {
-        return add<T>(make(name, parent), fields);
+        return add<UIPanel>(make(name, manager)).gameObject;
+    }
+
+    // A control calling the method of that name on the script when tapped.
+    public static T button<T>(GameObject parent, string name, MonoBehaviour script, string method) where T : ControlBase
+    {
+        return art<T>(parent, name, "scriptWithMethodToInvoke", script, "methodToInvoke", method);
     }
 
     // A piece of art under parent: a child carrying a T and the renderer that draws it.

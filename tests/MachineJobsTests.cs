@@ -85,7 +85,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j7_the_machine_starts_filled_with_its_hud_set()
+    public void J7_the_machine_starts_filled_with_its_hud_set()
     {
         using (GameRun run = new GameRun())
         {
@@ -106,7 +106,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j8_a_drag_moves_the_claw_within_its_range_only_on_the_main_panel()
+    public void J8_a_drag_moves_the_claw_within_its_range_only_on_the_main_panel()
     {
         using (GameRun run = new GameRun())
         {
@@ -131,7 +131,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j9_the_grab_button_drops_the_claw_which_lifts_the_touched_item_and_releases_it_over_the_basket()
+    public void J9_the_grab_button_drops_the_claw_which_lifts_the_touched_item_and_releases_it_over_the_basket()
     {
         using (GameRun run = new GameRun())
         {
@@ -164,7 +164,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j10_items_in_the_prize_box_pay_out_and_leave_and_five_of_them_refill_the_machine()
+    public void J10_items_in_the_prize_box_pay_out_and_leave_and_five_of_them_refill_the_machine()
     {
         using (GameRun run = new GameRun())
         {
@@ -186,7 +186,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j11_xp_from_prizes_reaches_level_two_with_its_coins_shown_and_saved()
+    public void J11_xp_from_prizes_reaches_level_two_with_its_coins_shown_and_saved()
     {
         using (GameRun run = new GameRun())
         {
@@ -212,7 +212,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j12_a_grab_is_spent_and_at_zero_the_out_of_grabs_screen_counts_down_to_the_next()
+    public void J12_a_grab_is_spent_and_at_zero_the_out_of_grabs_screen_counts_down_to_the_next()
     {
         using (GameRun run = new GameRun())
         {
@@ -237,7 +237,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j13_a_paused_game_killed_and_started_again_has_its_progress_back()
+    public void J13_a_paused_game_killed_and_started_again_has_its_progress_back()
     {
         using (GameRun run = new GameRun())
         {
@@ -264,7 +264,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j14_the_arrows_turn_the_view_and_the_drag_turns_with_it()
+    public void J14_the_arrows_turn_the_view_and_the_drag_turns_with_it()
     {
         using (GameRun run = new GameRun())
         {
@@ -294,7 +294,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void j15_escape_twice_opens_the_menu_then_saves_and_loads_the_main_screen()
+    public void J15_escape_twice_opens_the_menu_then_saves_and_loads_the_main_screen()
     {
         using (GameRun run = new GameRun())
         {

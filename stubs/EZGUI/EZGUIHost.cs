@@ -8,60 +8,28 @@ public static class EZGUIHost
     // enabled one. False if there is none (or a DRAG is shorter than UIManager's dragThreshold).
     public static bool send(string object_name, POINTER_INFO.INPUT_EVENT evt, Vector3 input_delta, Vector3 hit_point)
     {
-        foreach (GameObject root in EngineHost.scene_objects())
+        foreach (GameObject obj in EngineHost.scene_objects())
         {
-            GameObject found = find(root.transform, object_name);
-            if (found)
+            ControlBase control = obj.GetComponent<ControlBase>();
+            if (obj.name != object_name || !obj.active || !control || !control.controlIsEnabled)
             {
-                return send(found, evt, input_delta, hit_point);
+                continue;
             }
+            UIManager manager = (UIManager)Object.FindObjectOfType(typeof(UIManager));
+            if (evt == POINTER_INFO.INPUT_EVENT.DRAG && manager && input_delta.magnitude < manager.dragThreshold)
+            {
+                return false;
+            }
+            POINTER_INFO ptr = new POINTER_INFO();
+            ptr.evt = evt;
+            ptr.targetObj = control;
+            ptr.active = evt == POINTER_INFO.INPUT_EVENT.PRESS || evt == POINTER_INFO.INPUT_EVENT.DRAG;
+            ptr.inputDelta = input_delta;
+            ptr.hitInfo.point = hit_point;
+            ptr.hitInfo.collider = obj.collider;
+            control.OnInput(ptr);
+            return true;
         }
         return false;
-    }
-
-    public static bool send(GameObject obj, POINTER_INFO.INPUT_EVENT evt, Vector3 input_delta, Vector3 hit_point)
-    {
-        ControlBase control = obj ? obj.GetComponent<ControlBase>() : null;
-        if (!control || !obj.active || !control.controlIsEnabled)
-        {
-            return false;
-        }
-        UIManager manager = (UIManager)Object.FindObjectOfType(typeof(UIManager));
-        if (evt == POINTER_INFO.INPUT_EVENT.DRAG && manager && input_delta.magnitude < manager.dragThreshold)
-        {
-            return false;
-        }
-        POINTER_INFO ptr = new POINTER_INFO();
-        ptr.evt = evt;
-        ptr.targetObj = control;
-        ptr.active = evt == POINTER_INFO.INPUT_EVENT.PRESS || evt == POINTER_INFO.INPUT_EVENT.DRAG;
-        ptr.inputDelta = input_delta;
-        ptr.hitInfo.point = hit_point;
-        ptr.hitInfo.collider = obj.collider;
-        control.OnInput(ptr);
-        return true;
-    }
-
-    // The first active object of that name under t (t included) with an enabled control.
-    private static GameObject find(Transform t, string object_name)
-    {
-        if (!t.gameObject.active)
-        {
-            return null;
-        }
-        ControlBase control = t.GetComponent<ControlBase>();
-        if (t.name == object_name && control && control.controlIsEnabled)
-        {
-            return t.gameObject;
-        }
-        foreach (Transform child in t)
-        {
-            GameObject found = find(child, object_name);
-            if (found)
-            {
-                return found;
-            }
-        }
-        return null;
     }
 }

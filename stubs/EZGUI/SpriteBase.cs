@@ -59,7 +59,7 @@ public class SpriteBase : SpriteRoot
         }
     }
 
-    protected virtual void Update()
+    private void Update()
     {
         UVAnimation anim = GetCurAnim();
         if (!m_animating || anim == null)

@@ -36,7 +36,7 @@ public class UIPanelBase : ControlBase
         }
     }
 
-    protected virtual void Update()
+    private void Update()
     {
         if (m_transition != null)
         {

@@ -39,7 +39,7 @@ public class UIPanelManager : MonoBehaviour
         get { return curPanel; }
     }
 
-    protected virtual void Start()
+    private void Start()
     {
         s_instance = this;
         if (!curPanel)

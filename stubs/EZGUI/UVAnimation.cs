@@ -5,7 +5,6 @@ using System;
 [Serializable]
 public class UVAnimation
 {
-    public string name = "";
     public int frameCount = 1;
     public float framerate = 15f;
     public bool loop;

@@ -17,7 +17,6 @@ namespace UnityEngine
         public float normalizedTime
         {
             get { return m_length > 0f ? m_time / m_length : (m_playing ? 0f : 1f); }
-            set { m_time = value * m_length; }
         }
     }
 

@@ -16,9 +16,9 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
+        public static Color red => new Color(1f, 0f, 0f, 1f);
+        public static Color black => new Color(0f, 0f, 0f, 1f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
 
         public override string ToString()
         {

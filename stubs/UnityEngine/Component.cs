@@ -47,7 +47,6 @@ namespace UnityEngine
         public string tag
         {
             get { return m_game_object.tag; }
-            set { m_game_object.tag = value; }
         }
 
         public bool CompareTag(string tag)
@@ -68,11 +67,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() where T : Component
         {
             return m_game_object.GetComponentsInChildren<T>();
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component
-        {
-            return m_game_object.GetComponentsInChildren<T>(includeInactive);
         }
 
         // Per-frame work of the engine's own components (animation, audio), run after the coroutines.

@@ -411,18 +411,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool is_invoking(MonoBehaviour mb, string method)
-        {
-            foreach (InvokeEntry e in s_invokes)
-            {
-                if (ReferenceEquals(e.m_owner, mb) && e.m_method == method)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
         private static void run_invokes()
         {
             foreach (InvokeEntry e in s_invokes.ToArray())

@@ -28,13 +28,12 @@
 //   EngineHost.scene_objects()            every live scene object, children included (kept ones too), in creation order
 //   EngineHost.log                        sink of Debug.Log/LogWarning/LogError ("Warning: "/"Error: " prefixes)
 //   Input.set_touches() / set_touches(Touch first, params Touch[] more), Input.set_key_down(KeyCode) (one frame),
-//   Input.set_mouse(Vector3 position, bool button_up) (button up for one frame); Touch has settable
-//   fingerId/position/deltaPosition/phase and a constructor with them.
-//   Application.set_reachability(NetworkReachability); Screen.set_size(width, height, dpi) (480x800, 240 dpi);
-//   SystemInfo.deviceModel settable; Random.seed settable.
+//   Input.set_mouse(Vector3 position, bool button_up) (button up for one frame);
+//   new Touch(fingerId, position, deltaPosition, phase).
+//   Application.set_reachability(NetworkReachability); Random.seed settable.
 //   GUI.click(label): the GUI.Button with that label drawn in the next frame returns true, once.
 //   Animation.AddClip(name, length); new AudioClip(name, length); new Texture(width, height);
-//   Collider.center/size (the box, local units); Camera.orthographicSize and Camera.WorldToScreenPoint
+//   Collider.size (the box, local units); Camera.orthographicSize and Camera.WorldToScreenPoint
 //   (see Camera.cs for the projection).
 using System;
 using System.Collections.Generic;

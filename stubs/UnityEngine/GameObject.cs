@@ -50,11 +50,6 @@ namespace UnityEngine
             return m_tag == tag;
         }
 
-        public bool activeSelf
-        {
-            get { return m_active_self; }
-        }
-
         public bool activeInHierarchy
         {
             get

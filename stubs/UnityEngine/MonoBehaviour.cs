@@ -57,10 +57,5 @@ namespace UnityEngine
         {
             EngineCore.cancel_invokes(this, methodName);
         }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineCore.is_invoking(this, methodName);
-        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Physics, Ray, RaycastHit, Bounds, Collider, Rigidbody, ForceMode, Joint and
 // CharacterJoint, and BoxCollider for the host. Nothing is simulated: bodies keep their values; a raycast
-// tests the enabled colliders' world boxes (Collider.bounds: the object's position + center, size scaled by
+// tests the enabled colliders' world boxes (Collider.bounds: around the object's position, size scaled by
 // the object's scale).
 using System;
 
@@ -53,7 +53,6 @@ namespace UnityEngine
         // Host: whether the host reports this collider's touches as triggers (kept, not simulated).
         public bool isTrigger;
         // Host: the box of the collider in the object's local units, around its position.
-        public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
 
         public Bounds bounds
@@ -61,38 +60,32 @@ namespace UnityEngine
             get
             {
                 Vector3 s = Vector3.Scale(size, transform.lossy_scale());
-                return new Bounds(transform.position + center, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)));
+                return new Bounds(transform.position, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)));
             }
         }
     }
 
-    // Host: the box collider the start program puts on objects (center and size are Collider's).
+    // Host: the box collider the start program puts on objects (size is Collider's).
     public class BoxCollider : Collider
     {
     }
 
     public enum ForceMode
     {
-        Force,
-        Acceleration,
-        Impulse,
-        VelocityChange
+        Force
     }
 
     public class Rigidbody : Component
     {
-        private const float MASS = 1f;
-
         public Vector3 velocity = Vector3.zero;
         public float drag;
         public float angularDrag = 0.05f;
         public bool useGravity = true;
         public bool isKinematic;
 
-        // A force applied for one physics step changes the velocity by force * step / mass.
         public void AddForce(Vector3 force)
         {
-            push(force, ForceMode.Force);
+            push(force);
         }
 
         public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier, ForceMode mode)
@@ -105,31 +98,15 @@ namespace UnityEngine
                 return;
             }
             float falloff = explosionRadius > 0f ? 1f - distance / explosionRadius : 1f;
-            push(d.normalized * (explosionForce * falloff), mode);
+            push(d.normalized * (explosionForce * falloff));
         }
 
-        private void push(Vector3 force, ForceMode mode)
+        // A force applied for one physics step changes the velocity by force * step / mass (a mass of 1).
+        private void push(Vector3 force)
         {
-            if (isKinematic)
+            if (!isKinematic)
             {
-                return;
-            }
-            float dt = Time.fixedDeltaTime;
-            if (mode == ForceMode.Force)
-            {
-                velocity = velocity + force * (dt / MASS);
-            }
-            else if (mode == ForceMode.Acceleration)
-            {
-                velocity = velocity + force * dt;
-            }
-            else if (mode == ForceMode.Impulse)
-            {
-                velocity = velocity + force * (1f / MASS);
-            }
-            else
-            {
-                velocity = velocity + force;
+                velocity = velocity + force * Time.fixedDeltaTime;
             }
         }
     }

@@ -1,12 +1,8 @@
-// Stand-in for UnityEngine's Screen and SystemInfo: a phone screen the host may resize.
+// Stand-in for UnityEngine's Screen and SystemInfo: a 480x800 phone screen at 240 dpi.
 namespace UnityEngine
 {
     public static class Screen
     {
-        private static int s_width = 480;
-        private static int s_height = 800;
-        private static float s_dpi = 240f;
-
         public static bool autorotateToPortrait = true;
         public static bool autorotateToPortraitUpsideDown = true;
         public static bool autorotateToLandscapeLeft = true;
@@ -14,31 +10,25 @@ namespace UnityEngine
 
         public static int width
         {
-            get { return s_width; }
+            get { return 480; }
         }
 
         public static int height
         {
-            get { return s_height; }
+            get { return 800; }
         }
 
         public static float dpi
         {
-            get { return s_dpi; }
-        }
-
-        // Host: the screen of the phone being played on.
-        public static void set_size(int width, int height, float dpi)
-        {
-            s_width = width;
-            s_height = height;
-            s_dpi = dpi;
+            get { return 240f; }
         }
     }
 
     public static class SystemInfo
     {
-        // Host may set the model the game sees.
-        public static string deviceModel { get; set; } = "Generic Android Phone";
+        public static string deviceModel
+        {
+            get { return "Generic Android Phone"; }
+        }
     }
 }

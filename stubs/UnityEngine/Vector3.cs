@@ -16,11 +16,11 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
-        public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
-        public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
+        public static Vector3 zero => new Vector3(0f, 0f, 0f);
+        public static Vector3 one => new Vector3(1f, 1f, 1f);
+        public static Vector3 up => new Vector3(0f, 1f, 0f);
+        public static Vector3 forward => new Vector3(0f, 0f, 1f);
+        public static Vector3 right => new Vector3(1f, 0f, 0f);
 
         public float sqrMagnitude
         {
@@ -69,13 +69,24 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        // Unity's SmoothDamp with no speed limit and Time.deltaTime, one axis at a time.
+        // Unity's SmoothDamp with no speed limit and Time.deltaTime, on the whole vector: a step that would
+        // pass the target lands on it and stops.
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime)
         {
             float dt = Time.deltaTime;
-            return new Vector3(Mathf.smooth_damp(current.x, target.x, ref currentVelocity.x, smoothTime, dt),
-                Mathf.smooth_damp(current.y, target.y, ref currentVelocity.y, smoothTime, dt),
-                Mathf.smooth_damp(current.z, target.z, ref currentVelocity.z, smoothTime, dt));
+            float omega = 2f / Mathf.Max(0.0001f, smoothTime);
+            float x = omega * dt;
+            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            Vector3 change = current - target;
+            Vector3 temp = (currentVelocity + omega * change) * dt;
+            currentVelocity = (currentVelocity - omega * temp) * exp;
+            Vector3 result = target + (change + temp) * exp;
+            if (Dot(target - current, result - target) > 0f)
+            {
+                currentVelocity = zero;
+                return target;
+            }
+            return result;
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b)
@@ -140,8 +151,8 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-        public static Vector2 right { get { return new Vector2(1f, 0f); } }
+        public static Vector2 zero => new Vector2(0f, 0f);
+        public static Vector2 right => new Vector2(1f, 0f);
 
         public float sqrMagnitude
         {
