@@ -1,6 +1,7 @@
 // Stand-in for the ad service's front (banners, interstitials, rewarded videos). No ad network is reached: each
 // request is logged, an ad is "shown and closed" at once, and the events the game listens to are raised in the
-// order a real ad raises them.
+// order a real ad raises them. An interstitial covers the game as on a phone: the app pauses under it and comes
+// back as it closes, on the next frame.
 using System;
 using UnityEngine;
 
@@ -89,7 +90,8 @@ public static class AdSystem
 		return s_interstitial_active;
 	}
 
-	// The ad opens and is closed at once: Displayed, then Dismissed. Under a no-ads profile it fails.
+	// The ad opens, the app pauses under it, and on the next frame the app comes back and the ad is Dismissed. Under
+	// a no-ads profile it fails.
 	public static void show_interstitial( string placement )
 	{
 		if( no_ads() )
@@ -101,8 +103,13 @@ public static class AdSystem
 		Debug.Log( "[AdSystem] show_interstitial(" + placement + ")" );
 		s_interstitial_active = true;
 		raise( OnInterstitialDisplayedEvent );
-		s_interstitial_active = false;
-		raise( OnInterstitialDismissedEvent );
+		ServiceAnswer.next_frame( "AdSystem", () =>
+		{
+			EngineHost.pause( true );
+			EngineHost.pause( false );
+			s_interstitial_active = false;
+			raise( OnInterstitialDismissedEvent );
+		});
 	}
 
 	// The video plays to its end: Displayed, the reward for the placement (one completed view; the game decides

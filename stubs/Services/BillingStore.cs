@@ -15,26 +15,13 @@ public static class BillingStore
 	public static void purchase( string product_id, Action<string> on_approved, Action<string, string> on_failed )
 	{
 		Debug.Log( "[BillingStore] purchase(" + product_id + ")" );
-		PurchaseAnswer answer = new GameObject( "BillingStore" ).AddComponent<PurchaseAnswer>();
 		if( s_approve_purchases )
 		{
-			answer.m_answer = () => on_approved( product_id );
+			ServiceAnswer.next_frame( "BillingStore", () => on_approved( product_id ));
 		}
 		else
 		{
-			answer.m_answer = () => on_failed( product_id, "Purchase not paid: the store stand-in takes no payment" );
-		}
-	}
-
-	// Gives the store's answer on its first update and goes away.
-	private class PurchaseAnswer : MonoBehaviour
-	{
-		public Action m_answer;
-
-		void Update()
-		{
-			Destroy( gameObject );
-			m_answer();
+			ServiceAnswer.next_frame( "BillingStore", () => on_failed( product_id, "Purchase not paid: the store stand-in takes no payment" ));
 		}
 	}
 

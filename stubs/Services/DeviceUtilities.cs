@@ -7,17 +7,17 @@ public static class DeviceUtilities
 {
 	private const string LIMITED_TRACKING_ID = "00000000-0000-0000-0000-000000000000";
 	private static Action<string> s_listeners;
-	// The pending request; the engine's null check also covers one destroyed by a reset.
-	private static AdvertiserIdRequest s_request;
+	private static bool s_requested;
 
 	public static event Action<string> OnAdvertiserIDObtained
 	{
 		add
 		{
 			s_listeners += value;
-			if( s_request == null )
+			if( !s_requested )
 			{
-				s_request = new GameObject( "DeviceUtilities" ).AddComponent<AdvertiserIdRequest>();
+				s_requested = true;
+				ServiceAnswer.next_frame( "DeviceUtilities", answer );
 			}
 		}
 		remove
@@ -26,18 +26,13 @@ public static class DeviceUtilities
 		}
 	}
 
-	// Answers the pending request on its first update and goes away.
-	private class AdvertiserIdRequest : MonoBehaviour
+	private static void answer()
 	{
-		void Update()
+		s_requested = false;
+		Debug.Log( "[DeviceUtilities] OnAdvertiserIDObtained(" + LIMITED_TRACKING_ID + ")" );
+		if( s_listeners != null )
 		{
-			s_request = null;
-			Destroy( gameObject );
-			Debug.Log( "[DeviceUtilities] OnAdvertiserIDObtained(" + LIMITED_TRACKING_ID + ")" );
-			if( s_listeners != null )
-			{
-				s_listeners( LIMITED_TRACKING_ID );
-			}
+			s_listeners( LIMITED_TRACKING_ID );
 		}
 	}
 }
