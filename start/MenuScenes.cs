@@ -92,6 +92,9 @@ public static class MenuScenes
         GameObject arcade = panel(machines, "ArcadePanel");
         GameObject space = panel(machines, "SpacePanel");
         set(machine_manager, "initialPanel", arcade.GetComponent<UIPanel>());
+        // The machine panels keep what the menu locks or unlocks on them.
+        set(arcade.GetComponent<UIPanel>(), "deactivateAllOnDismiss", false);
+        set(space.GetComponent<UIPanel>(), "deactivateAllOnDismiss", false);
         GameObject space_locked = make("SpaceLockedObjects", space);
         button<UIButton>(space_locked, "BuySpaceButton", menu, "display_space_machine_purchase_popup");
 

@@ -1,5 +1,6 @@
 // Stand-in for EZ GUI's UIPanelBase and UIPanel: a panel shown and hidden with its children (the panel
-// managers inside it still showing only their current panels). A bring-in transition shows it and ends
+// managers inside it still showing only their current panels), or, where the scene leaves deactivateAllOnDismiss
+// off, with its children keeping their own state. A bring-in transition shows it and ends
 // at its next Update; a dismiss transition hides it and ends at once. Delegates added with
 // AddTempTransitionDelegate fire once, when the next transition ends.
 using UnityEngine;
@@ -7,6 +8,9 @@ using UnityEngine;
 public class UIPanelBase : ControlBase
 {
     public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
+
+    // Set by the scene.
+    public bool deactivateAllOnDismiss = true;
 
     private TransitionCompleteDelegate m_temp_delegates;
     // The running transition, or null.
@@ -20,7 +24,11 @@ public class UIPanelBase : ControlBase
     public void StartTransition(UIPanelManager.SHOW_MODE mode)
     {
         m_transition = new EZTransition();
-        if (mode == UIPanelManager.SHOW_MODE.BringInForward)
+        if (mode == UIPanelManager.SHOW_MODE.BringInForward && !deactivateAllOnDismiss)
+        {
+            gameObject.active = true;
+        }
+        else if (mode == UIPanelManager.SHOW_MODE.BringInForward)
         {
             gameObject.SetActiveRecursively(true);
             // The panel managers inside it still show only their current panels.
@@ -31,8 +39,20 @@ public class UIPanelBase : ControlBase
         }
         else
         {
-            gameObject.SetActiveRecursively(false);
+            hide();
             end_transition();
+        }
+    }
+
+    internal void hide()
+    {
+        if (deactivateAllOnDismiss)
+        {
+            gameObject.SetActiveRecursively(false);
+        }
+        else
+        {
+            gameObject.active = false;
         }
     }
 

@@ -56,7 +56,7 @@ public class UIPanelManager : MonoBehaviour
         {
             if (panel != curPanel)
             {
-                panel.gameObject.SetActiveRecursively(false);
+                panel.hide();
             }
         }
     }
