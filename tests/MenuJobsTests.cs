@@ -175,6 +175,10 @@ public class MenuJobsTests
             Assert.DoesNotContain("SpaceLockedText", screen);
             Assert.Contains("SpaceGrabsText: 20", screen);
             Assert.False(GameObject.Find("BuySpaceButton"));
+            // The panel brought in again keeps its lock off.
+            Host.swipe("PlaySpaceButton", 5f);
+            Host.swipe("PlayArcadeButton", -5f);
+            Assert.DoesNotContain("SpaceLockedText", Host.screen());
             Host.tap("PlaySpaceButton");
             Assert.True(run.wait_for("Clawz_Space", 3f));
         }
