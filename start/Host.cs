@@ -207,7 +207,7 @@ public static class Host
     }
 
     // The active scene object of that name (an item's clone by its prefab's name too).
-    static GameObject find(string name)
+    public static GameObject find(string name)
     {
         foreach (GameObject go in EngineHost.scene_objects())
         {

@@ -47,6 +47,12 @@ public class GameRun : IDisposable
         PlayerPrefs.Save();
     }
 
+    // A saved int, -1 when there is none.
+    public static int saved(string key)
+    {
+        return PlayerPrefs.GetInt(key, -1);
+    }
+
     public void Dispose()
     {
         Directory.Delete(m_data_path, true);

@@ -6,19 +6,6 @@ using Xunit;
 // Issue 9, J7–J15: playing a machine through Host as a player would, then the rules these jobs rest on.
 public class MachineJobsTests
 {
-    // The active scene object of that name (an item by its prefab's name too).
-    static GameObject find(string name)
-    {
-        foreach (GameObject go in EngineHost.scene_objects())
-        {
-            if (go.active && (go.name == name || go.name == name + "(Clone)"))
-            {
-                return go;
-            }
-        }
-        return null;
-    }
-
     // The first item of that type in the machine, and the name the physics commands know it by.
     static ItemBase first(ItemBase.ItemType type)
     {
@@ -274,14 +261,14 @@ public class MachineJobsTests
             for (int i = 0; i < 120; i++)
             {
                 Host.wait(0.05f);
-                biggest = Mathf.Max(biggest, find("RotateLeftButton").transform.localScale.x);
+                biggest = Mathf.Max(biggest, Host.find("RotateLeftButton").transform.localScale.x);
             }
             Assert.True(biggest > 1.1f);
             Assert.True(Host.tap("RotateLeftButton"));
             Host.wait(1.5f);
-            Transform view = find("CameraRotationPoint").transform;
+            Transform view = Host.find("CameraRotationPoint").transform;
             Assert.Equal(90f, view.localRotation.eulerAngles.y, 1);
-            Assert.Null(find("RotateLeftButton"));
+            Assert.Null(Host.find("RotateLeftButton"));
             // Turned left, a drag up moves the claw right instead of back.
             Vector3 start = claw();
             Host.drag(0f, 300f, 1f);

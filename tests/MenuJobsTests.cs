@@ -12,11 +12,6 @@ public class MenuJobsTests
         return run.start();
     }
 
-    static int saved(string key)
-    {
-        return PlayerPrefs.GetInt(key, -1);
-    }
-
     [Fact]
     public void J2_a_second_consecutive_day_pays_the_daily_bonus()
     {
@@ -24,14 +19,14 @@ public class MenuJobsTests
         {
             run.start();
             Host.quit();
-            int coins = saved("Player::bonus_currency");
+            int coins = GameRun.saved("Player::bonus_currency");
             // The midnight after the last session passed an hour ago.
             run.save_time("midnight", -1);
 
             string screen = run.start();
             Assert.Contains("DailyBonusText: x 100", screen);
-            Assert.Equal(coins + 100, saved("Player::bonus_currency"));
-            Assert.Equal(1, saved("days_in_a_row"));
+            Assert.Equal(coins + 100, GameRun.saved("Player::bonus_currency"));
+            Assert.Equal(1, GameRun.saved("days_in_a_row"));
         }
     }
 
@@ -47,7 +42,7 @@ public class MenuJobsTests
             run.save_time("scene0::last_logoff", -0.75);
 
             string screen = run.start();
-            Assert.Equal(18, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(18, GameRun.saved("scene0::m_current_consumable_count"));
             Assert.Contains("ArcadeGrabsText: 18", screen);
             Assert.Contains("RegenMaxAmountText: 20 MAX", screen);
 
@@ -58,7 +53,7 @@ public class MenuJobsTests
             run.save_time("scene0::last_logoff", -0.25);
             Host.resume();
             Assert.True(run.wait_for("Clawz_MainScreen", 5f));
-            Assert.Equal(19, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(19, GameRun.saved("scene0::m_current_consumable_count"));
         }
     }
 
@@ -94,7 +89,7 @@ public class MenuJobsTests
             Assert.True(Host.tap("BuySpaceMachineButton"));
             Assert.Contains("[BillingStore] purchase(machine_space)", run.m_log.ToString());
             Assert.NotNull(error);
-            Assert.Equal(0, saved("machine_two_unlocked"));
+            Assert.Equal(0, GameRun.saved("machine_two_unlocked"));
             Assert.Contains("SpaceLockedText: LOCKED UNTIL LEVEL", Host.screen());
         }
     }
@@ -122,14 +117,14 @@ public class MenuJobsTests
         {
             run.start();
             Host.quit();
-            int coins = saved("Player::bonus_currency");
+            int coins = GameRun.saved("Player::bonus_currency");
             PlayerPrefs.SetInt("days_in_a_row", 3);
             run.save_time("midnight", -40);
 
             string screen = run.start();
             Assert.DoesNotContain("DailyBonusText", screen);
-            Assert.Equal(0, saved("days_in_a_row"));
-            Assert.Equal(coins, saved("Player::bonus_currency"));
+            Assert.Equal(0, GameRun.saved("days_in_a_row"));
+            Assert.Equal(coins, GameRun.saved("Player::bonus_currency"));
         }
     }
 
@@ -143,14 +138,14 @@ public class MenuJobsTests
             PlayerPrefs.SetInt("scene0::m_current_consumable_count", 15);
             run.save_time("scene0::last_logoff", -3);
             run.start();
-            Assert.Equal(20, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(20, GameRun.saved("scene0::m_current_consumable_count"));
             Host.quit();
 
             // A count above the limit (from a bonus or a purchase) gets nothing.
             PlayerPrefs.SetInt("scene0::m_current_consumable_count", 25);
             run.save_time("scene0::last_logoff", -3);
             run.start();
-            Assert.Equal(25, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(25, GameRun.saved("scene0::m_current_consumable_count"));
         }
     }
 
@@ -170,7 +165,7 @@ public class MenuJobsTests
             BillingStore.s_approve_purchases = true;
             Host.tap("BuySpaceButton");
             Host.tap("BuySpaceMachineButton");
-            Assert.Equal(1, saved("machine_two_unlocked"));
+            Assert.Equal(1, GameRun.saved("machine_two_unlocked"));
             string screen = Host.screen();
             Assert.DoesNotContain("SpaceLockedText", screen);
             Assert.Contains("SpaceGrabsText: 20", screen);

@@ -8,24 +8,6 @@ using Xunit;
 // times, layout helpers), then the rules they rest on.
 public class UiToolsTests
 {
-    static int saved(string key)
-    {
-        return PlayerPrefs.GetInt(key, -1);
-    }
-
-    // The active scene object of that name (a clone by its prefab's name too).
-    static GameObject find(string name)
-    {
-        foreach (GameObject go in EngineHost.scene_objects())
-        {
-            if (go.active && (go.name == name || go.name == name + "(Clone)"))
-            {
-                return go;
-            }
-        }
-        return null;
-    }
-
     // The live scene object of that name, active or not.
     static GameObject named(string name)
     {
@@ -104,9 +86,9 @@ public class UiToolsTests
             Assert.True(Host.bin(prize));
             Host.wait(0.5f);
             Assert.Contains("Message_PRIZE_COLLECTED(Clone): Prize Collected!", Host.screen());
-            Assert.Equal("top_message_location", find("Message_PRIZE_COLLECTED").transform.parent.name);
+            Assert.Equal("top_message_location", Host.find("Message_PRIZE_COLLECTED").transform.parent.name);
             Host.wait(2f);
-            Assert.Null(find("Message_PRIZE_COLLECTED"));
+            Assert.Null(Host.find("Message_PRIZE_COLLECTED"));
         }
     }
 
@@ -145,12 +127,12 @@ public class UiToolsTests
             Assert.Equal("Free coins are waiting for you!", scheduled[0].Value);
             Assert.Equal("The claw misses you! Come back and play.", scheduled[1].Value);
 
-            int coins = saved("Player::bonus_currency");
+            int coins = GameRun.saved("Player::bonus_currency");
             fire_notifications(run, -0.5);
             PlayerPrefs.SetInt("scene0::m_current_consumable_count", 19);
             PlayerPrefs.Save();
             run.start();
-            Assert.Equal(coins + 50, saved("Player::bonus_currency"));
+            Assert.Equal(coins + 50, GameRun.saved("Player::bonus_currency"));
 
             // One grab short: the refill reminder fires after one offline interval (15 minutes).
             Host.quit();
@@ -167,10 +149,10 @@ public class UiToolsTests
         {
             run.start();
             Host.quit();
-            int coins = saved("Player::bonus_currency");
+            int coins = GameRun.saved("Player::bonus_currency");
             fire_notifications(run, -2);
             run.start();
-            Assert.Equal(coins, saved("Player::bonus_currency"));
+            Assert.Equal(coins, GameRun.saved("Player::bonus_currency"));
         }
     }
 
@@ -191,10 +173,10 @@ public class UiToolsTests
             Host.wait(3f);
             Assert.Contains("MarketLinkBtn(Clone): Rate us: 3 free grabs!", Host.screen());
 
-            int grabs = saved("scene0::m_current_consumable_count");
+            int grabs = GameRun.saved("scene0::m_current_consumable_count");
             Assert.True(Host.tap("MarketLinkBtn"));
             Assert.Contains("askForReviewNow", run.m_log.ToString());
-            Assert.Equal(grabs + 3, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(grabs + 3, GameRun.saved("scene0::m_current_consumable_count"));
             Assert.DoesNotContain("MarketLinkBtn", Host.screen());
         }
     }
@@ -220,7 +202,7 @@ public class UiToolsTests
             PlayerPrefs.Save();
             play_arcade(run);
             grab();
-            Assert.Equal(0, saved("scene0::m_current_consumable_count"));
+            Assert.Equal(0, GameRun.saved("scene0::m_current_consumable_count"));
             Assert.DoesNotContain("FacebookLinkBtn", Host.screen());
         }
     }
@@ -316,13 +298,13 @@ public class UiToolsTests
             Host.tap("HelpButton");
             Host.tap("HelpBackButton");
             Assert.False(Host.tap("OptionsButton"));
-            Assert.Equal(Vector3.one, find("FreeGrabsButton").transform.localScale);
+            Assert.Equal(Vector3.one, Host.find("FreeGrabsButton").transform.localScale);
             Host.quit();
 
             PlayerPrefs.SetInt("scene0::m_current_consumable_count", 5);
             PlayerPrefs.Save();
             Assert.Contains("GrabCount: 5", play_arcade(run));
-            Transform free_grabs = find("FreeGrabsButton").transform;
+            Transform free_grabs = Host.find("FreeGrabsButton").transform;
             float scale = free_grabs.localScale.x;
             Host.wait(0.1f);
             Assert.NotEqual(scale, free_grabs.localScale.x);
@@ -375,8 +357,8 @@ public class UiToolsTests
         {
             run.start();
             // A 480x800 screen: its entry moves the HUD, the 480x854 one does not; the drag threshold is 0.05 inch.
-            Assert.Equal(-0.1f, find("HUD").transform.localPosition.y);
-            Assert.Equal(0.05f * Screen.dpi, find("UIManager").GetComponent<UIManager>().dragThreshold);
+            Assert.Equal(-0.1f, Host.find("HUD").transform.localPosition.y);
+            Assert.Equal(0.05f * Screen.dpi, Host.find("UIManager").GetComponent<UIManager>().dragThreshold);
 
             Assert.True(Host.tap("ShopButton"));
             Host.wait(0.5f);
