@@ -9,6 +9,10 @@ public static class Host
 {
     // The scenes a first run passes through before the game is up.
     static readonly string[] s_start_scenes = { "Boot", "Loading" };
+    // The machine's trigger volumes an item can lie in, and how long the physics engine goes on reporting after an
+    // item was put in one.
+    static readonly string[] s_volumes = { "PrizeBox", "PrizeStuckDetector", "ItemCatcher" };
+    const float REPORT_SECONDS = 1f;
 
     // Starts the game with its data folder: Boot, then Loading, then the first scene it loads (at most 30 s).
     public static void start(string data_path)
@@ -181,7 +185,52 @@ public static class Host
     // The physics engine reporting the item of that name falling into the prize box.
     public static bool bin(string item_name)
     {
-        return trigger(item_name, "PrizeBox");
+        return lie_in(item_name, "PrizeBox", 0f);
+    }
+
+    // The physics engine reporting the item of that name falling out of the machine onto the item catcher.
+    public static bool fall(string item_name)
+    {
+        return lie_in(item_name, "ItemCatcher", 0f);
+    }
+
+    // The physics engine reporting the item of that name lying in the prize stuck detector for that many seconds.
+    public static bool stuck(string item_name, float seconds)
+    {
+        return lie_in(item_name, "PrizeStuckDetector", seconds);
+    }
+
+    // The item put in the trigger volume of that name, then the physics engine's reports each fixed frame for
+    // seconds and REPORT_SECONDS more, or until the item leaves play: OnTriggerEnter as it comes into one of the
+    // machine's volumes, OnTriggerStay while it stays there.
+    static bool lie_in(string item_name, string volume, float seconds)
+    {
+        GameObject item = find(item_name);
+        GameObject target = find(volume);
+        if (!item || !target)
+        {
+            return false;
+        }
+        item.transform.position = target.transform.position;
+        bool[] inside = new bool[s_volumes.Length];
+        for (float t = 0f; t < seconds + REPORT_SECONDS && item && item.active; t += EngineHost.frame_time)
+        {
+            for (int i = 0; i < s_volumes.Length && item && item.active; i++)
+            {
+                Collider collider = find(s_volumes[i]).collider;
+                Vector3 p = item.transform.position;
+                Vector3 min = collider.bounds.min;
+                Vector3 max = collider.bounds.max;
+                bool was_inside = inside[i];
+                inside[i] = p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
+                if (inside[i])
+                {
+                    EngineHost.send_message(item, was_inside ? "OnTriggerStay" : "OnTriggerEnter", collider);
+                }
+            }
+            EngineHost.step();
+        }
+        return true;
     }
 
     // OnTriggerEnter sent to the item with the active collider tagged tag.

@@ -131,10 +131,12 @@ public static partial class MachineScene
             levels[i] = new object[] { "level_reward_bonus", reward, "xp_to_next_level", 10f * (i + 1), "amount_gained_if_applicable", amounts[i % amounts.Length] };
         }
         SceneKit.set_items(manager, "m_level_up_info", levels);
-        object[][] icons = new object[cycle.Length][];
-        for (int i = 0; i < cycle.Length; i++)
+        // Each reward's icon, the cap's too.
+        object[][] icons = new object[cycle.Length + 1][];
+        for (int i = 0; i < icons.Length; i++)
         {
-            icons[i] = new object[] { "level_reward_bonus", cycle[i], "display_sprite", SceneKit.art<PackedSprite>(go, cycle[i] + "Icon") };
+            LevelManager.LevelUpRewards reward = i < cycle.Length ? cycle[i] : LevelManager.LevelUpRewards.MAX_LEVEL;
+            icons[i] = new object[] { "level_reward_bonus", reward, "display_sprite", SceneKit.art<PackedSprite>(go, reward + "Icon") };
         }
         SceneKit.set_items(manager, "m_level_up_display_hookups", icons);
     }

@@ -8,7 +8,8 @@ using UnityEngine;
 public static class Program
 {
     const string HELP = "commands: wait SECONDS | tap NAME | swipe NAME DX | drag DX DY [SECONDS] | escape | menu"
-        + " | pause | resume | quit | net on|off | cheat LABEL | touch ITEM | magnet ITEM | bin ITEM | screen | help";
+        + " | pause | resume | quit | net on|off | cheat LABEL | touch ITEM | magnet ITEM | bin ITEM | fall ITEM"
+        + " | stuck ITEM SECONDS | screen | help";
 
     public static void Main(string[] args)
     {
@@ -88,6 +89,12 @@ public static class Program
                 break;
             case "bin":
                 done = Host.bin(rest);
+                break;
+            case "fall":
+                done = Host.fall(rest);
+                break;
+            case "stuck":
+                done = Host.stuck(parts[0], number(parts[1]));
                 break;
             case "screen":
                 Console.Write(Host.screen());

@@ -108,12 +108,19 @@ public class MachineJobsTests
             // A long drag stops at the far-right corner.
             Host.drag(300f, 300f, 10f);
             Assert.Equal(new Vector3(1f, start.y, 1f), claw());
+            // The grab tip comes up 45 s in; a pause and resume take it down and the claw moves again.
+            Host.wait(32f);
+            Host.pause();
+            Host.resume();
+            Host.drag(-300f, 0f, 1f);
+            Vector3 moved = claw();
+            Assert.True(moved.x < 0.8f);
             // Behind the menu the claw stays.
             Host.tap("MenuButton");
             Host.drag(-300f, -300f, 1f);
-            Assert.Equal(new Vector3(1f, start.y, 1f), claw());
+            Assert.Equal(moved, claw());
             Host.quit();
-            Assert.Equal(2, PlayerPrefs.GetInt("PrizeClawManager::times_moved", 0));
+            Assert.Equal(3, PlayerPrefs.GetInt("PrizeClawManager::times_moved", 0));
         }
     }
 
@@ -155,7 +162,13 @@ public class MachineJobsTests
     {
         using (GameRun run = new GameRun())
         {
-            play(run);
+            run.start();
+            // Spawned under 2 s ago, a prize ignores the box's first report but pays out as it stays there.
+            ItemBase prize = first(ItemBase.ItemType.ITEM_PRIZE);
+            Prize kind = prize_of(prize);
+            Assert.True(Host.bin(name_of(prize)));
+            Assert.Equal(1, kind.get_num_collected());
+            Host.wait(4f);
             Spawner spawner = Spawner.get_instance();
             List<ItemBase> coins = spawner.get_objects_by_type(ItemBase.ItemType.ITEM_COIN);
             int paid = 0;
@@ -169,6 +182,19 @@ public class MachineJobsTests
             Assert.Equal(7, spawner.get_number_of_spawns());
             Host.wait(4f);
             Assert.Equal(12, spawner.get_number_of_spawns());
+            // One fallen out of the machine is put back at the spawn point; one stuck at the chute is carried
+            // into the box after 5 s.
+            ItemBase coin = first(ItemBase.ItemType.ITEM_COIN);
+            Assert.True(Host.fall(name_of(coin)));
+            Assert.Equal(Host.find("SpawnLocation").transform.position.y, coin.transform.position.y, 3);
+            Assert.Contains(coin, spawner.get_objects_by_type(ItemBase.ItemType.ITEM_COIN));
+            prize = first(ItemBase.ItemType.ITEM_PRIZE);
+            kind = prize_of(prize);
+            int collected = kind.get_num_collected();
+            Assert.True(Host.stuck(name_of(prize), 3f));
+            Assert.Equal(collected, kind.get_num_collected());
+            Assert.True(Host.stuck(name_of(prize), 6f));
+            Assert.Equal(collected + 1, kind.get_num_collected());
         }
     }
 

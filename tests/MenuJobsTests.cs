@@ -1,3 +1,4 @@
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -107,6 +108,11 @@ public class MenuJobsTests
             Host.key(KeyCode.Menu);
             Assert.True(Host.tap("QuitYesButton"));
             Assert.False(Host.running);
+            // Nothing runs after the quit: the quit interstitial's return neither cancels the reminders nor
+            // starts a session.
+            string log = run.m_log.ToString();
+            Assert.DoesNotContain("SessionStart", log.Substring(log.LastIndexOf("Application.Quit")));
+            Assert.NotEmpty(File.ReadAllLines(Path.Combine(run.m_data_path, "local_notifications.txt")));
         }
     }
 

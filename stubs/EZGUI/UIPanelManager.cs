@@ -23,6 +23,8 @@ public class UIPanelManager : MonoBehaviour
     }
 
     private static UIPanelManager s_instance;
+    // True while DismissImmediate dismisses: the panel is hidden without a transition.
+    private bool m_immediate;
 
     // The panel shown at Start; none hides them all.
     public UIPanelBase initialPanel;
@@ -101,10 +103,12 @@ public class UIPanelManager : MonoBehaviour
         switch_to(null);
     }
 
-    // Dismisses the current panel without going through Dismiss(MENU_DIRECTION).
+    // Dismisses the current panel through Dismiss(MENU_DIRECTION), without a transition.
     public void DismissImmediate()
     {
-        switch_to(null);
+        m_immediate = true;
+        Dismiss(MENU_DIRECTION.Auto);
+        m_immediate = false;
     }
 
     // Brings in the panel after the current one; false at the last.
@@ -148,7 +152,11 @@ public class UIPanelManager : MonoBehaviour
         {
             return;
         }
-        if (curPanel)
+        if (curPanel && m_immediate)
+        {
+            curPanel.hide();
+        }
+        else if (curPanel)
         {
             curPanel.StartTransition(SHOW_MODE.DismissForward);
         }

@@ -16,7 +16,8 @@
 //                                         fixed step of scaled time), Update, Invokes, coroutines waiting on
 //                                         null/WaitForSeconds, animation and audio, LateUpdate, OnGUI,
 //                                         WaitForEndOfFrame coroutines, Destroys, a scene load requested in the
-//                                         frame, then one-frame input (keys, mouse button up) cleared
+//                                         frame, then one-frame input (keys, mouse button up) cleared; once a
+//                                         quit is requested no frame runs
 //   EngineHost.run(seconds)               steps for that many seconds of frames (frame_time each), or until quit
 //   EngineHost.quit_requested             set by quit() / Application.Quit
 //   EngineHost.pause(paused)              OnApplicationPause(paused) to every awoken behaviour of active objects
@@ -87,6 +88,10 @@ namespace UnityEngine
 
         public static void step()
         {
+            if (s_quit_requested)
+            {
+                return;
+            }
             EngineCore.step(frame_time);
         }
 
