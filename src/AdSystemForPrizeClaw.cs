@@ -195,8 +195,8 @@ public class AdSystemForPrizeClaw : MonoBehaviour {
 			if( Time.time <= s_time_until_interstitial_can_show ) {
 				return false;
 			}
-			// Blocks only once the count exceeds the configured maximum.
-			if( s_interstitial_display_count > ABVariables.GLOBAL_INTERSTITIAL_MAX_PER_SESSION.Value ) {
+			// Blocks once the count reaches the configured maximum.
+			if( s_interstitial_display_count >= ABVariables.GLOBAL_INTERSTITIAL_MAX_PER_SESSION.Value ) {
 				return false;
 			}
 		}

@@ -1567,6 +1567,7 @@ public class BonusManager : MonoBehaviour
             {
                 m_laser.set_laser_enabled(false);
             }
+            decrement_energy_to_spend(BonusTypes.BONUS_LASER_SIGHT);
             deactivate_power(BonusTypes.BONUS_LASER_SIGHT);
         }
     }
@@ -1706,6 +1707,7 @@ public class BonusManager : MonoBehaviour
     {
         if (m_powers_active[(int)BonusTypes.BONUS_ANTI_GRAVITY])
         {
+            decrement_energy_to_spend(BonusTypes.BONUS_ANTI_GRAVITY);
             PrizeClaw claw = m_prize_claw_manager.get_current_prize_claw();
             if (claw)
             {
@@ -2011,8 +2013,6 @@ public class BonusManager : MonoBehaviour
     {
         if (m_powers_active[(int)BonusTypes.BONUS_MAGNET_CLAW])
         {
-            // Energy is settled on each item hit, not once per activation.
-            decrement_energy_to_spend(BonusTypes.BONUS_MAGNET_CLAW);
             MagnetSortableReference magnetted_item = new MagnetSortableReference(item);
             m_magnet_claw_tagged_items.Add(magnetted_item);
         }
@@ -2024,6 +2024,8 @@ public class BonusManager : MonoBehaviour
         // exits on condition that bonus is no longer active or player is interuppted (some quit window, etc)
         if (m_powers_active[(int)BonusTypes.BONUS_MAGNET_CLAW] && m_prize_claw_manager)
         {
+            // Energy is settled once per activation, at the grab that pulls the tagged items.
+            decrement_energy_to_spend(BonusTypes.BONUS_MAGNET_CLAW);
             Vector3 grab_position = m_prize_claw_manager.get_grab_position();
             foreach (MagnetSortableReference magnet_ref in m_magnet_claw_tagged_items)
             {
@@ -2088,7 +2090,6 @@ public class BonusManager : MonoBehaviour
                     if (Physics.Raycast(ray, out raycast_hit, Mathf.Infinity, 1))
                     {
                         raycast_target = raycast_hit.collider.gameObject;
-                        decrement_energy_to_spend(BonusTypes.BONUS_TOSS_A_PRIZE);
                         waiting_for_target = false;
                         break;
                     }
@@ -2125,6 +2126,7 @@ public class BonusManager : MonoBehaviour
 
         if (prize_to_toss != null)
         {
+            decrement_energy_to_spend(BonusTypes.BONUS_TOSS_A_PRIZE);
             ItemBase item_base = prize_to_toss.GetComponent<ItemBase>();
             if (item_base != null)
             {

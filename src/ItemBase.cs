@@ -16,7 +16,8 @@ public class ItemBase : MonoBehaviour
         ITEM_PRIZE,
         ITEM_PUZZLE,
         ITEM_SPECIAL_ITEM,
-        ITEM_SIZE, ITEM_ALL
+        ITEM_SIZE,
+        ITEM_ALL
     }
 
     public enum ItemWeight

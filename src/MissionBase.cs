@@ -104,6 +104,7 @@ public abstract class MissionBase : MonoBehaviour
 
     public virtual bool resume_mission(Action end_mission_callback, Action update_mission_callback)
     {
+        set_metrics_string();
         return start_or_resume_mission(end_mission_callback, update_mission_callback);
     }
 
@@ -153,7 +154,7 @@ public abstract class MissionBase : MonoBehaviour
             m_end_mission_callback();
         }
         // Rewards use the configured values. The metrics string comes from set_metrics_string at
-        // the last start, so a mission that was only resumed reports an empty string.
+        // the last start or resume.
         give_reward(m_xp_value, m_coin_value, m_grab_value, m_energy_value, null);
         if(on_mission_completed_event != null)
         {

@@ -23,8 +23,8 @@ public class PlayerLevelUpAchievement : CounterAchievement
 				}
 				else
 				{
-					// Level 1 is left alone so saved progress is not reset to the start.
-					if(player_level != 1 && player_level != m_current_progress)
+					// Progress starts at the current level; saved progress above it is kept.
+					if(player_level != m_current_progress)
 					{
 						m_current_progress = Mathf.Max(m_current_progress, player_level);
 					}

@@ -142,6 +142,9 @@ public class MissionsAdsTests
             Assert.Contains("[GameCircle] init(False, False, True, False)", run.m_log.ToString());
             Host.wait(6f);
             until(run, "updateAchievementProgress(achievement_collector, 50)", () => bin(PRIZES));
+            // The climber (level 5) counts the first session's levels from level 1: level 2 is 40%.
+            until(run, "updateAchievementProgress(achievement_climber, 40)", () => bin(PRIZES));
+            Assert.DoesNotContain("updateAchievementProgress(achievement_climber, 20)", run.m_log.ToString());
             Host.quit();
 
             start_amazon(run, "Clawz_MainScreen");
@@ -237,6 +240,10 @@ public class MissionsAdsTests
             Host.tap("PlayArcadeButton");
             Assert.True(run.wait_for("Clawz_Arcade", 10f));
             Assert.Contains("MissionProgress: 5 / 25", Host.screen());
+            // The resumed mission reports its type when it completes.
+            Host.wait(6f);
+            until(run, "Progression:MissionCompleted", () => bin("Coin"));
+            Assert.Contains("Progression:MissionCompleted data={Type=ITEM_COIN}", run.m_log.ToString());
         }
     }
 
@@ -259,23 +266,24 @@ public class MissionsAdsTests
     }
 
     [Fact]
-    public void an_interstitial_is_held_back_for_its_cooldown()
+    public void an_interstitial_is_held_back_for_its_cooldown_and_past_the_session_cap()
     {
         using (GameRun run = new GameRun())
         {
             run.start();
             Host.quit();
-            // The launch interstitial, then back from a machine within 120 s: none; after: the switch one.
+            // The launch interstitial, then back from a machine within 120 s: none; after: the switch one, until the
+            // session has shown its 4.
             run.start();
             Assert.Contains("show_interstitial(game_launch)", run.m_log.ToString());
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 5; i++)
             {
                 Host.tap("PlayArcadeButton");
                 Assert.True(run.wait_for("Clawz_Arcade", 10f));
                 Host.tap("MenuButton");
                 Host.tap("QuitButton");
                 Assert.True(run.wait_for("Clawz_MainScreen", 10f));
-                Assert.Equal(i, count(run, "show_interstitial(switch_machine)"));
+                Assert.Equal(Mathf.Min(i, 3), count(run, "show_interstitial(switch_machine)"));
                 Host.wait(120f);
             }
         }

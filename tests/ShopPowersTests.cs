@@ -293,6 +293,7 @@ public class ShopPowersTests
             lower_onto(prize);
             ItemBase pulled = item(ItemBase.ItemType.ITEM_COIN) ?? item(ItemBase.ItemType.ITEM_SPECIAL_ITEM);
             Assert.True(Host.magnet(name(pulled)));
+            Assert.True(Host.magnet(name(items().Find(i => i != prize && i != pulled))));
             Assert.True(soon(() => !pulled.rigidbody.useGravity && pulled.rigidbody.velocity != Vector3.zero, 2f));
             Assert.True(soon(claw.can_activate_power, 5f));
 
@@ -326,6 +327,9 @@ public class ShopPowersTests
             Host.wait(3f);
             Assert.True(prize == null);
             Assert.NotEmpty(items());
+            // Each power settled its cost once, so none is left to refund on the next start.
+            Host.quit();
+            Assert.Equal(0, GameRun.saved("BonusManager::scene_0::mana_to_spend"));
         }
     }
 
