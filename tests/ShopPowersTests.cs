@@ -114,8 +114,7 @@ public class ShopPowersTests
         return true;
     }
 
-    // Bins the item until it is paid out (an item ignores the chute for a while after it spawns), dismissing a
-    // mission's completion on the way (it stops game time).
+    // Bins the item until it is paid out, dismissing a mission's completion on the way (it stops game time).
     static bool paid_out(ItemBase target)
     {
         return soon(() =>

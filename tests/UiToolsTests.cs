@@ -14,7 +14,7 @@ public class UiToolsTests
         return EngineHost.scene_objects().Find(go => go.name == name);
     }
 
-    // The names of the items of that type in the machine (items ignore the prize box for 2 s after they spawn).
+    // The names of the items of that type in the machine.
     static List<string> items(ItemBase.ItemType type)
     {
         List<string> names = new List<string>();
