@@ -278,8 +278,10 @@ public class MainMenu : MonoBehaviour
             }
         }
         hide_banner_ads();
-        // init can run again on resume, and each call subscribes these listeners again. They are
-        // removed only in unload_main_menu, once per call.
+        // init can run again on resume, so the listeners are removed before they are added, and
+        // each is subscribed once.
+        IAPManager.Instance.on_purchase_successful_event -= on_purchase_successful_listener;
+        IAPManager.Instance.on_purchase_failed_event -= on_purchase_failed_listener;
         IAPManager.Instance.on_purchase_successful_event += on_purchase_successful_listener;
         IAPManager.Instance.on_purchase_failed_event += on_purchase_failed_listener;
         register_all_buttons_with_swipe_delegate();

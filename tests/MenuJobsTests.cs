@@ -1,4 +1,5 @@
 using System.IO;
+using CoreTech;
 using UnityEngine;
 using Xunit;
 
@@ -152,6 +153,26 @@ public class MenuJobsTests
             run.save_time("scene0::last_logoff", -3);
             run.start();
             Assert.Equal(25, GameRun.saved("scene0::m_current_consumable_count"));
+        }
+    }
+
+    [Fact]
+    public void an_approved_purchase_after_a_resume_with_grabs_due_pays_once()
+    {
+        using (GameRun run = new GameRun())
+        {
+            start_at_menu(run);
+            // The phone wakes the menu after an interval: the menu runs its init again.
+            Host.pause();
+            run.save_time("scene0::last_logoff", -0.25);
+            Host.resume();
+            int coins = GameRun.saved("Player::bonus_currency");
+            TimerManager.clear_timer("500_coins_Cooldown");
+            BillingStore.s_approve_purchases = true;
+            IAPManager.Instance.get_offer_by_name("500_coins").purchase();
+            Host.wait(0.1f);
+            BillingStore.s_approve_purchases = false;
+            Assert.Equal(coins + 500, GameRun.saved("Player::bonus_currency"));
         }
     }
 
