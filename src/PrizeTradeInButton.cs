@@ -19,9 +19,8 @@ public class PrizeTradeInButton : MonoBehaviour
 		
 		if( button_pressed_handler != null )
 		{
-			// Handlers are added, not replaced, so calling init again makes one tap call each
-			// handler.
-			m_button_pressed_delegate += button_pressed_handler;
+			// The handler is replaced, so calling init again leaves one call per tap.
+			m_button_pressed_delegate = button_pressed_handler;
 		}
 		
         UIButton button = this.gameObject.GetComponent< UIButton >();
@@ -31,6 +30,7 @@ public class PrizeTradeInButton : MonoBehaviour
 			return;
 		}
 		
+		button.RemoveInputDelegate( button_pressed_event );
 		button.AddInputDelegate( button_pressed_event );
 	}
 	
