@@ -118,8 +118,8 @@ public class ShopArrows : MonoBehaviour
     public void move_list_down()
     {
         float scroll_pos = 0.0f;
-        // Scroll locations descend, so the last location at or below the current position wins and
-        // the next one lower is chosen; with none matching, 0 is used.
+        // Scroll locations descend, so the first location at or below the current position is
+        // the stop reached and the next one lower is chosen; with none matching, 0 is used.
         for (int i = 0; i < m_scroll_locations.Length; i++)
         {
             if (m_scroll_list.ScrollPosition >= m_scroll_locations[i])
@@ -127,7 +127,10 @@ public class ShopArrows : MonoBehaviour
                 if (i >= m_scroll_locations.Length - 1)
                     continue;
                 else
+                {
                     scroll_pos = m_scroll_locations[i + 1];
+                    break;
+                }
             }
         }
 
@@ -139,6 +142,8 @@ public class ShopArrows : MonoBehaviour
         // Defaults to the last, lowest location; an empty array throws here.
         float scroll_pos = m_scroll_locations[m_scroll_locations.Length - 1];
         // Stops at i = 1, so index 0 is never compared and the i <= 0 test below is never true.
+        // The last location at or above the current position is the stop reached, and the next
+        // one higher is chosen.
         for (int i = m_scroll_locations.Length - 1; i > 0; i--)
         {
             if (m_scroll_list.ScrollPosition <= m_scroll_locations[i])
@@ -146,7 +151,10 @@ public class ShopArrows : MonoBehaviour
                 if (i <= 0)
                     continue;
                 else
+                {
                     scroll_pos = m_scroll_locations[i - 1];
+                    break;
+                }
             }
         }
 
