@@ -59,10 +59,9 @@ public abstract class CaseStudyManager : MonoBehaviour
 		for(int i = 0; i < m_all_case_studies.Length; ++i)
 		{
 			m_all_case_studies[i].init();
-			// This sits inside the loop, so the handler is added once per study and each event
-			// fires it that many times.
-			CaseStudy.on_new_ab_case_event += on_case_study_event;
 		}
+		// Added once, so each event is tracked once whatever the number of studies.
+		CaseStudy.on_new_ab_case_event += on_case_study_event;
 	}
 
 	//============================================================================

@@ -53,6 +53,8 @@ public class CommunicatingSprite : MonoBehaviour
 	
 	public void show_communicating_sprite()
 	{
+		// A hide timer or ellipsis loop left from an earlier request stops here.
+		StopAllCoroutines();
 		if ( m_communicating_text ) {
 			m_communicating_text.text = m_base_text + "...";
 		}

@@ -60,7 +60,7 @@ public class InAppProductsInfo : MonoBehaviour {
 					item_offer = IAPManager.Instance.get_offer_by_offer_id(product_id);
 					if(item_offer != null) {
 						float price = parse_price_string(item_offer.Price);
-						set_cost_text(game_item, price.ToString());
+						set_cost_text(game_item, item_offer.Price);
 						// A price of 0 would divide by zero in the savings percentage.
 						if(price > 0) {
 							set_savings_text(game_item, product_id, price);

@@ -37,8 +37,8 @@ public class IncentivizedRewards : MonoBehaviour {
 				int existing_count = SaveSystem.get_int( "scene"+machine_id+"::m_current_consumable_count", 20 );
 				int modified_count = points + existing_count;
 				SaveSystem.set_int( "scene"+machine_id+"::m_current_consumable_count", modified_count );
-				// Reports the new total, not the amount added.
-				Singleton<CentralMetricsHandler>.Instance.on_grabs_gained_listener( modified_count, Player.GrabRewardType.FreeGrabs );
+				// Reports the amount added, not the new total.
+				Singleton<CentralMetricsHandler>.Instance.on_grabs_gained_listener( points, Player.GrabRewardType.FreeGrabs );
 			}
 			else {
 				Player player_script = Player.get_instance();

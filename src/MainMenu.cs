@@ -929,6 +929,7 @@ public class MainMenu : MonoBehaviour
         // Animates only the machine whose panel is showing; the other machine's pending grabs stay
         // queued until a swipe brings its panel in, which restarts this coroutine from the
         // transition callback.
+        uint machine_panel = m_current_machine_panel;
         int current_grab_value = m_current_grabs[m_current_machine_panel];
         int target_grab_value = current_grab_value + m_pending_grab_regeneration[m_current_machine_panel];
         // Pending is cleared before the animation starts, so a second call while this one is still
@@ -966,9 +967,10 @@ public class MainMenu : MonoBehaviour
                 t += Time.deltaTime;
             }
         }
-        // The stored count is set only once the count-up has finished. If the coroutine is stopped
-        // early, the stored value keeps its old number.
-        m_current_grabs[m_current_machine_panel] = target_grab_value;
+        // The stored count is set only once the count-up has finished, for the machine whose panel
+        // showed at its start. If the coroutine is stopped early, the stored value keeps its old
+        // number.
+        m_current_grabs[machine_panel] = target_grab_value;
     }
 
     private void swipe_input_handler(ref POINTER_INFO ptr)

@@ -819,8 +819,8 @@ public class PrizesScreen : MonoBehaviour {
             yield break;
         }
 
-        // The index is fixed when the pulse starts, but the target scale reads the current index,
-        // so a later set_show_collection_set call changes the size it pulses toward.
+        // The index is fixed when the pulse starts, and the button pulses between its own base
+        // scale and that scale grown.
         GameObject pulsate_button = m_trade_in_collection_buttons[index].gameObject;
         pulsate_button.transform.localScale = m_pulsating_base_scale[index]; /* Fallback */
 
@@ -831,12 +831,12 @@ public class PrizesScreen : MonoBehaviour {
             // so 0.02 s steps take 20 steps per half.
             for (float t = 0.0f; t < 1.0f; ) {
                 yield return new WaitForFixedUpdate();
-                pulsate_button.transform.localScale = Vector3.Lerp(m_pulsating_base_scale[index], m_pulsating_base_scale[m_index_of_collection_set_to_show] * PULSE_MAX_SIZE, t);
+                pulsate_button.transform.localScale = Vector3.Lerp(m_pulsating_base_scale[index], m_pulsating_base_scale[index] * PULSE_MAX_SIZE, t);
                 t += Time.fixedDeltaTime * TRADE_BUTTON_SCALE_OVER_TIME_DURATION_INVERSE;
             }
             for (float t = 0.0f; t < 1.0f; ) {
                 yield return new WaitForFixedUpdate();
-                pulsate_button.transform.localScale = Vector3.Lerp(m_pulsating_base_scale[index] * PULSE_MAX_SIZE, m_pulsating_base_scale[m_index_of_collection_set_to_show], t);
+                pulsate_button.transform.localScale = Vector3.Lerp(m_pulsating_base_scale[index] * PULSE_MAX_SIZE, m_pulsating_base_scale[index], t);
                 t += Time.fixedDeltaTime * TRADE_BUTTON_SCALE_OVER_TIME_DURATION_INVERSE;
             }
         }

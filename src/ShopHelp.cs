@@ -65,8 +65,8 @@ public class ShopHelp : MonoBehaviour
             m_forceDeactivate.stay_disabled = false;
             m_forceDeactivate.gameObject.active = true;
 
-            // Each show starts a new timer without stopping older ones, so an earlier timer can
-            // hide a later popup early.
+            // An older timer is stopped first, so it cannot hide this popup early.
+            StopAllCoroutines();
             StartCoroutine(waitToDie());
         }
     }

@@ -779,10 +779,9 @@ public class ShopScreen : MonoBehaviour
 							m_currently_selected_item.get_shop_button().controlIsEnabled = false;
 						}
 							
-						// The badge goes on the grandparent of the second-machine item. In
-						// load_instance_data and second_machine_unlocked it goes on the parent
-						// instead.
-						create_game_object_with_parent(m_item_unlocked_prefab, m_unlock_second_machine_item.transform.parent.parent);
+						// The badge goes on the parent of the second-machine item, as in
+						// load_instance_data and second_machine_unlocked.
+						create_game_object_with_parent(m_item_unlocked_prefab, m_unlock_second_machine_item.transform.parent);
 					}
 				}
 			}
@@ -995,9 +994,13 @@ public class ShopScreen : MonoBehaviour
 				GameObject buy_button = m_shop_buttons[i].get_buy_button_object();
 				if (buy_button)
 				{
-					// A new Pulse is added on every call. stop_pulse_buy_buttons_of_type removes
-					// only one per button.
-					Pulse pulse = buy_button.AddComponent<Pulse>();
+					// A Pulse is added only when the button has none, so the one that
+					// stop_pulse_buy_buttons_of_type removes is the only one.
+					Pulse pulse = buy_button.GetComponent<Pulse>();
+					if (!pulse)
+					{
+						pulse = buy_button.AddComponent<Pulse>();
+					}
 					if (pulse)
 					{
 						pulse.start_pulse();
