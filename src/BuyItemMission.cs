@@ -76,7 +76,7 @@ public class BuyItemMission : MissionWithIndicator
     }
 
     /// <summary>
-    /// Buy missions never report locked, so pick_random_mission's loop does not stop on them.
+    /// Buy missions never report locked, so pick_random_mission's loop never steps over them.
     /// </summary>
     public override bool is_mission_locked()
     {

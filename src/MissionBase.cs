@@ -95,10 +95,13 @@ public abstract class MissionBase : MonoBehaviour
     public virtual bool start_mission(Action end_mission_callback, Action update_mission_callback)
     {
         set_metrics_string();
-        // A fresh start drops saved progress. Starting supplies are given on every start,
-        // including repeats.
+        // A fresh start drops saved progress. Starting supplies, when the mission uses them, are
+        // given on every start, including repeats.
         m_current_amount = 0;
-        give_reward(0, m_start_supplies_coins, 0, m_start_supplies_energy, m_start_supplies_item);
+        if (m_use_starting_supplies)
+        {
+            give_reward(0, m_start_supplies_coins, 0, m_start_supplies_energy, m_start_supplies_item);
+        }
         return start_or_resume_mission(end_mission_callback, update_mission_callback);
     }
 
@@ -242,12 +245,12 @@ public abstract class MissionBase : MonoBehaviour
         }
         // remove blocks
         int start_remove_char;
-        // The loop stops when there is no closer. It finds the first opener and the first closer,
-        // so text nested within or a closer that comes before the opener gives unexpected cuts.
+        // The loop stops when there is no closer after the opener. It finds the first opener and
+        // the first closer after it, so text nested within gives unexpected cuts.
         while((start_remove_char = result.IndexOf(remove_escape_characters[0])) > -1)
         {
             int end_remove_char;
-            if ((end_remove_char = result.IndexOf(remove_escape_characters[1])) < 0)
+            if ((end_remove_char = result.IndexOf(remove_escape_characters[1], start_remove_char)) < 0)
             {
                 break;
             }

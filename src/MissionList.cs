@@ -194,7 +194,7 @@ public class MissionList : MonoBehaviour
             m_update_mission_callback();
         }
 
-        if(m_mission_list[m_mission_index])
+        if(MathHelper.within(m_mission_index, 0, m_mission_list.Count) && m_mission_list[m_mission_index])
         {
             m_mission_list[m_mission_index].save_instance_data(GameBase.get_scene_number_static(), m_mission_list_id);
         }
@@ -309,18 +309,18 @@ public class MissionList : MonoBehaviour
             m_mission_index++;
         }
 
-        // The loop stops once it lands on a locked mission, or after Count steps. It never lands
-        // on old_index again.
-        for (int i = 0; !m_mission_list[m_mission_index].is_mission_locked() && i < m_mission_list.Count; i++)
+        // The loop steps over locked missions and stops on the first unlocked one, or after Count
+        // steps. It never lands on old_index again: it steps past it, wrapping to 0 at the end.
+        for (int i = 0; m_mission_list[m_mission_index].is_mission_locked() && i < m_mission_list.Count; i++)
         {
             if (++m_mission_index >= m_mission_list.Count)
             {
                 m_mission_index = 0;
             }
 
-            if (m_mission_index == old_index)
+            if (m_mission_index == old_index && ++m_mission_index >= m_mission_list.Count)
             {
-                m_mission_index++;
+                m_mission_index = 0;
             }
         }
     }
@@ -341,9 +341,9 @@ public class MissionList : MonoBehaviour
         {
             m_mission_index = 0;
 
-            // After wrapping to zero, the index moves forward over non-null entries and stops at
-            // the first null slot.
-            while(m_mission_list[m_mission_index] != null)
+            // After wrapping to zero, the index moves forward over null slots and stops at the
+            // first mission, or at Count when every slot is null.
+            while(m_mission_index < m_mission_list.Count && m_mission_list[m_mission_index] == null)
             {
                 m_mission_index++;
             }

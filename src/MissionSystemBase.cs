@@ -154,7 +154,7 @@ public abstract class MissionSystemBase : MonoBehaviour
 
 	public bool is_current_mission_tutorial()
 	{
-        return m_mission_loop[m_current_mission_loop_index].is_tutorial_mission_list();
+        return m_mission_loop[current_mission_loop_index].is_tutorial_mission_list();
 	}
 	
     public string get_current_mission_string(bool get_long_string)
