@@ -149,16 +149,23 @@ public class PuzzleFrameManager : MonoBehaviour {
 
     public void load_instance_data(int scene)
     {
-        // Allocates one slot per parent, so every call first drops references to copies from an
-        // earlier load without destroying them.
-        m_current_puzzle_frames =
-            new GameObject[m_puzzle_frame_parents.Length];
+        // Allocates one slot per parent on the first load only, so a later load still reaches
+        // the copies made before and set_frame destroys them.
+        if (m_current_puzzle_frames == null)
+        {
+            m_current_puzzle_frames =
+                new GameObject[m_puzzle_frame_parents.Length];
+        }
 
         // With no saved value the current index is the default, which is -1 on first load, so no
-        // frame is applied.
+        // frame is applied. A saved frame that is already applied is kept, since set_frame would
+        // toggle it off.
         int frame_idx = SaveSystem.get_int (
             "PuzzleFrameManager::scene_" + scene + "::current_frame",
             m_current_puzzle_frame_index);
-        set_frame (frame_idx);
+        if (frame_idx != m_current_puzzle_frame_index)
+        {
+            set_frame (frame_idx);
+        }
     }
 }
