@@ -196,7 +196,7 @@ public class PuzzleManager : MonoBehaviour
     }
 
     public bool has_collected_first_piece() { return m_has_collected_first_piece; }
-    public void set_has_collected_first_piece(bool new_val) { m_has_collected_first_piece = true; }
+    public void set_has_collected_first_piece(bool new_val) { m_has_collected_first_piece = new_val; }
 
     // update the state of the puzzles each frame 
     public void update()
@@ -516,7 +516,8 @@ public class PuzzleManager : MonoBehaviour
             {
                 for (int j = 0; j < m_puzzle_roots[i].puzzle_pieces.Length; ++j)
                 {
-                    if (!m_puzzle_roots[i].has_puzzle_pieces[j])
+                    // Pieces past a shorter saved count have no bit to read, so they are left out.
+                    if (j < m_puzzle_roots[i].has_puzzle_pieces.Length && !m_puzzle_roots[i].has_puzzle_pieces[j])
                     {
                         m_puzzle_roots[i].spawnable_puzzle_piece_indices.Add(new Integer(j));
                     }
@@ -718,7 +719,7 @@ public class PuzzleManager : MonoBehaviour
             m_puzzle_roots[0].has_puzzle_pieces = has_puzzle_pieces;
         }
         // didn't realize that we needed to cap the number of saved bits like this until some version after 1.2.1
-        else if (from_version < 1.3f)
+        if (from_version < 1.3f)
         {
             bool second_machine_unlocked = SaveSystem.get_int("machine_two_unlocked", 0) != 0;
 
@@ -793,7 +794,11 @@ public class PuzzleManager : MonoBehaviour
     {
         if (root != null)
         {
-            root.spawnable_puzzle_piece_indices.Add(new Integer(identifier));
+            // A piece already in the list is not added again, so it cannot spawn twice.
+            if (!root.spawnable_puzzle_piece_indices.Contains(new Integer(identifier)))
+            {
+                root.spawnable_puzzle_piece_indices.Add(new Integer(identifier));
+            }
             // The collected bit is also cleared, so a piece made spawnable this way is never
             // marked as collected.
             root.has_puzzle_pieces[identifier] = false;

@@ -401,8 +401,13 @@ public class ShopPowersTests
             Assert.True(paid_out(piece));
             Assert.Equal(coins + 200, player.get_current_bonus_currency());
             Assert.True(soon(() => Host.screen().Contains("Puzzle Screen Complete!"), 7f));
+            // A pause meanwhile saves, which resets the set early; each piece may spawn once again, not twice.
+            Host.pause();
+            Host.resume();
+            Host.wait(10f);
             // The board shows the count and moves on to the next puzzle.
             Assert.True(soon(() => Host.screen().Contains("Puzzle0Completed: 1"), 11f));
+            Assert.Equal(3, puzzles.get_puzzle_root_with_index(0).spawnable_puzzle_piece_indices.Count);
             Host.quit();
             Assert.Equal(1, PlayerPrefs.GetInt("PzlMgr::s_0::pzl0::times_completed"));
             Assert.Equal(1, PlayerPrefs.GetInt("PzlMgr::s_0::cur_pzl"));
