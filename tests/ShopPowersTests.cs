@@ -521,4 +521,19 @@ public class ShopPowersTests
             Assert.DoesNotContain("TimerText", Host.screen());
         }
     }
+
+    [Fact]
+    public void save_from_before_1_3_with_fewer_pieces_and_none_spawnable_loads_and_is_repaired()
+    {
+        using (GameRun run = new GameRun())
+        {
+            // The kitten puzzle saved with two pieces, none collected and none left to spawn, old flags too.
+            start(run, "game_version", 1.0f, "PzlMgr::s_0::pzl0::ppc", 2, "PzlMgr::s_0::pzl0::has_puzzle_pieces-p0", 0,
+                "PzlMgr::s_0::pzl0::is_spawnable-p0", 0, "is_spawnable_0-p0", 0);
+            Assert.Contains("MissionText: Collect 25 coins", Host.screen());
+            // Every piece may spawn, each once, and the old flags are set spawnable.
+            Assert.Equal(3, PuzzleManager.get_instance().get_puzzle_root_with_index(0).spawnable_puzzle_piece_indices.Count);
+            Assert.Equal(-1, PlayerPrefs.GetInt("is_spawnable_0-p0"));
+        }
+    }
 }
