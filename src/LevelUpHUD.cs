@@ -169,6 +169,8 @@ public class LevelUpHUD : MonoBehaviour
                 if (new_value >= 1.0f)
                 {
                     set_up_level_up(level_mgr, cur_level);
+                    // The running fill goes on to the full bar before the level up plays.
+                    m_progress_bar_target_value[0] = new_value;
                 }
                 else if(new_value >= m_progress_bar_target_value[0]) // Can't go backwards unless male cheats, this door must be stuck
                 {

@@ -221,6 +221,15 @@ public class MachineJobsTests
             Assert.Contains("CoinCount: 80", seen);
             Assert.Equal(2, PlayerPrefs.GetInt("scene0::m_current_level", 0));
             Assert.Equal(player.get_current_xp(), PlayerPrefs.GetFloat("scene0::m_current_xp", 0f));
+
+            // Once the bar has emptied, a gem and at once a prize that levels up (5 + 5 + 15 of 20): the bar fills
+            // up before the level up empties it.
+            Host.wait(2f);
+            Assert.True(Host.bin(name_of(first(ItemBase.ItemType.ITEM_SPECIAL_ITEM))));
+            Assert.True(Host.bin(name_of(Spawner.get_instance().get_objects_by_type(ItemBase.ItemType.ITEM_PRIZE).Find(item => item.get_xp_value() == 15))));
+            Assert.Equal(3, player.get_current_level());
+            Host.wait(1f);
+            Assert.Equal(1f, Host.find("XPBar").GetComponent<UIProgressBar>().Value);
         }
     }
 
