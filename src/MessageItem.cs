@@ -102,8 +102,8 @@ IEnumerator wait_for_destruction(float time_message_lasts, float time_animation_
         // if we postpone messages until the main ui is active, dont start the lifetime of that message until we're display'ing it
         if (!m_can_pop_up_outside_main && game_ui_manager)
         {
-            // This countdown keeps running while the main panel is hidden; hidden time still
-            // counts against the lifetime.
+            // This countdown is put off by every frame the main panel is hidden, so hidden time
+            // does not count against the lifetime.
             while (delay > Time.time)
             {
                 // if we're not allowed to pop up outside of the game's main ui, and the game's main ui isn't active, do not render
@@ -114,6 +114,10 @@ IEnumerator wait_for_destruction(float time_message_lasts, float time_animation_
                 else if (game_ui_manager.is_main_panel_active() && !cached_renderer.enabled)
                 {
                     cached_renderer.enabled = true;
+                }
+                if (!game_ui_manager.is_main_panel_active())
+                {
+                    delay += Time.deltaTime;
                 }
                 yield return new WaitForEndOfFrame();
             }
@@ -165,7 +169,7 @@ float calc_cubic(float time_twice_over_duration, float start, float max, float e
 	
 	var c = d - b;
 	
-	var x1 = (u - c) * one_minus_t + (-v - c) * t;
+	var x1 = (u - c) * one_minus_t + (c - v) * t;
 	
     return (one_minus_t * b + t * d + t * one_minus_t *  x1);
 }

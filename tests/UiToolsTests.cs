@@ -84,9 +84,23 @@ public class UiToolsTests
             string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
             Host.wait(2f);
             Assert.True(Host.bin(prize));
+            // It pops up from 3/4 of its size: past 1.2 times it three frames after it shows.
+            GameObject message = Host.find("Message_PRIZE_COLLECTED");
+            while (!message.renderer.enabled)
+            {
+                EngineHost.step();
+            }
+            Host.wait(0.06f);
+            Assert.InRange(message.transform.localScale.x, 1.2f, 1.5f);
             Host.wait(0.5f);
             Assert.Contains("Message_PRIZE_COLLECTED(Clone): Prize Collected!", Host.screen());
-            Assert.Equal("top_message_location", Host.find("Message_PRIZE_COLLECTED").transform.parent.name);
+            Assert.Equal("top_message_location", message.transform.parent.name);
+            // The time on another panel does not count against its lifetime.
+            Host.tap("HelpButton");
+            Host.wait(3f);
+            Host.tap("HelpBackButton");
+            Host.wait(1f);
+            Assert.Contains("Message_PRIZE_COLLECTED(Clone): Prize Collected!", Host.screen());
             Host.wait(2f);
             Assert.Null(Host.find("Message_PRIZE_COLLECTED"));
         }
