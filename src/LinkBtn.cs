@@ -73,7 +73,7 @@ public class LinkBtn : MonoBehaviour
 
         public void link_button_used(ref POINTER_INFO ptr)
         {
-            if (Application.internetReachability == NetworkReachability.NotReachable)
+            if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP && Application.internetReachability == NetworkReachability.NotReachable)
             {
                 GameUIManager guimgr = GameUIManager.get_instance();
                 if (guimgr)

@@ -152,7 +152,9 @@ public class LinkBtnManager : MonoBehaviour
     private IEnumerator display_top_priority_button()
     {
         // The button stays queued until the network is reported as connected, checking every
-        // TIME_BETWEEN_NETWORK_CHECKS seconds.
+        // TIME_BETWEEN_NETWORK_CHECKS seconds; meanwhile it counts as displaying, so no second copy
+        // is queued.
+        m_displaying = true;
         while (!m_can_show_link_buttons)
         {
             yield return new WaitForSeconds(TIME_BETWEEN_NETWORK_CHECKS);
@@ -160,8 +162,9 @@ public class LinkBtnManager : MonoBehaviour
 
         m_current_button = m_top_priority_button;
 
-        // Make sure they've hooked up the start obj in the link button manager first
-        if (m_start_obj != null)
+        // Make sure they've hooked up the start obj in the link button manager first (and the button
+        // was not hidden while this waited)
+        if (m_start_obj != null && m_current_button != null)
         {
             // Instantiate and move the top priority LinkBtn into view (DEBUG - store the object being displayed to remove in case it becomes disabled)
             m_current_button_obj = (GameObject)GameObject.Instantiate(m_current_button.gameObject, Vector3.zero, m_rotation);
@@ -172,9 +175,15 @@ public class LinkBtnManager : MonoBehaviour
             m_displaying = true;
 
             float t = 0.0f;
+            GameObject shown_obj = m_current_button_obj;
             while (t <= 1.0f)
             {
                 yield return new WaitForEndOfFrame();
+                // The button was used, and removed, while it slid in (a next one has its own slide).
+                if (shown_obj == null || m_current_button_obj != shown_obj)
+                {
+                    yield break;
+                }
                 if (t >= 1.0f)
                 {
                     t = 1.0f;
@@ -188,8 +197,8 @@ public class LinkBtnManager : MonoBehaviour
 
             // Snaps to the end position, since t's last step can stop just short of 1.
             m_current_button_obj.transform.localPosition = m_end_pos; // Floating point strangeness - is there a more elegant way?
-            m_displaying = false;
         }
+        m_displaying = false;
     }
 
     public void enable(string id)
@@ -293,6 +302,7 @@ public class LinkBtnManager : MonoBehaviour
         }
 
         Destroy(m_current_button_obj); // Remove this link button from the scene, because the user used it or it became disabled
+        m_current_button_obj = null;
         m_current_button = null;
         m_displaying = false;
 
@@ -313,10 +323,10 @@ public class LinkBtnManager : MonoBehaviour
     public void load_instance_data()
     {
         // This is initialized in the beginning - because we need it to restore button status and won't always get save_instance_data called on every item
+        m_link_button_descriptions = new LinkBtnManager.LinkButtonDescriptions[m_link_buttons.Length];
         if (m_link_buttons.Length > 0)
         {
             // Load button status
-            m_link_button_descriptions = new LinkBtnManager.LinkButtonDescriptions[m_link_buttons.Length];
             for (int i = 0; i < m_link_buttons.Length; ++i)
             {
                 m_link_button_descriptions[i] = new LinkBtnManager.LinkButtonDescriptions();
@@ -344,6 +354,7 @@ public class LinkBtnManager : MonoBehaviour
         // A used button is removed at once, with no slide-out.
         m_displaying = false;
         Destroy(m_current_button_obj); // Remove this link button from the scene, because the user used it or it became disabled
+        m_current_button_obj = null;
         m_current_button = null;
 
         check_for_new_priority();

@@ -179,12 +179,25 @@ public class UiToolsTests
             Host.quit();
             PlayerPrefs.SetInt("scene0::m_current_level", 9);
             PlayerPrefs.SetFloat("scene0::m_current_xp", 99.5f);
+            PlayerPrefs.SetInt("scene0::m_current_consumable_count", 1);
             PlayerPrefs.Save();
             play_arcade(run);
             string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
-            Host.wait(2f);
+            Host.wait(4f);
+            while (Host.tap("TipOkButton"))
+            {
+                Host.wait(3f);
+            }
+            // Out of grabs, the like button comes; at level 10 the rate button waits behind it until two rewarded
+            // videos (12 grabs) hide the like button.
+            grab();
             Assert.True(Host.bin(prize));
             Host.wait(3f);
+            Assert.Contains("FacebookLinkBtn(Clone)", Host.screen());
+            Host.tap("FreeGrabsButton");
+            Host.wait(2f);
+            Host.tap("FreeGrabsButton");
+            Host.wait(4f);
             Assert.Contains("MarketLinkBtn(Clone): Rate us: 3 free grabs!", Host.screen());
 
             int grabs = GameRun.saved("scene0::m_current_consumable_count");
@@ -192,6 +205,39 @@ public class UiToolsTests
             Assert.Contains("askForReviewNow", run.m_log.ToString());
             Assert.Equal(grabs + 3, GameRun.saved("scene0::m_current_consumable_count"));
             Assert.DoesNotContain("MarketLinkBtn", Host.screen());
+        }
+    }
+
+    [Fact]
+    public void offline_one_link_button_waits_and_a_used_one_makes_way_for_the_next()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.start();
+            Host.quit();
+            PlayerPrefs.SetInt("scene0::m_current_level", 9);
+            PlayerPrefs.SetFloat("scene0::m_current_xp", 99.5f);
+            PlayerPrefs.SetInt("scene0::m_current_consumable_count", 1);
+            PlayerPrefs.Save();
+            play_arcade(run);
+            string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
+            Host.wait(4f);
+            while (Host.tap("TipOkButton"))
+            {
+                Host.wait(3f);
+            }
+            // Offline, out of grabs (the like button) and at level 10 (the rate button): one copy comes online.
+            Host.net(false);
+            grab();
+            Assert.True(Host.bin(prize));
+            Host.wait(3f);
+            Host.tap("TipOkButton");
+            Host.net(true);
+            Host.wait(8f);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(Host.screen(), "FacebookLinkBtn"));
+            Assert.True(Host.tap("FacebookLinkBtn"));
+            Host.wait(3f);
+            Assert.Contains("MarketLinkBtn(Clone): Rate us: 3 free grabs!", Host.screen());
         }
     }
 
