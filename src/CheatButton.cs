@@ -6,12 +6,12 @@ public class CheatButton : MonoBehaviour
 	[SerializeField]
 	private GUITexture m_cheat_texture = null;
 	private CheatMenu m_cheat_menu = null;
-	private bool m_cheats_enabled = true;
+	private bool m_cheats_enabled = false;
 
 	//===============================================
 	private void Awake()
 	{
-		// m_cheats_enabled already starts as true, so with this check it is true in every build.
+		// Only a debug build enables the cheats; in a release build the menu turns itself off in Start.
 		if ( Debug.isDebugBuild )
 		{
 			m_cheats_enabled = true;

@@ -65,7 +65,6 @@ public class FreeGrabsAlert : MonoBehaviour {
 		if( m_free_grabs_button_transform == null ) {
 			yield break;
 		}
-		m_free_grabs_alert_active = true;
 		Vector3 initial_scale = m_free_grabs_base_scale;
 		Vector3 target_scale = m_free_grabs_max_scale;
 		while( m_free_grabs_alert_active ) {
@@ -90,6 +89,7 @@ public class FreeGrabsAlert : MonoBehaviour {
 	
 	private void reset_pulse_scale()
 	{
-		m_free_grabs_button_transform.localScale = m_free_grabs_base_scale;
+		if( m_free_grabs_button_transform != null )
+			m_free_grabs_button_transform.localScale = m_free_grabs_base_scale;
 	}
 }

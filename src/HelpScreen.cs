@@ -139,8 +139,9 @@ public class HelpScreen : MonoBehaviour {
 	
 	public void update() {
 		// Moves by a fixed step each call; snapping happens once the gap is no larger than one
-		// step, so it never overshoots by more than a step.
-		if(m_take_control_away && m_momentum != 0) {
+		// step, so it never overshoots by more than a step. A move to the position already shown
+		// has no momentum and snaps at once.
+		if(m_take_control_away) {
 			m_scroll_list.ScrollPosition += m_momentum;
 			if(position_check(m_momentum)) {
 				snap_selection();

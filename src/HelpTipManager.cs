@@ -14,9 +14,10 @@ public class HelpTipManager : MonoBehaviour {
 		HelpTipItem[] help_items = gameObject.GetComponentsInChildren<HelpTipItem>();
 		m_help_items = new HelpTipItem[(int)HelpTipItem.HelpItemTypes.HELP_SIZE];
 		foreach(HelpTipItem help_item in help_items) {
-			// A tip set to HELP_SIZE would index past the array end, so it is skipped. Two tips of
-			// one type leave only the last found.
-			if(help_item.get_help_item_type() != HelpTipItem.HelpItemTypes.HELP_SIZE) {
+			// A tip set to HELP_SIZE or NONE would index outside the array, so it is skipped. Two
+			// tips of one type leave only the last found.
+			if(help_item.get_help_item_type() != HelpTipItem.HelpItemTypes.HELP_SIZE &&
+			   help_item.get_help_item_type() != HelpTipItem.HelpItemTypes.NONE) {
 				m_help_items[(int)help_item.get_help_item_type()] = help_item;
 				help_item.init();
 			}
