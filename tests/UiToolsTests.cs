@@ -123,6 +123,9 @@ public class UiToolsTests
             Assert.Equal("top_message_location", messages[0].transform.parent.name);
             Assert.Null(messages[1].transform.parent);
             Host.wait(2.5f);
+            // The first prize's help tip came over them 2 s after it; the time under it does not count.
+            Host.tap("TipOkButton");
+            Host.wait(1f);
             Assert.False(messages[0]);
             Assert.Equal("top_message_location", messages[1].transform.parent.name);
         }
