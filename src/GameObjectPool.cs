@@ -164,9 +164,9 @@ public class GameObjectPool : MonoBehaviour
     {
         lock(m_pool_lock)
         {
-    		// Stops at the first entry that compares null, which includes Unity objects destroyed
-    		// elsewhere. Anything below that entry stays in the stack.
-    		while(m_pool.Count > 0 && m_pool.Peek() != null)
+    		// Empties the whole stack. An entry that compares null, such as a Unity object destroyed
+    		// elsewhere, is popped and Destroy ignores it.
+    		while(m_pool.Count > 0)
             {
     			Destroy(m_pool.Pop());
     		}
