@@ -118,7 +118,7 @@ public abstract class GameBase : MonoBehaviour
 
 	public float get_offline_time_per_consumable() 
     {
-        return PlayerPrefs.GetFloat("scene_" + get_scene_number() + "::consumable_offline_regen_rate", get_default_offline_time_per_consumable());
+        return PlayerPrefs.GetFloat("scene" + get_scene_number() + "::consumable_offline_regen_rate", get_default_offline_time_per_consumable());
     }
 	public static float get_default_offline_time_per_consumable()
     {

@@ -131,7 +131,7 @@ public class Notification : MonoBehaviour
         for (int i = 0; i < 2; i++)
         {
             //Load game values..
-            set_regen_rate ( Mathf.FloorToInt ( GameBase.calculate_consumable_rate_in_seconds ( PlayerPrefs.GetFloat ( "scene_" + i + "::consumable_offline_regen_rate", GameBase.get_default_offline_time_per_consumable () ), GameBase.get_offline_time_unit () ) / 60f ), i );
+            set_regen_rate ( Mathf.FloorToInt ( GameBase.calculate_consumable_rate_in_seconds ( PlayerPrefs.GetFloat ( "scene" + i + "::consumable_offline_regen_rate", GameBase.get_default_offline_time_per_consumable () ), GameBase.get_offline_time_unit () ) / 60f ), i );
         }
     }
     
