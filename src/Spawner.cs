@@ -1194,10 +1194,12 @@ public class Spawner : MonoBehaviour
 		// flag blocks a second run while this is in progress.
 		if (m_instantiated_objects.Count > 0)
 		{
-			// The list must not change while this runs, because the coroutine keeps enumerating it
-			// across frames.
-			foreach (ItemBase item in m_instantiated_objects)
+			// A copy is enumerated, because the coroutine keeps enumerating across frames while
+			// items are collected, destroyed or spawned; an item that has left the list is skipped.
+			foreach (ItemBase item in new List<ItemBase>(m_instantiated_objects))
 			{
+				if (!m_instantiated_objects.Contains(item))
+					continue;
 				reset_object_position(item);
 				yield return new WaitForSeconds(m_time_between_object_resets);
 			}

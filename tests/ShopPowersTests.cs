@@ -320,12 +320,18 @@ public class ShopPowersTests
             Host.wait(2f);
             Assert.Contains(items(), i => i.get_item_type() == ItemBase.ItemType.ITEM_COIN);
 
-            // Black hole: the machine cleared, then refilled.
+            // Black hole: the machine cleared, then refilled, though a puzzle piece (the cheat menu's) comes while the
+            // one kept is dropped back in.
+            Assert.True(Host.tap("CheatMenu"));
+            Host.cheat("Next ->");
+            Host.cheat("Spawn Puzzle Piece");
             prize = item(ItemBase.ItemType.ITEM_PRIZE);
             use("BlackHole", 40);
+            Host.wait(1.2f);
+            Host.cheat("Spawn Puzzle Piece");
             Host.wait(3f);
             Assert.True(prize == null);
-            Assert.NotEmpty(items());
+            Assert.Contains(items(), i => i.get_item_type() == ItemBase.ItemType.ITEM_COIN);
             // Each power settled its cost once, so none is left to refund on the next start.
             Host.quit();
             Assert.Equal(0, GameRun.saved("BonusManager::scene_0::mana_to_spend"));
