@@ -491,7 +491,7 @@ public class Spawner : MonoBehaviour
 		// If the random rotation leaves the object's up axis facing away from the camera, it is
 		// turned half around so its top faces the viewer.
 		if (Vector3.Dot(object_start.transform.up, Camera.main.transform.forward) > 0)
-			object_start.transform.rotation *= Quaternion.Euler(0, 180, 0);
+			object_start.transform.rotation *= Quaternion.Euler(180, 0, 0);
 
 		return object_start;
 	}
@@ -711,13 +711,12 @@ public class Spawner : MonoBehaviour
 	//-------------------------------------------------------
 	public void write_to_file(string file_path)
 	{
-		// The old file is removed first; if writing then fails, the scene has no save at all.
-		if (File.Exists(file_path))
-			File.Delete(file_path);
-		
+		// The items are written to a temporary file that replaces the old save only once it is
+		// complete; if writing fails, the old save stays.
+		BinaryWriter writer = null;
 		try
 		{
-			BinaryWriter writer = new BinaryWriter(File.Create(file_path));
+			writer = new BinaryWriter(File.Create(file_path + ".tmp"));
 			
 			writer.Write(FILE_VERSION_NUMBER);
 			
@@ -745,9 +744,14 @@ public class Spawner : MonoBehaviour
 				}
 			}
 			writer.Close();
+			if (File.Exists(file_path))
+				File.Delete(file_path);
+			File.Move(file_path + ".tmp", file_path);
 		}
 		catch (Exception e)
 		{
+			if (writer != null)
+				writer.Close();
 			Debug.LogError("Failed to save game data: " + e);
 		}
 	}
@@ -801,9 +805,10 @@ public class Spawner : MonoBehaviour
 		if (!File.Exists(file_path))
 			return 0;
 		
+		BinaryReader reader = null;
 		try
 		{
-			BinaryReader reader = new BinaryReader(File.Open(file_path, FileMode.Open));
+			reader = new BinaryReader(File.Open(file_path, FileMode.Open));
 			
 			int version_number = reader.ReadInt32();
 			
@@ -889,6 +894,8 @@ public class Spawner : MonoBehaviour
 		}
 		catch (Exception exception)
 		{
+			if (reader != null)
+				reader.Close();
 			Debug.LogError("Except while loading file: " + exception);
 		}
 
@@ -936,9 +943,10 @@ public class Spawner : MonoBehaviour
 			return;
 		}
 
+		BinaryReader reader				= null;
 		try
 		{
-			BinaryReader reader			= new BinaryReader(File.Open(file_path, FileMode.Open));
+			reader						= new BinaryReader(File.Open(file_path, FileMode.Open));
 			
 			// The version is read and discarded; this reader always expects rotations, so it
 			// assumes a current-version file.
@@ -981,6 +989,8 @@ public class Spawner : MonoBehaviour
 		}
 		catch (Exception exception)
 		{
+			if (reader != null)
+				reader.Close();
 			Debug.LogError("Except while loading file: " + exception);
 		}
 	}
