@@ -1231,7 +1231,7 @@ public class BonusManager : MonoBehaviour
         ItemBase.on_item_acquired_event -= strong_claw_item_collected_listener;
         if (GameBase.m_is_quitting_to_main)
         {
-            delayed_deactivate_power(BonusTypes.BONUS_STRONG_CLAW, 0.5f);
+            deactivate_power(BonusTypes.BONUS_STRONG_CLAW);
         }
         else
         {
@@ -1263,6 +1263,7 @@ public class BonusManager : MonoBehaviour
         // Tells wait_for_input_coroutine to stop waiting and re-enable powers.
         m_turn_off_flick_prize = true;
         m_powers_active[(int)BonusTypes.BONUS_TRACTOR_BEAM] = false;
+        m_prize_claw_manager.enable_tractor_beam(false);
         // The cost is removed from the pending amount and added straight back to energy, so a
         // cancelled tractor beam is free.
         int energy_cost = decrement_energy_to_spend(BonusTypes.BONUS_TRACTOR_BEAM);
@@ -1517,7 +1518,6 @@ public class BonusManager : MonoBehaviour
     // intializes laser power
     private void laser_sight_bonus_init() 
     {
-        MessageManager.display_message_static(MessageManager.MessageTypes.MSG_BONUS_LASER_POWER_USED);
         if (m_prize_claw_manager)
         {
             m_prize_claw_manager.register_claw_event_handler(disable_laser_sight, PrizeClawManager.ClawEventEnum.CLAW_LOWERING);
@@ -1550,6 +1550,7 @@ public class BonusManager : MonoBehaviour
             m_laser.set_laser_enabled(true);
         }
         m_powers_active[(int)BonusTypes.BONUS_LASER_SIGHT] = true;
+        MessageManager.display_message_static(MessageManager.MessageTypes.MSG_BONUS_LASER_POWER_USED);
         Singleton<CentralMetricsHandler>.Instance.track_power_usage("Laser");
         SoundManager sound_manager = SoundManager.get_instance();
         if (sound_manager)
