@@ -51,10 +51,10 @@ public static class MathHelper
     //Computer ordinal values from the inputs
     public static string make_ordinal(int val)
     {
-        int offset = val;
-        // Values 1 to 20 use the value itself, so 11 to 13 get "th". Above 20 the last digit
-        // decides, so 22 gives "22nd".
-        if(val > 20)
+        int offset = val % 100;
+        // The last two digits decide: 1 to 20 use themselves, so 11 to 13 (and 111) get "th".
+        // Above 20 the last digit decides, so 22 gives "22nd".
+        if(offset > 20)
         {
             offset = val % 10;
         }
@@ -82,8 +82,9 @@ public static class MathHelper
     //equalize -0-180 to 0-360 and beyond
     public static float convert_360_degrees_to_180_degrees(float in_angle)
     {
-        // C# % keeps the dividend's sign. For example, 270 gives -90 and 540 gives -180.
-        float angle = in_angle % 360;
+        // C# % keeps the dividend's sign, so 360 is added back before the second %. For example,
+        // 270 gives -90, 540 gives -180 and -270 gives 90.
+        float angle = (in_angle % 360 + 360) % 360;
         return angle < 180 ? angle : angle - 360.0f;
     }
 

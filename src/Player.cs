@@ -151,8 +151,10 @@ public class Player : MonoBehaviour {
                 prize_claw_mgr.register_claw_event_handler(wait_to_show_out_of_consumables_screen, PrizeClawManager.ClawEventEnum.CLAW_RETURNED);
             }
         }
-        // The display is set at once, with no animation, so a spent grab shows right away.
+        // The display is set at once, with no animation, so a spent grab shows right away; a
+        // count-up still running is retargeted to the new count.
         m_current_consumable_display_count = m_current_consumables_count;
+        m_consumable_amount_target_val = m_current_consumables_count;
         
         SaveSystem.set_int("scene" + m_current_scene + "::m_current_consumable_count", m_current_consumables_count);
 
@@ -427,6 +429,7 @@ public class Player : MonoBehaviour {
 
         if (!m_level_manager) {
             Debug.LogError("LevelManager not set up properly!");
+            s_gained_xp_guard = false;
             return;
         }
 

@@ -1210,7 +1210,7 @@ public class PrizeClawManager : MonoBehaviour
                             // distance, since 0.4489 is 0.67 squared. Example: 1.0 away gives a
                             // trigger radius of 0.67 and 0.33 of travel before the drop.
                             m_return_fail_drop_distance_sq = vector_to_near_left_sqr_mag * BASKET_DISTANCE_DROP_MULTIPLIER_SQ;
-                            float remaining_drop_distance = Mathf.Sqrt(vector_to_near_left_sqr_mag - m_return_fail_drop_distance_sq);
+                            float remaining_drop_distance = Mathf.Sqrt(vector_to_near_left_sqr_mag) - Mathf.Sqrt(m_return_fail_drop_distance_sq);
 
                             // Lowering time spans the rise plus the return travel until the drop,
                             // so the item is still sinking when it falls. Uses MOVE_SPEED while
