@@ -50,6 +50,25 @@ public class UiToolsTests
         Host.wait(9f);
     }
 
+    // A machine at the edge of level 10 with one grab left, its tips dismissed: the prize to bin.
+    static string play_at_level_9_with_one_grab(GameRun run)
+    {
+        run.start();
+        Host.quit();
+        PlayerPrefs.SetInt("scene0::m_current_level", 9);
+        PlayerPrefs.SetFloat("scene0::m_current_xp", 99.5f);
+        PlayerPrefs.SetInt("scene0::m_current_consumable_count", 1);
+        PlayerPrefs.Save();
+        play_arcade(run);
+        string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
+        Host.wait(4f);
+        while (Host.tap("TipOkButton"))
+        {
+            Host.wait(3f);
+        }
+        return prize;
+    }
+
     // The notifications the phone holds: (fire date, text).
     static List<KeyValuePair<DateTime, string>> notifications(GameRun run)
     {
@@ -178,19 +197,7 @@ public class UiToolsTests
     {
         using (GameRun run = new GameRun())
         {
-            run.start();
-            Host.quit();
-            PlayerPrefs.SetInt("scene0::m_current_level", 9);
-            PlayerPrefs.SetFloat("scene0::m_current_xp", 99.5f);
-            PlayerPrefs.SetInt("scene0::m_current_consumable_count", 1);
-            PlayerPrefs.Save();
-            play_arcade(run);
-            string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
-            Host.wait(4f);
-            while (Host.tap("TipOkButton"))
-            {
-                Host.wait(3f);
-            }
+            string prize = play_at_level_9_with_one_grab(run);
             // Out of grabs, the like button comes; at level 10 the rate button waits behind it until two rewarded
             // videos (12 grabs) hide the like button.
             grab();
@@ -216,19 +223,7 @@ public class UiToolsTests
     {
         using (GameRun run = new GameRun())
         {
-            run.start();
-            Host.quit();
-            PlayerPrefs.SetInt("scene0::m_current_level", 9);
-            PlayerPrefs.SetFloat("scene0::m_current_xp", 99.5f);
-            PlayerPrefs.SetInt("scene0::m_current_consumable_count", 1);
-            PlayerPrefs.Save();
-            play_arcade(run);
-            string prize = items(ItemBase.ItemType.ITEM_PRIZE)[0];
-            Host.wait(4f);
-            while (Host.tap("TipOkButton"))
-            {
-                Host.wait(3f);
-            }
+            string prize = play_at_level_9_with_one_grab(run);
             // Offline, out of grabs (the like button) and at level 10 (the rate button): one copy comes online.
             Host.net(false);
             grab();
