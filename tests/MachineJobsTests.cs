@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 9, J7–J15: playing a machine through Host as a player would, then the rules these jobs rest on.
+// Playing a machine through Host as a player would, then the rules these jobs rest on.
 public class MachineJobsTests
 {
     // The first item of that type in the machine, and the name the physics commands know it by.
@@ -72,7 +72,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J7_the_machine_starts_filled_with_its_hud_set()
+    public void the_machine_starts_filled_with_its_hud_set()
     {
         using (GameRun run = new GameRun())
         {
@@ -93,7 +93,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J8_a_drag_moves_the_claw_within_its_range_only_on_the_main_panel()
+    public void a_drag_moves_the_claw_within_its_range_only_on_the_main_panel()
     {
         using (GameRun run = new GameRun())
         {
@@ -125,7 +125,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J9_the_grab_button_drops_the_claw_which_lifts_the_touched_item_and_releases_it_over_the_basket()
+    public void the_grab_button_drops_the_claw_which_lifts_the_touched_item_and_releases_it_over_the_basket()
     {
         using (GameRun run = new GameRun())
         {
@@ -158,7 +158,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J10_items_in_the_prize_box_pay_out_and_leave_and_five_of_them_refill_the_machine()
+    public void items_in_the_prize_box_pay_out_and_leave_and_five_of_them_refill_the_machine()
     {
         using (GameRun run = new GameRun())
         {
@@ -199,7 +199,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J11_xp_from_prizes_reaches_level_two_with_its_coins_shown_and_saved()
+    public void xp_from_prizes_reaches_level_two_with_its_coins_shown_and_saved()
     {
         using (GameRun run = new GameRun())
         {
@@ -234,7 +234,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J12_a_grab_is_spent_and_at_zero_the_out_of_grabs_screen_counts_down_to_the_next()
+    public void a_grab_is_spent_and_at_zero_the_out_of_grabs_screen_counts_down_to_the_next()
     {
         using (GameRun run = new GameRun())
         {
@@ -259,7 +259,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J13_a_paused_game_killed_and_started_again_has_its_progress_back()
+    public void a_paused_game_killed_and_started_again_has_its_progress_back()
     {
         using (GameRun run = new GameRun())
         {
@@ -286,7 +286,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J14_the_arrows_turn_the_view_and_the_drag_turns_with_it()
+    public void the_arrows_turn_the_view_and_the_drag_turns_with_it()
     {
         using (GameRun run = new GameRun())
         {
@@ -316,7 +316,7 @@ public class MachineJobsTests
     }
 
     [Fact]
-    public void J15_escape_twice_opens_the_menu_then_saves_and_loads_the_main_screen()
+    public void escape_twice_opens_the_menu_then_saves_and_loads_the_main_screen()
     {
         using (GameRun run = new GameRun())
         {

@@ -3,7 +3,7 @@ using CoreTech;
 using UnityEngine;
 using Xunit;
 
-// Issue 8: the main menu's jobs J2-J6 (J1 is in StartTests), then the rules they rest on.
+// The main menu's jobs (the start is in StartTests), then the rules they rest on.
 public class MenuJobsTests
 {
     // A first run (the first machine), then a later run: the main menu.
@@ -15,7 +15,7 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void J2_a_second_consecutive_day_pays_the_daily_bonus()
+    public void a_second_consecutive_day_pays_the_daily_bonus()
     {
         using (GameRun run = new GameRun())
         {
@@ -33,7 +33,7 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void J3_grabs_regenerate_while_away_and_on_resume_in_a_machine()
+    public void grabs_regenerate_while_away_and_on_resume_in_a_machine()
     {
         using (GameRun run = new GameRun())
         {
@@ -60,7 +60,7 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void J4_a_swipe_switches_machines_and_play_loads_the_machine()
+    public void a_swipe_switches_machines_and_play_loads_the_machine()
     {
         using (GameRun run = new GameRun())
         {
@@ -77,7 +77,7 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void J5_buying_the_second_machine_is_refused_by_the_store()
+    public void buying_the_second_machine_is_refused_by_the_store()
     {
         using (GameRun run = new GameRun())
         {
@@ -97,7 +97,7 @@ public class MenuJobsTests
     }
 
     [Fact]
-    public void J6_the_back_key_toggles_the_quit_message_and_yes_quits()
+    public void the_back_key_toggles_the_quit_message_and_yes_quits()
     {
         using (GameRun run = new GameRun())
         {

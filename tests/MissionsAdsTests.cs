@@ -3,8 +3,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Issue 11: missions (J23), achievements on the Amazon build (J24), the A/B case study (J25), metrics (J26) and
-// ads (J27), then the rules they rest on.
+// Missions, achievements on the Amazon build, the A/B case study, metrics and ads, then the rules they rest on.
 public class MissionsAdsTests
 {
     static readonly string[] PRIZES = { "RubberDuck", "ToyCar", "TeddyBear", "Robot", "GoldTrophy" };

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Xunit;
 
-// Issue 7: the console program started as README says, with a short typed session, twice.
+// The console program started as README says, with a short typed session, twice.
 public class ProgramTests
 {
     static string run_program(string typed)

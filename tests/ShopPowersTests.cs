@@ -4,7 +4,7 @@ using CoreTech;
 using UnityEngine;
 using Xunit;
 
-// J16–J22: shop items, in-app offers, collections and trade-in, energy, the nine powers, gems and boosts,
+// Shop items, in-app offers, collections and trade-in, energy, the nine powers, gems and boosts,
 // puzzles; then the rules they rest on.
 public class ShopPowersTests
 {
@@ -126,7 +126,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J16_shop_item_bought_costs_coins_is_saved_and_equipped()
+    public void shop_item_bought_costs_coins_is_saved_and_equipped()
     {
         using (GameRun run = new GameRun())
         {
@@ -152,7 +152,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J17_offer_bought_is_credited_and_starts_its_cooldown()
+    public void offer_bought_is_credited_and_starts_its_cooldown()
     {
         using (GameRun run = new GameRun())
         {
@@ -184,7 +184,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J18_full_set_raises_its_tier_and_trades_in_for_its_reward()
+    public void full_set_raises_its_tier_and_trades_in_for_its_reward()
     {
         using (GameRun run = new GameRun())
         {
@@ -222,7 +222,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J19_energy_regenerates_to_its_max_and_powers_unlock_by_level()
+    public void energy_regenerates_to_its_max_and_powers_unlock_by_level()
     {
         using (GameRun run = new GameRun())
         {
@@ -246,7 +246,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J20_every_power_runs_and_spends_its_energy()
+    public void every_power_runs_and_spends_its_energy()
     {
         using (GameRun run = new GameRun())
         {
@@ -339,7 +339,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J21_gems_give_their_bonuses_and_start_the_timed_boosts()
+    public void gems_give_their_bonuses_and_start_the_timed_boosts()
     {
         using (GameRun run = new GameRun())
         {
@@ -383,7 +383,7 @@ public class ShopPowersTests
     }
 
     [Fact]
-    public void J22_puzzle_pieces_fly_to_their_slots_and_the_last_completes_the_puzzle()
+    public void puzzle_pieces_fly_to_their_slots_and_the_last_completes_the_puzzle()
     {
         using (GameRun run = new GameRun())
         {

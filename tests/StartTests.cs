@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// J1: the start, from Boot through Loading to the first machine or the main menu.
+// The start, from Boot through Loading to the first machine or the main menu.
 public class StartTests
 {
     [Fact]

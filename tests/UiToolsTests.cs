@@ -4,8 +4,8 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 12: J28-J36 (messages, local notifications, link buttons, help, options, HUD, cheat menu, FPS and load
-// times, layout helpers), then the rules they rest on.
+// Messages, local notifications, link buttons, help, options, HUD, cheat menu, FPS and load times, layout
+// helpers, then the rules they rest on.
 public class UiToolsTests
 {
     // The live scene object of that name, active or not.
@@ -95,7 +95,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J28_a_message_shows_at_its_location_lives_its_lifetime_and_goes()
+    public void a_message_shows_at_its_location_lives_its_lifetime_and_goes()
     {
         using (GameRun run = new GameRun())
         {
@@ -151,7 +151,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J29_quit_schedules_reminders_and_a_coins_one_fired_within_the_hour_pays()
+    public void quit_schedules_reminders_and_a_coins_one_fired_within_the_hour_pays()
     {
         using (GameRun run = new GameRun())
         {
@@ -193,7 +193,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J30_the_rate_button_slides_in_at_level_10_and_rewards_the_rating()
+    public void the_rate_button_slides_in_at_level_10_and_rewards_the_rating()
     {
         using (GameRun run = new GameRun())
         {
@@ -266,7 +266,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J31_help_pages_turn_and_the_first_prize_brings_the_help_tip_then_its_arrow()
+    public void help_pages_turn_and_the_first_prize_brings_the_help_tip_then_its_arrow()
     {
         using (GameRun run = new GameRun())
         {
@@ -314,7 +314,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J32_options_toggles_apply_are_saved_and_read_back()
+    public void options_toggles_apply_are_saved_and_read_back()
     {
         using (GameRun run = new GameRun())
         {
@@ -343,7 +343,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J33_the_hidden_buttons_come_and_go_and_the_free_grabs_button_pulses_at_5_grabs()
+    public void the_hidden_buttons_come_and_go_and_the_free_grabs_button_pulses_at_5_grabs()
     {
         using (GameRun run = new GameRun())
         {
@@ -371,7 +371,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J34_the_cheat_button_opens_the_menu_and_its_buttons_cheat()
+    public void the_cheat_button_opens_the_menu_and_its_buttons_cheat()
     {
         using (GameRun run = new GameRun())
         {
@@ -391,7 +391,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J35_the_fps_text_and_the_load_time_and_fps_metrics()
+    public void the_fps_text_and_the_load_time_and_fps_metrics()
     {
         using (GameRun run = new GameRun())
         {
@@ -409,7 +409,7 @@ public class UiToolsTests
     }
 
     [Fact]
-    public void J36_the_layout_fits_the_screen_and_the_iap_list_is_formatted()
+    public void the_layout_fits_the_screen_and_the_iap_list_is_formatted()
     {
         using (GameRun run = new GameRun())
         {
