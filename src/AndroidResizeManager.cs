@@ -18,7 +18,7 @@ public class AndroidResizeManager : MonoBehaviour {
 		float resolution_height = Screen.height;
         // Width over height, so portrait screens give values below 1; for example 480x800 gives
         // 0.6.
-        float aspect_ratio = (float)resolution_width / resolution_height;
+        float aspect_ratio = resolution_width / resolution_height;
 						
 		// Order matters: 0.6 is matched by the NexusOne branch first, so the TegraTablet branch
 		// can only be reached by 0.5859375. Approximately allows only a tiny tolerance, so

@@ -788,7 +788,7 @@ public class BonusManager : MonoBehaviour
         {
             // The bar is scaled against a fixed 100, not m_max_energy. For example, 30 energy
             // fills 0.3 of the bar, and anything from 100 up shows full.
-            float progress_value = (float)Mathf.Min(current_energy, 100f) / 100f;
+            float progress_value = Mathf.Min(current_energy, 100f) / 100f;
             m_bonus_progress_bar.Value = Mathf.Min(progress_value, 1f);
         }
     }

@@ -52,7 +52,7 @@ public class CaseStudy : MonoBehaviour
 		}
 		foreach(Case c in results)
 		{
-			m_all_cases.Add(c as Case);
+			m_all_cases.Add(c);
 		}
 	}
 
