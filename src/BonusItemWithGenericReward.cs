@@ -131,9 +131,7 @@ public class BonusItemWithGenericReward : BonusItem
 			BonusRewardTier reward = new BonusRewardTier(m_reward_tiers[trade_in_tier]);
 
 			//currency first
-			int currency_awarded = reward.m_currency_amount;
-
-			if (currency_awarded > 0)
+			if (reward.m_currency_amount > 0)
 			{
 				MessageManager.display_message_static(MessageManager.MessageTypes.MSG_EXTRA_COINS);
 			}
@@ -175,9 +173,7 @@ public class BonusItemWithGenericReward : BonusItem
 			BonusRewardTier reward = new BonusRewardTier(m_reward_tiers[trade_in_tier]);
 
 			//currency first
-			int currency_awarded = reward.m_currency_amount;
-
-			m_bonus_manager.activate_bonus_with_rewards(currency_awarded,
+			m_bonus_manager.activate_bonus_with_rewards(reward.m_currency_amount,
 			                                            reward.m_consumable_amount,
 			                                            reward.m_xp_amount,
 												        reward.m_energy_amount,

@@ -2014,8 +2014,7 @@ public class BonusManager : MonoBehaviour
     {
         if (m_powers_active[(int)BonusTypes.BONUS_MAGNET_CLAW])
         {
-            MagnetSortableReference magnetted_item = new MagnetSortableReference(item);
-            m_magnet_claw_tagged_items.Add(magnetted_item);
+            m_magnet_claw_tagged_items.Add(new MagnetSortableReference(item));
         }
     }
 
@@ -2150,8 +2149,7 @@ public class BonusManager : MonoBehaviour
                 }
                 float scaled_time = cur_time / TOSS_A_PRIZE_DURATION;
                 float additional_height = calc_tragectory(scaled_time, 0, TOSS_A_PRIZE_HEIGHT, height_diff);
-                Vector3 temp = Vector3.Lerp(start_position, m_toss_a_prize_destination.position, scaled_time);
-                prize_to_toss.transform.position = temp + Vector3.up * additional_height;
+                prize_to_toss.transform.position = Vector3.Lerp(start_position, m_toss_a_prize_destination.position, scaled_time) + Vector3.up * additional_height;
                 yield return new WaitForEndOfFrame();
             }
             if (prize_to_toss)

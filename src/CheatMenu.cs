@@ -260,16 +260,14 @@ private const int MAX_BUTTONS_PER_PAGE = 10;
 	private void create_main_menu_cheat( string title,
 						System.Action cheat_event )
 	{
-		CheatItem temp_item = new CheatItem(title, cheat_event );
-		m_main_screen_cheat_list.Add( temp_item );
+		m_main_screen_cheat_list.Add( new CheatItem(title, cheat_event ) );
 	}
 
 	//===============================================
 	private void create_game_cheat( string title,
 						System.Action cheat_event )
 	{
-		CheatItem temp_item = new CheatItem(title, cheat_event );
-		m_play_screen_cheat_list.Add( temp_item );
+		m_play_screen_cheat_list.Add( new CheatItem(title, cheat_event ) );
 	}
 	
 	//===============================================
@@ -529,9 +527,7 @@ private const int MAX_BUTTONS_PER_PAGE = 10;
 			ShopScreen temp_ss = temp_gm.get_shop_screen();
 			if ( temp_ss )
 			{
-				ShopItem[] temp_items = temp_ss.get_shop_buttons();
-
-				foreach ( ShopItem item in temp_items )
+				foreach ( ShopItem item in temp_ss.get_shop_buttons() )
 				{
 					// Only one-time-unlock items are made free and set to unlock at level 0.
 					if ( item.does_unlock_once() )

@@ -290,8 +290,7 @@ public class CollectionSetManager : MonoBehaviour
 			return null;
 		}
 		
-		CollectionSet c_set = find_collection_script_with_id(collection_set_id);
-		return c_set;
+		return find_collection_script_with_id(collection_set_id);
 	}
 
     public CollectionSet find_collection_set(CollectionSet collection_set)
@@ -312,8 +311,7 @@ public class CollectionSetManager : MonoBehaviour
 		CollectionSet c_set = find_collection_set(collection_set_id);
 		if (c_set)
 		{
-			int current_tier = c_set.current_tier();
-			return current_tier;
+			return c_set.current_tier();
 		}
 		
 		return 0;
