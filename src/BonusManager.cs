@@ -71,7 +71,7 @@ public class BonusManager : MonoBehaviour
     private float m_phase_out_counter;
     
     // TOSS A PRIZE //
-    private int[] m_number_of_items_in_queue = new int[5];
+    private int[] m_number_of_items_in_queue = new int[(int)ItemBase.ItemType.ITEM_SIZE];
     private const float TOSS_A_PRIZE_DURATION = 1.25f;
     private const float TOSS_A_PRIZE_HEIGHT = 0.5f;
     private Transform m_toss_a_prize_destination;

@@ -636,7 +636,7 @@ public class CollectionSet : MonoBehaviour, IEnumerable
         public bool MoveNext()
         {
             ++m_current_rarity;
-            return (int)m_current_rarity <= 4;
+            return m_current_rarity <= CollectionSetManager.RarityTypes.VERY_RARE;
         }
 
         public void Reset()
