@@ -45,10 +45,10 @@ public class ArrowIndicator : MissionIndicator
 			// Converts the marker's local offset into the arrow's parent space. For example, an
 			// offset of (1,0,0) at scale 2 with the arrow at (5,0,0) gives (7,0,0) when there is
 			// no rotation.
-			Vector3 start_position = position_object.rotation * position_object.localPosition;
-			start_position.Scale(position_object.localScale);
-			start_position += transform.localPosition;
-			return start_position;
+			Vector3 arrow_position = position_object.rotation * position_object.localPosition;
+			arrow_position.Scale(position_object.localScale);
+			arrow_position += transform.localPosition;
+			return arrow_position;
 		}
 
 		// An unassigned marker leaves that end of the path at the origin.

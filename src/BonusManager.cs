@@ -2164,8 +2164,8 @@ public class BonusManager : MonoBehaviour
     private float calc_tragectory(float time_over_duration, float start, float max, float end)
     {
         float normal_time = 0;
-        float current_time = 0;
-        float x0 = 0;
+        float segment_start = 0;
+        float y1 = 0;
         float y0 = 0;
         float height_of_variance = 0;
         float velocity_curve = 0;
@@ -2177,25 +2177,25 @@ public class BonusManager : MonoBehaviour
         float normalized_time = 2f * time_over_duration;
         if (normalized_time < 1f)
         {
-            current_time = 0;
+            segment_start = 0;
             y0 = start;
-            x0 = max;
+            y1 = max;
             height_of_variance = TOSS_A_PRIZE_HEIGHT * 1.5f;
             velocity_curve = 0f;
         }
         else
         {
-            current_time = 1;
+            segment_start = 1;
             y0 = max;
-            x0 = end;
+            y1 = end;
             height_of_variance = 0;
             velocity_curve = -TOSS_A_PRIZE_HEIGHT * 1.5f;            
         }
-        normal_time = normalized_time - current_time;
-        acceleration_packed = height_of_variance - (x0 - y0);
-        velocity_packed = -velocity_curve - (x0 - y0);
+        normal_time = normalized_time - segment_start;
+        acceleration_packed = height_of_variance - (y1 - y0);
+        velocity_packed = -velocity_curve - (y1 - y0);
 
-        return (1f - normal_time) * y0 + normal_time * x0 + normal_time * (1 - normal_time) * (acceleration_packed * (1f - normal_time) + velocity_packed * normal_time);
+        return (1f - normal_time) * y0 + normal_time * y1 + normal_time * (1 - normal_time) * (acceleration_packed * (1f - normal_time) + velocity_packed * normal_time);
 	}
     
     // used to know when the tractor beam's claw has ended the summon sequence

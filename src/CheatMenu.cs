@@ -576,13 +576,13 @@ private const int MAX_BUTTONS_PER_PAGE = 10;
 	//===============================================
 	private IEnumerator spawn_each_gem_coroutine()
 	{
-		Spawner mSpawner = Spawner.get_instance();
-		if ( mSpawner )
+		Spawner spawner = Spawner.get_instance();
+		if ( spawner )
 		{
-			ItemBase[] gems = mSpawner.get_special_items();
+			ItemBase[] gems = spawner.get_special_items();
 			for( int gem_index = 0; gem_index < gems.Length; ++gem_index )
 			{
-				mSpawner.spawn_special_item( gem_index, false );
+				spawner.spawn_special_item( gem_index, false );
 				yield return new WaitForSeconds(0.25f);
 			}
 		}

@@ -510,14 +510,14 @@ public class CollectionSet : MonoBehaviour, IEnumerable
         // run finds nothing to move.
         if (from_version == 0)
         {
-            string variable_name = m_fix_name.Length > 0 ? m_fix_name : get_name();
-            if (SaveSystem.has_key("scene" + scene_number + "::" + variable_name + "::m_trade_in_bonus_level"))
+            string old_key_name = m_fix_name.Length > 0 ? m_fix_name : get_name();
+            if (SaveSystem.has_key("scene" + scene_number + "::" + old_key_name + "::m_trade_in_bonus_level"))
             {
-                m_trade_in_bonus_level = SaveSystem.get_int("scene" + scene_number + "::" + variable_name + "::m_trade_in_bonus_level", m_trade_in_bonus_level);
-                NumTimesTradedIn = SaveSystem.get_int("scene" + scene_number + "::" + variable_name + "::m_num_times_traded_in", NumTimesTradedIn);
+                m_trade_in_bonus_level = SaveSystem.get_int("scene" + scene_number + "::" + old_key_name + "::m_trade_in_bonus_level", m_trade_in_bonus_level);
+                NumTimesTradedIn = SaveSystem.get_int("scene" + scene_number + "::" + old_key_name + "::m_num_times_traded_in", NumTimesTradedIn);
 
-                SaveSystem.delete_key("scene" + scene_number + "::" + variable_name + "::m_trade_in_bonus_level");
-                SaveSystem.delete_key("scene" + scene_number + "::" + variable_name + "::m_num_times_traded_in");
+                SaveSystem.delete_key("scene" + scene_number + "::" + old_key_name + "::m_trade_in_bonus_level");
+                SaveSystem.delete_key("scene" + scene_number + "::" + old_key_name + "::m_num_times_traded_in");
 
                 SaveSystem.set_int("scene" + scene_number + "::" + get_internal_name() + "::m_trade_in_bonus_level", m_trade_in_bonus_level);
                 SaveSystem.set_int("scene" + scene_number + "::" + get_internal_name() + "::m_num_times_traded_in", NumTimesTradedIn);

@@ -22,7 +22,7 @@ public class CollectionSetManager : MonoBehaviour
     private CollectionSet[] m_collection_sets;
     private Spawner m_spawner_ref;
     private bool m_has_displayed_prize_line_collected_help = false, m_has_displayed_prize_menu_help = false;
-    private int m_last_prize_collected_id = 0, m_trade_in_rank_cap = -1;
+    private int m_last_collection_set_id = 0, m_trade_in_rank_cap = -1;
     private int[] m_collection_set_level_unlocked;
     private List<int> m_unlocked_collection_sets_indices;
     public static event Action<Prize, int> on_prize_collected_event;
@@ -431,7 +431,7 @@ public class CollectionSetManager : MonoBehaviour
 		{
 			// The last-collected id is recorded before incrementing, so listeners triggered by the
 			// tier change can read it.
-			m_last_prize_collected_id = collection_id;
+			m_last_collection_set_id = collection_id;
 			collection_scr.increment_prize_collected(prize_rarity, amount);
 			Prize collected_prize = collection_scr.find_prize_with_rarity(prize_rarity);
 			if (on_prize_collected_event != null)
@@ -512,7 +512,7 @@ public class CollectionSetManager : MonoBehaviour
 
     public int get_last_collection_set_id()
     {
-        return m_last_prize_collected_id;
+        return m_last_collection_set_id;
     }
 
     [Serializable]
