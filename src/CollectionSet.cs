@@ -3,11 +3,11 @@ using System.Collections;
 
 public class CollectionSet : MonoBehaviour, IEnumerable
 {
-    public delegate void TierValueChangedDelegate(int identifier, string tier_name, int new_tier, int tier_delta);
+    public delegate void TierValueChangedDelegate(int identifier, string prizeline_name, int new_tier, int tier_delta);
     public delegate void TierTradedInDelegate(string prizeline_name, int new_tier, int times_traded_in);
 
     public delegate void IntValueChangedHandler(int new_value);
-    public delegate void Int3ValueChangedHandler(int new_value, int new_value2, int new_value3);
+    public delegate void Int3ValueChangedHandler(int rank_index, int rank_level, int rank_max);
 
     private const int COLLECTION_SET_SAVE_VERSION = 1;
 	
