@@ -734,8 +734,7 @@ public class GameClawz : GameBase
 			}
 			else
 			{
-				GameObject spawned_coin = create_coin(player, true);
-				return spawned_coin;
+				return create_coin(player, true);
 			}
 		}
 		return null;

@@ -423,11 +423,7 @@ public class GameUIManager : UIPanelManager
 
         if (joystick_manager != null && joystick_manager.get_current_consumable_counter() != null && player != null)
         {
-	        int consumables  = player.get_current_consumable_display_count();
-
-	        string consumable_string  = consumables.ToString();
-
-	        joystick_manager.get_current_consumable_counter().text  = consumable_string;
+	        joystick_manager.get_current_consumable_counter().text  = player.get_current_consumable_display_count().ToString();
         }
 
         if (joystick_manager != null && game != null)
@@ -442,11 +438,7 @@ public class GameUIManager : UIPanelManager
         if (m_bonus_coin_count != null && player != null)
         {
             // Update bonus display count
-            int bonus_energy    = player.get_current_bonus_display_currency();
-
-            string bonus_string = bonus_energy.ToString();
-
-            m_bonus_coin_count.text = bonus_string;
+            m_bonus_coin_count.text = player.get_current_bonus_display_currency().ToString();
         }
 
         // Update the energy count text

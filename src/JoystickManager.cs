@@ -198,8 +198,7 @@ public class JoystickManager : MonoBehaviour
 			        new_joystick_parent.transform.localPosition = Vector3.zero;
 			        new_joystick_parent.transform.localScale    = Vector3.one;
 
-			        Joystick current_joystick					= new_joystick_parent.get_joystick();
-			        this.m_current_joystick 					= current_joystick;
+			        this.m_current_joystick 					= new_joystick_parent.get_joystick();
 					this.m_current_joystick_index 		 		= index;
 				}
 			}
@@ -373,8 +372,7 @@ public class JoystickManager : MonoBehaviour
 		
 		// A percent value becomes a multiplier, so 25 gives 1.25. A negative entry gives 1,
 		// meaning no bonus.
-		float returnValue = 1.0f + xp_increase / 100.0f;
-		return returnValue;
+		return 1.0f + xp_increase / 100.0f;
 	}
 	
 	public float get_energy_regen_rank_value( int rank )
