@@ -119,12 +119,12 @@ public class GameClawz : GameBase
 
 		// Index 0 and index 1 both get the light weight, so the claw manager sees five weight
 		// slots built from four definitions.
-		m_item_weights = new float[5];
-		m_item_weights[0] = m_item_weight_definitions.light_weight;
-		m_item_weights[1] = m_item_weight_definitions.light_weight;
-		m_item_weights[2] = m_item_weight_definitions.medium_weight;
-		m_item_weights[3] = m_item_weight_definitions.heavy_weight;
-		m_item_weights[4] = m_item_weight_definitions.very_heavy_weight;
+		m_item_weights = new float[(int)ItemBase.ItemWeight.ITEM_WEIGHT_SIZE];
+		m_item_weights[(int)ItemBase.ItemWeight.VERY_LIGHT] = m_item_weight_definitions.light_weight;
+		m_item_weights[(int)ItemBase.ItemWeight.LIGHT] = m_item_weight_definitions.light_weight;
+		m_item_weights[(int)ItemBase.ItemWeight.MEDIUM] = m_item_weight_definitions.medium_weight;
+		m_item_weights[(int)ItemBase.ItemWeight.HEAVY] = m_item_weight_definitions.heavy_weight;
+		m_item_weights[(int)ItemBase.ItemWeight.VERY_HEAVY] = m_item_weight_definitions.very_heavy_weight;
 		
 		if(m_number_of_runs == 0)
 		{
@@ -761,7 +761,7 @@ public class GameClawz : GameBase
 				if(item_to_spawn.item_type == ItemBase.ItemType.ITEM_PRIZE && m_spawner.can_spawn_prize())
 				{
 					// A rarity is picked uniformly from the integer values 0 to 4.
-					ret = m_spawner.spawn_prize(item_to_spawn.collection_id, (CollectionSetManager.RarityTypes)Random.Range(0, 5), true);
+					ret = m_spawner.spawn_prize(item_to_spawn.collection_id, (CollectionSetManager.RarityTypes)Random.Range(0, (int)CollectionSetManager.RarityTypes.SIZE), true);
 				}
 				else if(item_to_spawn.item_type == ItemBase.ItemType.ITEM_SPECIAL_ITEM && m_spawner.can_spawn_special_item())
 				{
