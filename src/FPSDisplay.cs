@@ -120,8 +120,8 @@ public class FPSDisplay : MonoBehaviour
 				
 				// For example, 21 FPS gives (21-12)/18 = 0.5, which is yellow. 12 FPS or below is
 				// pure red, and 30 or above is pure green.
-				float temp_color = Mathf.Min(Mathf.Max(display_value-BAD_FPS,0.0f)*FPS_COLOR_NORMALIZER, 1.0f); // fills only from BAD_FPS to GOOD_FPS
-				m_fps_text_mesh.renderer.material.color = new Color(1.0f-temp_color, temp_color, 0.0f, 1.0f);
+				float green_amount = Mathf.Min(Mathf.Max(display_value-BAD_FPS,0.0f)*FPS_COLOR_NORMALIZER, 1.0f); // fills only from BAD_FPS to GOOD_FPS
+				m_fps_text_mesh.renderer.material.color = new Color(1.0f-green_amount, green_amount, 0.0f, 1.0f);
 			}
 		}
     }

@@ -272,15 +272,15 @@ public class GameClawz : GameBase
 				// RIGHT maps (x, y) to (-y, x).
 				if(m_camera_target_state == CameraState.LEFT)
 				{
-					float new_x = move.x;
+					float old_x = move.x;
 					move.x = move.y;
-					move.y = -new_x;
+					move.y = -old_x;
 				}
 				else if(m_camera_target_state == CameraState.RIGHT)
 				{
-					float new_x = move.x;
+					float old_x = move.x;
 					move.x = -move.y;
-					move.y = new_x;
+					move.y = old_x;
 				}
 				
 				m_prize_claw_manager.update(move, bonus_manager);
@@ -467,12 +467,12 @@ public class GameClawz : GameBase
 		s_is_cam_rotating = false;
 	}
 	
-	private void view_rotate_arrow(ForceDeactivate obj, bool on_flag)
+	private void view_rotate_arrow(ForceDeactivate arrow, bool on_flag)
 	{
-		if(obj)
+		if(arrow)
 		{
-			obj.stay_disabled = !on_flag;
-			obj.gameObject.active = on_flag;
+			arrow.stay_disabled = !on_flag;
+			arrow.gameObject.active = on_flag;
 		}
 	}
 
@@ -570,11 +570,11 @@ public class GameClawz : GameBase
 		// The objects are hidden while the camera rotates, and the joystick and grab are disabled
 		// with them. Shown again, the joystick is unhidden only if the main panel is active.
 		m_rotating_camera = !set_active;
-		foreach(GameObject o in m_camera_rotation_objects_to_hide)
+		foreach(GameObject object_to_hide in m_camera_rotation_objects_to_hide)
 		{
-			if(o != null)
+			if(object_to_hide != null)
 			{
-				o.active = set_active;	
+				object_to_hide.active = set_active;	
 			}
 		}
 		GameUIManager ui_mgr = GameUIManager.get_instance();

@@ -68,7 +68,7 @@ public class HelpScreen : MonoBehaviour {
 			}
 			// Adds the first item's x offset so each page's x divided by this total gives a scroll
 			// position in the 0..1 range.
-			float total_contentsExtents = m_scroll_list.ContentExtents + m_scroll_list.GetItem(0).transform.localPosition.x;
+			float total_content_extents = m_scroll_list.ContentExtents + m_scroll_list.GetItem(0).transform.localPosition.x;
 			bool found_first = false;
 			// Stops at Count-1 and skips index 0 so neither end spacer gets a scroll position or a
 			// text page.
@@ -88,13 +88,13 @@ public class HelpScreen : MonoBehaviour {
 						m_last_item_idx = i;
 						// Each page's offset is widened by 0.009 per index before dividing; the
 						// setter clamps the result to 0..1.
-						help_item.scroll_position = (item.transform.localPosition.x + 0.009f*i)/total_contentsExtents;
+						help_item.scroll_position = (item.transform.localPosition.x + 0.009f*i)/total_content_extents;
 					}
 				}
 			}
 			// m_target_index starts at 1, the first real page, so the list opens on it.
-			HelpScreenItem h = m_scroll_list.GetItem(m_target_index).gameObject.GetComponent<HelpScreenItem>();
-			m_scroll_list.ScrollPosition = h.scroll_position;
+			HelpScreenItem target_item = m_scroll_list.GetItem(m_target_index).gameObject.GetComponent<HelpScreenItem>();
+			m_scroll_list.ScrollPosition = target_item.scroll_position;
 		}
 		UIButton prev_help_button = gameObject.GetComponentInChildren<UIButton>();
 		if(prev_help_button) {
@@ -117,8 +117,8 @@ public class HelpScreen : MonoBehaviour {
 	}
 	
 	public void move_help_item(int a_index) {
-		HelpScreenItem h = m_scroll_list.GetItem(a_index).gameObject.GetComponent<HelpScreenItem>();
-		m_target_position = h.scroll_position;
+		HelpScreenItem target_item = m_scroll_list.GetItem(a_index).gameObject.GetComponent<HelpScreenItem>();
+		m_target_position = target_item.scroll_position;
 		// Blocks further arrow input until update() reaches the target and snaps.
 		m_take_control_away = true;
 		set_momentum();
@@ -182,24 +182,24 @@ public class HelpScreen : MonoBehaviour {
 		}
 	}
 	
-	private void select_item(IUIListObject obj, bool use_timer) {
+	private void select_item(IUIListObject item, bool use_timer) {
 		// With use_timer, a new selection is ignored until m_select_timer reaches
 		// m_select_timer_max.
 		if(use_timer && m_select_timer < m_select_timer_max) {
 			return;
 		}
-		if(m_scroll_list != null && obj != null && m_text_mesh != null) {
+		if(m_scroll_list != null && item != null && m_text_mesh != null) {
 			if(m_scroll_list.SelectedItem != null) {
 				// Resets the previous selection's scale before enlarging the new one, so only one
 				// page shows at 1.25x.
 				m_scroll_list.SelectedItem.transform.localScale = Vector3.one;
 			}
 			m_select_timer = 0;
-			m_scroll_list.SelectedItem = obj;
-			obj.transform.localScale = new Vector3(1.25f, 1.25f, 1.25f);
-			HelpScreenItem h = obj.gameObject.GetComponent<HelpScreenItem>();
-			if(h) {
-				m_text_mesh.text = h.get_help_text();
+			m_scroll_list.SelectedItem = item;
+			item.transform.localScale = new Vector3(1.25f, 1.25f, 1.25f);
+			HelpScreenItem help_item = item.gameObject.GetComponent<HelpScreenItem>();
+			if(help_item) {
+				m_text_mesh.text = help_item.get_help_text();
 			} else {
 				Debug.LogWarning("HelpScreen: help_screen_item is null!");
 			}
@@ -207,16 +207,16 @@ public class HelpScreen : MonoBehaviour {
 		
 	}
 	
-	private IEnumerator grow_item(GameObject obj) {
+	private IEnumerator grow_item(GameObject item) {
 		++m_growing_items;
 		Vector3 goal = new Vector3(1.5f, 1.5f, 1.5f);
 		float t = 0;
 		while(t < 1f) {
-			obj.transform.localScale = Vector3.Lerp(Vector3.one, goal, t);
+			item.transform.localScale = Vector3.Lerp(Vector3.one, goal, t);
 			yield return new WaitForFixedUpdate();
 			// A second running grow on any item resets this one to normal size and stops it.
 			if(m_growing_items > 1) {
-				obj.transform.localScale = Vector3.one;
+				item.transform.localScale = Vector3.one;
 				break;
 			}
 			t += Time.deltaTime*TIME_TO_GROW_INVERSE;

@@ -159,8 +159,8 @@ public class InAppProductsInfo : MonoBehaviour {
 	/// (units per price × base price per unit − 1) × 100, rounded up. Example: 500 units for 8.99
 	/// with base 0.0199 gives 55.6 × 0.0199 ≈ 1.107, so 11%.
 	/// </summary>
-	private int compute_savings_percentage(float value_a, float value_b) {
-		return Mathf.CeilToInt(((value_a*value_b)-1)*100);
+	private int compute_savings_percentage(float units_per_price, float base_price_per_unit) {
+		return Mathf.CeilToInt(((units_per_price*base_price_per_unit)-1)*100);
 	}
 	
 	private void load_iap_info() {

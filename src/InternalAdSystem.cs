@@ -167,13 +167,13 @@ public class InternalAdSystem : MonoBehaviour {
 		}
 	}
 		
-	static public void set_show_internal_ads(bool allow_display) { // used when AdSystem has a 'no ad available' status
-		s_allow_internal_ads = allow_display;
+	static public void set_show_internal_ads(bool allow_internal_ads) { // used when AdSystem has a 'no ad available' status
+		s_allow_internal_ads = allow_internal_ads;
 		
 		if (s_instance != null) {
 			if (s_instance.m_ads_removed == false) {
 				// Inverted: allowing internal ads hides the black banner.
-				s_instance.set_black_banner_enabled(!allow_display); 
+				s_instance.set_black_banner_enabled(!allow_internal_ads); 
 			}
 		}
 	}

@@ -132,16 +132,16 @@ public class ItemBase : MonoBehaviour
     {
         m_nodes = nref;
         bool found_weak = false;
-        foreach (Transform trans in transform)
+        foreach (Transform child in transform)
         {
-            string goName = trans.name.ToLower();
-            if (goName.Contains("weak"))
+            string child_name = child.name.ToLower();
+            if (child_name.Contains("weak"))
             {
-                m_weak_grab_transform = trans;
+                m_weak_grab_transform = child;
                 found_weak = true;
             }
-            else if (goName.Contains("strong"))
-                m_strong_grab_transform = trans;
+            else if (child_name.Contains("strong"))
+                m_strong_grab_transform = child;
         }
         //if there was no weak grab point around
         if (!found_weak)
@@ -487,20 +487,20 @@ public class ItemBase : MonoBehaviour
             return;
         m_can_be_redeemed = false;
 
-        JoystickManager mgr = JoystickManager.get_instance();
+        JoystickManager joystick_mgr = JoystickManager.get_instance();
         int xp_to_gain = 0;
-        if (mgr)
+        if (joystick_mgr)
         {
             // XP is rounded up. For example, xp 1 with a rank value of 1.5 gives 2. Without a
             // JoystickManager, the gain is 0.
-            xp_to_gain = Mathf.CeilToInt(m_xp_value * mgr.get_xp_increase_rank_value(mgr.get_current_joystick().get_xp_increase_rank()));
+            xp_to_gain = Mathf.CeilToInt(m_xp_value * joystick_mgr.get_xp_increase_rank_value(joystick_mgr.get_current_joystick().get_xp_increase_rank()));
         }
         Player player = Player.get_instance();
         if (player != null)
             player.gain_xp(xp_to_gain, true);
 
 
-        SoundManager mngr = SoundManager.get_instance();
+        SoundManager sound_mgr = SoundManager.get_instance();
         FXManager fx_mgr = FXManager.get_instance();
 
         switch (m_item_type)
@@ -522,9 +522,9 @@ public class ItemBase : MonoBehaviour
                         }
                         player.change_current_bonus_currency(coin_to_give, true, true, "ItemCollection", string.Empty);
                     }
-                    if (mngr)
+                    if (sound_mgr)
                     {
-                        mngr.play_sound(SoundItem.SoundEnum.SOUND_COIN_COLLECTED, false);
+                        sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_COIN_COLLECTED, false);
                     }
                     if (fx_mgr)
                     {
@@ -539,9 +539,9 @@ public class ItemBase : MonoBehaviour
                 {
                     MessageManager.display_message_static(MessageManager.MessageTypes.MSG_PRIZE_COLLECTED);
 
-                    if (mngr)
+                    if (sound_mgr)
                     {
-                        mngr.play_sound(SoundItem.SoundEnum.SOUND_PRIZE_COLLECTED, false);
+                        sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_PRIZE_COLLECTED, false);
                     }
                     if (fx_mgr)
                     {
@@ -560,9 +560,9 @@ public class ItemBase : MonoBehaviour
                     PuzzleManager puzzle_manager = PuzzleManager.get_instance();
                     if (puzzle_manager)
                         puzzle_manager.puzzle_piece_collected(m_item_identifier, m_collection_identifier);
-                    if (mngr)
+                    if (sound_mgr)
                     {
-                        mngr.play_sound(SoundItem.SoundEnum.SOUND_PUZZLE_COLLECTED, false);
+                        sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_PUZZLE_COLLECTED, false);
                     }
                     if (fx_mgr)
                     {
@@ -585,9 +585,9 @@ public class ItemBase : MonoBehaviour
                     if (bonus_manager)
                         bonus_manager.activate_bonus(gameObject);
 
-                    if (mngr)
+                    if (sound_mgr)
                     {
-                        mngr.play_sound(SoundItem.SoundEnum.SOUND_SPECIAL_ITEM_COLLECTED, false);
+                        sound_mgr.play_sound(SoundItem.SoundEnum.SOUND_SPECIAL_ITEM_COLLECTED, false);
                     }
                     if (fx_mgr)
                     {
