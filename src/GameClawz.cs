@@ -180,7 +180,7 @@ public class GameClawz : GameBase
 			transform.parent = m_camera_rotation_point.transform;	
 		}
 
-		activate_how_to_move_and_grab_animation_activate();
+		activate_how_to_move_and_grab_animation();
 
 		// An idle reminder that pulses the rotate arrows 5 s after init and then every 60 s. The
 		// tutorial cancels it and restarts it.
@@ -208,7 +208,7 @@ public class GameClawz : GameBase
 		GameUIManager ui_mgr = GameUIManager.get_instance();
 		if(ui_mgr)
 		{
-			ui_mgr.register_panel_change_delegate(activate_how_to_move_and_grab_animation_activate, GameUIManager.PanelChange.PANEL_MAIN);
+			ui_mgr.register_panel_change_delegate(activate_how_to_move_and_grab_animation, GameUIManager.PanelChange.PANEL_MAIN);
 			ui_mgr.register_panel_change_delegate(deactivate_how_to_move_and_grab_animation, GameUIManager.PanelChange.PANEL_HELP);
 			ui_mgr.register_panel_change_delegate(deactivate_how_to_move_and_grab_animation, GameUIManager.PanelChange.PANEL_PRIZE);
 			ui_mgr.register_panel_change_delegate(deactivate_how_to_move_and_grab_animation, GameUIManager.PanelChange.PANEL_PUZZLE);
@@ -216,7 +216,7 @@ public class GameClawz : GameBase
 		}
 	}
 
-	private void activate_how_to_move_and_grab_animation_activate()
+	private void activate_how_to_move_and_grab_animation()
 	{
 		// The hint plays only before the player has both moved and grabbed. It starts on the swipe
 		// children; update switches to tap once the claw has moved, and hides the hint after a

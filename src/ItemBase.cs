@@ -60,7 +60,7 @@ public class ItemBase : MonoBehaviour
     private Quaternion m_initial_rotation = Quaternion.Euler(-90, 200, 0);
     private readonly Quaternion INITIAL_ITEM_ROTATION = Quaternion.Euler(90, 20, 0);
 
-    private LinkedListNode<ItemBase> m_nodes = null;
+    private LinkedListNode<ItemBase> m_node = null;
 
     private bool m_colliding_with_claw = false;
     private bool m_can_be_redeemed = true;
@@ -130,7 +130,7 @@ public class ItemBase : MonoBehaviour
     /// </summary>
     public void init(LinkedListNode<ItemBase> nref, float time_to_turn_on_collision)
     {
-        m_nodes = nref;
+        m_node = nref;
         bool found_weak = false;
         foreach (Transform child in transform)
         {
@@ -191,7 +191,7 @@ public class ItemBase : MonoBehaviour
 
     public LinkedListNode<ItemBase> get_node_reference()
     {
-        return m_nodes;
+        return m_node;
     }
 
     public ItemType get_item_type()
@@ -247,7 +247,7 @@ public class ItemBase : MonoBehaviour
 
     public void set_reference(LinkedListNode<ItemBase> nref)
     {
-        m_nodes = nref;
+        m_node = nref;
     }
 
     public void OnTriggerEnter(Collider other)

@@ -11,8 +11,8 @@ public class Joystick : MonoBehaviour {
     private PackedSprite m_consumable_timer = null;
 
     private Quaternion m_base_rotation = Quaternion.identity;
-    private Quaternion m_start_position = Quaternion.identity;
-    private Quaternion m_final_position = Quaternion.identity;
+    private Quaternion m_start_rotation = Quaternion.identity;
+    private Quaternion m_final_rotation = Quaternion.identity;
     private Vector2 m_move_direction = Vector2.zero;
     [SerializeField]
     private int m_accuracy_rank = 1;
@@ -39,8 +39,8 @@ public class Joystick : MonoBehaviour {
     public void center_joystick()
     {
         m_move_direction = Vector2.zero;
-        m_start_position = transform.localRotation;
-        m_final_position = m_base_rotation;
+        m_start_rotation = transform.localRotation;
+        m_final_rotation = m_base_rotation;
     }
 
     /// <summary>
@@ -52,16 +52,16 @@ public class Joystick : MonoBehaviour {
     {
         m_move_direction.x = x;
         m_move_direction.y = y;
-        m_start_position = transform.localRotation;
+        m_start_rotation = transform.localRotation;
         if (is_y_up)
-            m_final_position = Quaternion.Euler(-y * max_angle_of_rotation,
+            m_final_rotation = Quaternion.Euler(-y * max_angle_of_rotation,
                                                 -x * max_angle_of_rotation,
                                                         0 );
         else
-            m_final_position = Quaternion.Euler(-y * max_angle_of_rotation,
+            m_final_rotation = Quaternion.Euler(-y * max_angle_of_rotation,
                                                         0,
                                                 x * max_angle_of_rotation );
-        m_final_position = m_final_position * m_base_rotation;
+        m_final_rotation = m_final_rotation * m_base_rotation;
     }
 
     public Vector2 get_move_direction()
@@ -91,8 +91,8 @@ public class Joystick : MonoBehaviour {
     /// </summary>
     public void update(float timer)
     {
-        transform.localRotation = Quaternion.Slerp( m_start_position,
-                                                    m_final_position,
+        transform.localRotation = Quaternion.Slerp( m_start_rotation,
+                                                    m_final_rotation,
                                                     timer);
     }
 
