@@ -170,11 +170,11 @@ public class MainMenu : MonoBehaviour
     [SerializeField]
     private float m_min_swipe_distance = 3f;
 
-    private int[] m_current_grabs = new int[2];
+    private int[] m_current_grabs = new int[TOTAL_SCENES];
 
-    private int[] m_max_grab_regen = new int[2];
+    private int[] m_max_grab_regen = new int[TOTAL_SCENES];
 
-    private int[] m_pending_grab_regeneration = new int[2];
+    private int[] m_pending_grab_regeneration = new int[TOTAL_SCENES];
 
     private bool m_loading_started;
 
@@ -193,7 +193,7 @@ public class MainMenu : MonoBehaviour
 
     private void Start()
     {
-        for (uint scene_index = 0u; scene_index < 2u; scene_index++)
+        for (uint scene_index = 0u; scene_index < TOTAL_SCENES; scene_index++)
         {
             m_current_grabs[scene_index] = 0;
             m_max_grab_regen[scene_index] = 0;
@@ -690,13 +690,13 @@ public class MainMenu : MonoBehaviour
         {
             arrow_button = m_switch_to_space_button;
             parent_transform = m_arcade_panel.transform;
-            translation_delta = 1f;
+            translation_delta = ARROW_ANIM_X_OFFSET;
         }
         else if (panel_ID == 1)
         {
             arrow_button = m_switch_to_arcade_button;
             parent_transform = m_space_panel.transform;
-            translation_delta = -1f;
+            translation_delta = -ARROW_ANIM_X_OFFSET;
         }
         if (arrow_button == null)
         {
@@ -722,9 +722,9 @@ public class MainMenu : MonoBehaviour
                 next_position.x += alpha * translation_delta;
                 arrow_button.transform.position = next_position;
                 yield return new WaitForFixedUpdate();
-                // Time.deltaTime is used after a fixed-update wait. 1.6129032 is 1/0.62, the same
-                // as ARROW_TRANSLATE_DURATION_INVERSE.
-                t += Time.deltaTime * 1.6129032f;
+                // Time.deltaTime is used after a fixed-update wait. ARROW_TRANSLATE_DURATION_INVERSE
+                // is 1/0.62.
+                t += Time.deltaTime * ARROW_TRANSLATE_DURATION_INVERSE;
             }
             moving_inward = !moving_inward;
             // The base offset is moved by the distance just travelled and the direction is
@@ -743,7 +743,7 @@ public class MainMenu : MonoBehaviour
         Vector3 initial_scale = play_button.transform.localScale;
         // The button grows to 1.24 times the scale it had when the coroutine started. Starting
         // this twice on one button would compound that scale.
-        Vector3 target_scale = initial_scale * 1.24f;
+        Vector3 target_scale = initial_scale * PLAY_BUTTON_PULSATE_SCALE_MODIFIER;
         while (true)
         {
             float t = 0f;
@@ -751,9 +751,9 @@ public class MainMenu : MonoBehaviour
             {
                 play_button.transform.localScale = Vector3.Lerp(initial_scale, target_scale, t);
                 yield return new WaitForFixedUpdate();
-                // 0.71428573 is 1/1.4, so each grow or shrink takes about 1.4 seconds. Swapping
-                // the scales makes the button pulse back and forth forever.
-                t += Time.deltaTime * 0.71428573f;
+                // BUTTON_PULSE_DURATION_INVERSE is 1/1.4, so each grow or shrink takes about 1.4
+                // seconds. Swapping the scales makes the button pulse back and forth forever.
+                t += Time.deltaTime * BUTTON_PULSE_DURATION_INVERSE;
             }
             Vector3 temp = initial_scale;
             initial_scale = target_scale;
@@ -864,13 +864,13 @@ public class MainMenu : MonoBehaviour
         {
             if (m_current_machine_panel == 0)
             {
-                m_grab_regen_max_machine_title_text.text = "ARCADE REGEN";
-                m_grab_regen_max_amount_text.text = m_max_grab_regen[0] + " MAX";
+                m_grab_regen_max_machine_title_text.text = REGEN_MAX_TITLE_ARCADE;
+                m_grab_regen_max_amount_text.text = m_max_grab_regen[0] + REGEN_MAX_SUFFIX;
             }
             else if (m_current_machine_panel == 1)
             {
-                m_grab_regen_max_machine_title_text.text = "SPACE REGEN";
-                m_grab_regen_max_amount_text.text = m_max_grab_regen[1] + " MAX";
+                m_grab_regen_max_machine_title_text.text = REGEN_MAX_TITLE_SPACE;
+                m_grab_regen_max_amount_text.text = m_max_grab_regen[1] + REGEN_MAX_SUFFIX;
             }
         }
     }
@@ -881,8 +881,8 @@ public class MainMenu : MonoBehaviour
         m_grab_regen_rate_online_text.text = compose_regen_display_string(isOnline: true);
         // A machine with no saved maximum shows the starting grab limit. m_default_grab_regen_max
         // is not used for this.
-        m_max_grab_regen[0] = SaveSystem.get_int("scene" + 0u + "::max_consumables", ABVariables.STARTING_GRAB_LIMIT.Value);
-        m_max_grab_regen[1] = SaveSystem.get_int("scene" + 1u + "::max_consumables", ABVariables.STARTING_GRAB_LIMIT.Value);
+        m_max_grab_regen[0] = SaveSystem.get_int("scene" + ARCADE_SCENE_ID + "::max_consumables", ABVariables.STARTING_GRAB_LIMIT.Value);
+        m_max_grab_regen[1] = SaveSystem.get_int("scene" + SPACE_SCENE_ID + "::max_consumables", ABVariables.STARTING_GRAB_LIMIT.Value);
         update_regen_max_text();
     }
 
@@ -961,7 +961,7 @@ public class MainMenu : MonoBehaviour
             current_grab_value++;
             grab_count_text_mesh.text = current_grab_value.ToString();
             float t = 0f;
-            while (t < 0.17f)
+            while (t < GRAB_INCREMENT_TICK_TIME)
             {
                 yield return new WaitForFixedUpdate();
                 t += Time.deltaTime;
