@@ -375,8 +375,7 @@ public class MainMenu : MonoBehaviour
         {
             m_level_text_mesh_space.text = SaveSystem.get_int("scene1::m_current_level", 1).ToString();
         }
-        PuzzleDescription[] puzzle_descriptions = m_puzzle_descriptions;
-        foreach (PuzzleDescription puzzleDescription in puzzle_descriptions)
+        foreach (PuzzleDescription puzzleDescription in m_puzzle_descriptions)
         {
             // Entries with no text mesh or zero total pieces are skipped, which also avoids
             // showing a "x/0" label.
@@ -917,10 +916,9 @@ public class MainMenu : MonoBehaviour
         // Fractions are dropped, so 90 seconds reads as "1 grab every 1 minute". The plural "s" is
         // added only when the floored rate is above 1.
         rate = Mathf.Floor(rate);
-        string prefix = text;
         // The unit name comes from the enum's ToString, so renaming a TimeUnits member changes
         // this text.
-        text = prefix + "line: 1 grab every " + rate + " " + timeUnits + ((!(rate > 1f)) ? string.Empty : "s");
+        text = text + "line: 1 grab every " + rate + " " + timeUnits + ((!(rate > 1f)) ? string.Empty : "s");
         return text;
     }
 
