@@ -161,7 +161,7 @@ public class Notification : MonoBehaviour
     void process_local_notifications()
     {
         // The received list is copied first, because the clear on the next line discards it.
-        LocalNotificationAndroid[] local_notifications = (LocalNotificationAndroid[]) LocalNotificationsAndroid.GetAllRecievedLocalNotifications();
+        LocalNotificationAndroid[] local_notifications = LocalNotificationsAndroid.GetAllRecievedLocalNotifications();
         
         clear_local_notifications ();
         

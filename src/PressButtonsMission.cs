@@ -78,13 +78,13 @@ public class PressButtonsMission : MissionBase
     {
         if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
         {
-            Pulse pulse = (ptr.hitInfo.collider as Collider).gameObject.GetComponent<Pulse>();
+            Pulse pulse = ptr.hitInfo.collider.gameObject.GetComponent<Pulse>();
             if (pulse)
             {
                 pulse.stop_pulse();
                 Destroy(pulse);
             }
-            set_button_pressed((ptr.hitInfo.collider as Collider).gameObject);
+            set_button_pressed(ptr.hitInfo.collider.gameObject);
         }
     }
 
