@@ -442,7 +442,7 @@ public class Player : MonoBehaviour {
         m_current_xp += gained_xp;
         // This holds the XP total after the gain but before any level's cost is taken off. It is
         // passed to on_xp_gained_event so listeners can animate the overflow.
-        float previous_xp_amount_before_leveling_up = m_current_xp;
+        float new_xp_amount_before_leveling_up = m_current_xp;
 
         float xp_to_level_up = m_level_manager.get_xp_to_next(m_current_level); // XP to level up
         // A zero cost would make the loop below run forever, so the method returns before the
@@ -517,7 +517,7 @@ public class Player : MonoBehaviour {
         }
 
         if (on_xp_gained_event != null) {
-            on_xp_gained_event(gained_xp, previous_xp, previous_xp_amount_before_leveling_up, m_current_xp, xp_to_level_up);
+            on_xp_gained_event(gained_xp, previous_xp, new_xp_amount_before_leveling_up, m_current_xp, xp_to_level_up);
         }
         // Saves all player data, not just XP, under the scene chosen by load_instance_data.
         save_instance_data(m_current_scene);
