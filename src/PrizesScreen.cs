@@ -524,7 +524,7 @@ public class PrizesScreen : MonoBehaviour {
         if (trade_in_icon != previous_trade_in_icon) {
             // Permanently deactivate the previously used icon if we have one due to changes in cur_trade_in_level.
             if (previous_trade_in_icon) {
-                var trade_in_icon_disable = previous_trade_in_icon.gameObject.AddComponent<ForceDeactivate>() as ForceDeactivate;
+                var trade_in_icon_disable = previous_trade_in_icon.gameObject.AddComponent<ForceDeactivate>();
                 trade_in_icon_disable.stay_disabled = true;
                 trade_in_icon_disable.stay_off_forever = true;
                 previous_trade_in_icon.gameObject.active = false;

@@ -9,8 +9,8 @@ public class SetShopItemInfo : MonoBehaviour
     {
         // Items and unlocks are paired by position, so both child lists must be in the same order.
         ItemInfo[] items
-            = gameObject.GetComponentsInChildren<ItemInfo>() as ItemInfo[];
-        ShopItemUnlocked[] unlocks = gameObject.GetComponentsInChildren<ShopItemUnlocked>() as ShopItemUnlocked[];
+            = gameObject.GetComponentsInChildren<ItemInfo>();
+        ShopItemUnlocked[] unlocks = gameObject.GetComponentsInChildren<ShopItemUnlocked>();
 
         if (items.Length == 0)
         {

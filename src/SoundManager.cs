@@ -75,7 +75,7 @@ public class SoundManager : MonoBehaviour {
 			return;
 		}
 		
-		SoundItem item = m_sound_array[(int)play_event] as SoundItem;
+		SoundItem item = m_sound_array[(int)play_event];
 		
 		if( !looping ) {
 			if( m_audio_source && item && item.get_sound_file() ) {
@@ -103,7 +103,7 @@ public class SoundManager : MonoBehaviour {
 		int event_index = (int)play_event;
 		// Stops the loop only if it is playing this event's clip, so a different loop keeps going.
 		if( MathHelper.within( event_index, 0, m_sound_array.Length )) {
-			SoundItem item = m_sound_array[ event_index ] as SoundItem;
+			SoundItem item = m_sound_array[ event_index ];
 			if( item != null && m_looping_audio_source.clip == item.get_sound_file()) {
 				m_looping_audio_source.Stop();
 			}
