@@ -152,7 +152,7 @@ public class PrizeClawManager : MonoBehaviour
     private int m_number_of_grabs_over_basket = 0;
 
     //to call functions when a claw movement is completed
-    private PrizeClawManager.ClawCallback[] m_claw_dropped_events;
+    private PrizeClawManager.ClawCallback[] m_claw_event_handlers;
 
     private enum MovementEnum
     {
@@ -262,7 +262,7 @@ public class PrizeClawManager : MonoBehaviour
 
     public void init(Player player, GameUIManager game_ui_manager)
     {
-        m_claw_dropped_events = new ClawCallback[(int)PrizeClawManager.ClawEventEnum.CLAW_SIZE];
+        m_claw_event_handlers = new ClawCallback[(int)PrizeClawManager.ClawEventEnum.CLAW_SIZE];
 
         m_current_claw = m_machine_default_claw;
 
@@ -951,17 +951,17 @@ public class PrizeClawManager : MonoBehaviour
     {
         // CLAW_SIZE is the array length, not an event; handlers registered before init are
         // ignored.
-        if (m_claw_dropped_events != null && claw_event != PrizeClawManager.ClawEventEnum.CLAW_SIZE)
+        if (m_claw_event_handlers != null && claw_event != PrizeClawManager.ClawEventEnum.CLAW_SIZE)
         {
-            m_claw_dropped_events[(int)claw_event] += cb;
+            m_claw_event_handlers[(int)claw_event] += cb;
         }
     }
 
     public void unregister_claw_event_handler(ClawCallback cb, ClawEventEnum claw_event)
     {
-        if (m_claw_dropped_events != null && claw_event != PrizeClawManager.ClawEventEnum.CLAW_SIZE)
+        if (m_claw_event_handlers != null && claw_event != PrizeClawManager.ClawEventEnum.CLAW_SIZE)
         {
-            m_claw_dropped_events[(int)claw_event] -= cb;
+            m_claw_event_handlers[(int)claw_event] -= cb;
         }
     }
 
@@ -1393,11 +1393,11 @@ public class PrizeClawManager : MonoBehaviour
 
     private void activate_event(PrizeClawManager.ClawEventEnum event_type)
     {
-        if (m_claw_dropped_events != null)
+        if (m_claw_event_handlers != null)
         {
-            if (m_claw_dropped_events[(int)event_type] != null)
+            if (m_claw_event_handlers[(int)event_type] != null)
             {
-                m_claw_dropped_events[(int)event_type]();
+                m_claw_event_handlers[(int)event_type]();
             }
         }
     }
