@@ -770,13 +770,13 @@ public class PrizeClawManager : MonoBehaviour
     private void spawn_coin_and_attach_to_claw()
     {
         Spawner spawner = Spawner.get_instance();
-        GameClawz _base = GameBase.get_instance() as GameClawz;
+        GameClawz game = GameBase.get_instance() as GameClawz;
 
-        if (spawner != null && _base != null)
+        if (spawner != null && game != null)
         {
             // Index 0 is used for the consolation coin's value.
             int coin_index = 0;
-			GameObject new_object = spawner.spawn_coin(_base.get_coin_value_from_index(coin_index), false);
+			GameObject new_object = spawner.spawn_coin(game.get_coin_value_from_index(coin_index), false);
 
 			ItemBase item = new_object.GetComponent<ItemBase>();
 

@@ -221,8 +221,8 @@ public class PrizesScreen : MonoBehaviour {
         m_game_ui_manager.register_panel_change_delegate(this.stop_pulsating_current_trade_button, GameUIManager.PanelChange.PANEL_MAIN);
     }
 
-    public void set_scrolling_enabled(bool locked) {
-        m_scroll_list.touchScroll = locked;
+    public void set_scrolling_enabled(bool enabled) {
+        m_scroll_list.touchScroll = enabled;
     }
 
     GameObject create_empty_space_with_height(float height) {
@@ -696,11 +696,11 @@ public class PrizesScreen : MonoBehaviour {
         }
     }
 
-    public void set_show_collection_set(int set_idx) {
+    public void set_show_collection_set(int set_id) {
         for (int i = 0; i < m_collection_sets.Length; ++i) {
             // The argument is compared with set identifiers, and the match's position in the
             // sorted array is what gets stored; with no match the previous index stays.
-            if (m_collection_sets[i] != null && m_collection_sets[i].get_identifier() == set_idx) {
+            if (m_collection_sets[i] != null && m_collection_sets[i].get_identifier() == set_id) {
                 m_index_of_collection_set_to_show = i;
                 break;
             }

@@ -112,9 +112,9 @@ public class PuzzleFrameManager : MonoBehaviour {
 
             // The prefab's local transform is captured before reparenting, because assigning
             // parent keeps the world pose and would change these values.
-            Vector3 m_local_position = m_current_puzzle_frames[i].transform.localPosition;
-            Quaternion m_local_rotation = m_current_puzzle_frames[i].transform.localRotation;
-            Vector3 m_local_scale = m_current_puzzle_frames[i].transform.localScale;
+            Vector3 local_position = m_current_puzzle_frames[i].transform.localPosition;
+            Quaternion local_rotation = m_current_puzzle_frames[i].transform.localRotation;
+            Vector3 local_scale = m_current_puzzle_frames[i].transform.localScale;
 
             // Assumes m_puzzle_frame_parents has at least as many entries as
             // m_current_puzzle_frames, which load_instance_data guarantees by sizing it from the
@@ -122,9 +122,9 @@ public class PuzzleFrameManager : MonoBehaviour {
             m_current_puzzle_frames[i].transform.parent =
                 m_puzzle_frame_parents[i];
 
-            m_current_puzzle_frames[i].transform.localPosition = m_local_position;
-            m_current_puzzle_frames[i].transform.localRotation = m_local_rotation;
-            m_current_puzzle_frames[i].transform.localScale = m_local_scale;
+            m_current_puzzle_frames[i].transform.localPosition = local_position;
+            m_current_puzzle_frames[i].transform.localRotation = local_rotation;
+            m_current_puzzle_frames[i].transform.localScale = local_scale;
         }
     }
 

@@ -246,17 +246,17 @@ public class PuzzleManager : MonoBehaviour
             PuzzleRootDefinition current_puzzle_root = get_puzzle_root_with_index(m_current_puzzle_index);
             if (current_puzzle_root != null && current_puzzle_root.spawnable_puzzle_piece_indices.Count > 0)
             {
-                // Random.Range with ints excludes the upper bound, so identifier always falls
+                // Random.Range with ints excludes the upper bound, so chosen_position always falls
                 // within the list.
-                int identifier = UnityEngine.Random.Range(0, current_puzzle_root.spawnable_puzzle_piece_indices.Count);
+                int chosen_position = UnityEngine.Random.Range(0, current_puzzle_root.spawnable_puzzle_piece_indices.Count);
                 GameObject spawned_object = m_spawner.spawn_puzzle_piece(
-                    current_puzzle_root.puzzle_pieces[current_puzzle_root.spawnable_puzzle_piece_indices[identifier].Int],
+                    current_puzzle_root.puzzle_pieces[current_puzzle_root.spawnable_puzzle_piece_indices[chosen_position].Int],
                     uses_limit);
                 if (spawned_object)
                 {
                     // The piece is removed from the pool only once the spawner returns an object,
                     // so a failed spawn leaves it available.
-                    current_puzzle_root.spawnable_puzzle_piece_indices.RemoveAt(identifier);
+                    current_puzzle_root.spawnable_puzzle_piece_indices.RemoveAt(chosen_position);
                     StartCoroutine(puzzle_piece_spawn_fx_coroutine(spawned_object));
                     return spawned_object;
                 }
@@ -380,12 +380,12 @@ public class PuzzleManager : MonoBehaviour
         return -1;
     }
 
-    public void toggle_all_puzzle_pieces(bool flag, int puzzle_idx)
+    public void toggle_all_puzzle_pieces(bool show, int puzzle_idx)
     {
         PuzzleRootDefinition puzzle_root = get_puzzle_root_with_index(puzzle_idx);
         if (puzzle_root != null)
         {
-            if (flag)
+            if (show)
             {
                 foreach (PuzzlePiece piece in puzzle_root.puzzle_pieces)
                 {
@@ -761,8 +761,8 @@ public class PuzzleManager : MonoBehaviour
                 {
                     no_spawnable_puzzle_pieces = !spawnable_flags[i];
                 }
-                bool creature_is_not_in_scene = !spawner || !spawner.is_puzzle_piece_in_scene(scene_idx);
-                if (clean_level && no_spawnable_puzzle_pieces && creature_is_not_in_scene)
+                bool puzzle_piece_is_not_in_scene = !spawner || !spawner.is_puzzle_piece_in_scene(scene_idx);
+                if (clean_level && no_spawnable_puzzle_pieces && puzzle_piece_is_not_in_scene)
                 {
                     // update the save data for this scene
                     for (int i = 0; i < flag_results.Length; ++i)

@@ -19,8 +19,8 @@ public class PuzzlePiecesToggleButtonBehavior : MonoBehaviour
         {
             toggle_state = state_toggle.StateName;
         }
-        PuzzleManager puzzle = PuzzleManager.get_instance();
-        if (!puzzle)
+        PuzzleManager puzzle_manager = PuzzleManager.get_instance();
+        if (!puzzle_manager)
         {
             Debug.Log("No puzzle manager exists.");
             return;
@@ -38,6 +38,6 @@ public class PuzzlePiecesToggleButtonBehavior : MonoBehaviour
         }
 
         // Pieces are shown only when the button's state name is exactly "On".
-        puzzle.toggle_all_puzzle_pieces(toggle_state == "On", m_puzzle_id);
+        puzzle_manager.toggle_all_puzzle_pieces(toggle_state == "On", m_puzzle_id);
     }
 }

@@ -38,11 +38,11 @@ public class SetShopItemInfo : MonoBehaviour
         }
 
         int j = 0;
-        foreach (ShopItemUnlocked _shop_unlocked in unlocks)
+        foreach (ShopItemUnlocked shop_unlocked in unlocks)
         {
             // Unlocks with a negative index skip filling but still advance j, keeping the pairing
             // by position.
-            if (_shop_unlocked.get_unlocked_item_index() >= 0)
+            if (shop_unlocked.get_unlocked_item_index() >= 0)
             {
                 // Stops once there are more unlocks than items, to avoid reading past the items
                 // array.
@@ -53,7 +53,7 @@ public class SetShopItemInfo : MonoBehaviour
                 // this flag.
                 if (m_is_claw_item)
                 {
-                    PrizeClaw claw = prize_claw_manager.get_prize_claw(_shop_unlocked.get_unlocked_item_index());
+                    PrizeClaw claw = prize_claw_manager.get_prize_claw(shop_unlocked.get_unlocked_item_index());
 
                     if (claw)
                     {
@@ -64,11 +64,11 @@ public class SetShopItemInfo : MonoBehaviour
                 }
                 else
                 {
-                    JoystickParent joystick_p = joystick_manager.get_unlockable_joystick(_shop_unlocked.get_unlocked_item_index());
+                    JoystickParent joystick_parent = joystick_manager.get_unlockable_joystick(shop_unlocked.get_unlocked_item_index());
 
-                    if (joystick_p)
+                    if (joystick_parent)
                     {
-                        Joystick joystick = joystick_p.get_joystick();
+                        Joystick joystick = joystick_parent.get_joystick();
                         if (joystick)
                         {
                             items[j].set_accuracy_text(joystick.get_accuracy_rank());

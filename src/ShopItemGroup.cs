@@ -32,23 +32,23 @@ public class ShopItemGroup
     /// </summary>
     public static ShopItemGroup add_to_group(ShopItemUnlocked shop_item, int group_id)
     {
-        ShopItemGroup siu = null;
+        ShopItemGroup group = null;
         foreach (ShopItemGroup iter in s_groups)
         {
             if (iter.m_group_id == group_id)
             {
-                siu = iter;
+                group = iter;
                 break;
             }
         }
-        if (siu == null)
+        if (group == null)
         {
-            siu = new ShopItemGroup(group_id);
+            group = new ShopItemGroup(group_id);
         }
 
-        siu.add_shop_item(shop_item);
+        group.add_shop_item(shop_item);
 
-        return siu;
+        return group;
     }
 
     /// <summary>
