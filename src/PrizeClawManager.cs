@@ -1283,9 +1283,7 @@ public class PrizeClawManager : MonoBehaviour
         }
 
 
-        float grab_test = item_success_base_random_roll - claw_success_base_probability_range;
-
-        return grab_test;
+        return item_success_base_random_roll - claw_success_base_probability_range;
     }
 
 
@@ -1738,8 +1736,7 @@ public class PrizeClawManager : MonoBehaviour
         }
 
         // Stored as a percentage. Example: 25 gives a multiplier of 1.25.
-        float res = 1.0f + rank_value / 100.0f;
-        return res;
+        return 1.0f + rank_value / 100.0f;
     }
 
     public void toggle_weak_grab_point_testing()
