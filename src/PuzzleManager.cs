@@ -313,7 +313,7 @@ public class PuzzleManager : MonoBehaviour
             float radius = t_param - 1.0f;
             // Radius is (t_param - 1)^2, so it shrinks smoothly to zero: t_param 0 gives 1, 0.5
             // gives 0.25, 1 gives 0. The piece lands exactly on the straight-line path.
-            radius *= 1.0f * radius;
+            radius *= PIECE_DROP_START_SPIRAL_RADIUS * radius;
             float theta = 2.0f * Mathf.PI * PIECE_DROP_WINDING_NUMBER * t_param;
             Vector3 center = Vector3.Lerp(start_center, destination, t_param);
             piece_obj.transform.position 
