@@ -575,7 +575,7 @@ public class CollectionSetManager : MonoBehaviour
 					gui_mgr.get_prizes_screen().set_show_collection_set(set_idx);
 	                gui_mgr.BringIn("PrizesPanel");
 	                gui_mgr.get_prizes_screen().on_bring_in();
-	                gui_mgr.get_prizes_screen().pulstate_current_trade_button();
+	                gui_mgr.get_prizes_screen().pulsate_current_trade_button();
 				}
             }
         }

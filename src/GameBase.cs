@@ -60,7 +60,7 @@ public abstract class GameBase : MonoBehaviour
 	    m_scene_number = scene_number;
 
         // Online regen starts with a full interval on each init.
-        m_consumable_timer_start_val = calulate_online_consumable_rate_in_seconds();
+        m_consumable_timer_start_val = calculate_online_consumable_rate_in_seconds();
         m_consumable_timer = m_consumable_timer_start_val;
 
         m_number_of_runs = PlayerPrefs.GetInt("GameBase::number_of_runs", 0);
@@ -89,12 +89,12 @@ public abstract class GameBase : MonoBehaviour
         }
     }
 
-    public float calulate_online_consumable_rate_in_seconds()
+    public float calculate_online_consumable_rate_in_seconds()
     {
         return calculate_consumable_rate_in_seconds(get_online_time_per_consumable(), get_online_time_unit());
     }
 
-    public float calulate_offline_consumable_rate_in_seconds()
+    public float calculate_offline_consumable_rate_in_seconds()
     {
         return calculate_consumable_rate_in_seconds(get_offline_time_per_consumable(), get_offline_time_unit());
     }

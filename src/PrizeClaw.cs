@@ -286,7 +286,7 @@ public class PrizeClaw : MonoBehaviour
             }
             // The attempt is counted as soon as the claw commits to the item, before any success
             // can be recorded at drop time.
-            increase_grab_successes(item, valid_for_stats);
+            increase_grab_attempts(item, valid_for_stats);
 
             m_dropped_item = false; //We didn't grab it yet, just closing
             m_held_object = item; //Store the item as the one that we are grabbing
@@ -301,7 +301,7 @@ public class PrizeClaw : MonoBehaviour
     /// <summary>
     /// Call when we want to confirm a 'try' at grabbing a prize.
     /// </summary>
-    public void increase_grab_successes(ItemBase item, bool valid_for_stats)
+    public void increase_grab_attempts(ItemBase item, bool valid_for_stats)
     {
         // m_grab_count rises on every committed grab, even those excluded from stats, and it is
         // never reset here.

@@ -651,7 +651,7 @@ public class PrizeClawManager : MonoBehaviour
                     {
                         if (current_held_item && !m_current_claw.get_did_dropped_prize())
                         {
-                            m_current_claw.increase_grab_successes(current_held_item, true);
+                            m_current_claw.increase_grab_attempts(current_held_item, true);
                             m_current_claw.reset_tagged_item_list();
 
                             current_held_item.set_can_be_redeemed(true);

@@ -805,7 +805,7 @@ public class PrizesScreen : MonoBehaviour {
         m_can_jump = can_jump;
     }
 
-    public void pulstate_current_trade_button() {
+    public void pulsate_current_trade_button() {
         m_pulsating_current_trade_button = true;
         StartCoroutine(this.pulsate_current_trade_button_coroutine(m_index_of_collection_set_to_show));
     }

@@ -15,7 +15,7 @@ public class ShopHelp : MonoBehaviour
     [SerializeField]
     private Vector3 m_offset = new Vector3(0, 0.075f, 0);
 
-    private UIButton m_associatedButton;
+    private UIButton m_associated_button;
 
     private TextMesh m_textMesh;
     private ForceDeactivate m_forceDeactivate;
@@ -25,10 +25,10 @@ public class ShopHelp : MonoBehaviour
 
     public void init()
     {
-        m_associatedButton = gameObject.GetComponent<UIButton>();
+        m_associated_button = gameObject.GetComponent<UIButton>();
 
         // Any missing piece leaves m_canShow false so showHelp does nothing.
-        if ((!m_associatedButton) || (!m_text_box))
+        if ((!m_associated_button) || (!m_text_box))
         {
             Debug.Log("Incomplete declaration of ShopHelp");
             return;
@@ -101,6 +101,6 @@ public class ShopHelp : MonoBehaviour
 
     public UIButton get_shop_help_button()
     {
-        return m_associatedButton;
+        return m_associated_button;
     }
 }
