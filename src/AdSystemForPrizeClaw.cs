@@ -50,7 +50,7 @@ public class AdSystemForPrizeClaw : MonoBehaviour {
 	/// Starts at int.MaxValue so the idle interstitial cannot fire before Start reads the
 	/// configured value.
 	/// </summary>
-	private static int m_variabled_idle_interstitial_time = int.MaxValue;
+	private static int s_idle_interstitial_time = int.MaxValue;
 
 	void Start() {
 		if( Debug.isDebugBuild ) {
@@ -72,7 +72,7 @@ public class AdSystemForPrizeClaw : MonoBehaviour {
 		InputManager.OnTouchResultEvent += on_touched_event_listener;
 
 		AdSystem.enable_banner( DEFAULT_BANNER );
-		m_variabled_idle_interstitial_time = ABVariables.IDLE_INTERSTITIAL_TIME.Value;
+		s_idle_interstitial_time = ABVariables.IDLE_INTERSTITIAL_TIME.Value;
 		// The highest level across both machines gates each placement's minimum level. A level
 		// that was never saved counts as 1.
 		s_highest_level = Mathf.Max( SaveSystem.get_int( BEDROOM_LEVEL_SAVE_KEY, 1 ), SaveSystem.get_int( SPACE_LEVEL_SAVE_KEY, 1 ));
@@ -269,7 +269,7 @@ public class AdSystemForPrizeClaw : MonoBehaviour {
 		if( !m_idle_timer_paused ) {
 			m_idle_interstitial_counter += Time.deltaTime;
 			// Seconds without a touch. Touches reset the counter and ad displays pause it.
-			if( m_idle_interstitial_counter > m_variabled_idle_interstitial_time ) {
+			if( m_idle_interstitial_counter > s_idle_interstitial_time ) {
 				// Reset before the attempt, so the counter restarts even when the interstitial is
 				// refused.
 				m_idle_interstitial_counter = 0f;

@@ -1229,7 +1229,7 @@ public class BonusManager : MonoBehaviour
     private void strong_claw_item_collected_listener(ItemBase item)
     {
         ItemBase.on_item_acquired_event -= strong_claw_item_collected_listener;
-        if (GameBase.m_is_quitting_to_main)
+        if (GameBase.s_is_quitting_to_main)
         {
             deactivate_power(BonusTypes.BONUS_STRONG_CLAW);
         }

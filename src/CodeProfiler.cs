@@ -55,7 +55,7 @@ public class CodeProfiler
 	}
 	
 	private static IDictionary<string, FunctionProfile> s_function_table = new Dictionary<string, FunctionProfile>();
-	private static bool m_writing_to_file = false;
+	private static bool s_writing_to_file = false;
  	private static bool s_paused = false;
 
 	// Resets all profiles and resumes tracing.
@@ -78,14 +78,14 @@ public class CodeProfiler
 	public static void output_results()
 	{
 		// This guards against a second call while the file is being written.
-		if ( m_writing_to_file )
+		if ( s_writing_to_file )
 		{
 			return;
 		}
 		
 		if ( s_function_table.Count > 0 ) 
 		{
-			m_writing_to_file = true;
+			s_writing_to_file = true;
 			List<KeyValuePair<string, FunctionProfile>> sorted_profiles = s_function_table.ToList();
 			sorted_profiles.Sort( ( x, y ) => y.Value.calculate_average_time().CompareTo(x.Value.calculate_average_time()) );
 			String [] profiling_results = new String[sorted_profiles.Count+1];
@@ -128,7 +128,7 @@ public class CodeProfiler
 			text_writer.Close();
 			// Profiles are reset after writing, so the next run's file holds only new timings.
 			reset_profiles();
-			m_writing_to_file = false;
+			s_writing_to_file = false;
 		}
 		// Profiling is paused even when there was nothing to write. Use restart to begin tracing
 		// again.

@@ -14,7 +14,7 @@ public class CollectionSetManager : MonoBehaviour
     /// COMMON, and so on up to 100 for VERY_RARE, so each rarity gets 20%. The array needs one
     /// entry per RarityTypes value before SIZE.
     /// </summary>
-    private static int[] m_prize_percent_chance = new int[] {20, 40, 60, 80, 100};
+    private static int[] s_prize_percent_chance = new int[] {20, 40, 60, 80, 100};
 	private static CollectionSetManager s_instance = null;
 	private const float s_collection_set_version = 1.0f;
 
@@ -146,7 +146,7 @@ public class CollectionSetManager : MonoBehaviour
 		int roll = UnityEngine.Random.Range(0, 100);
 		for(int ii = 0; ii < (int)RarityTypes.SIZE; ii++) 
 		{
-			if (roll < m_prize_percent_chance[ii])
+			if (roll < s_prize_percent_chance[ii])
 			{
 				return (RarityTypes)ii;
 			}

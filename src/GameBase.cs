@@ -20,7 +20,7 @@ public abstract class GameBase : MonoBehaviour
         hour
     }
 
-    public static bool m_is_quitting_to_main = false;
+    public static bool s_is_quitting_to_main = false;
 
     protected UnityEngine.Camera m_main_camera = null;
 

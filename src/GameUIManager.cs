@@ -97,11 +97,11 @@ public class GameUIManager : UIPanelManager
 
     #region Awake and Init
 
-    private static GameUIManager m_instance  = null;
+    private static GameUIManager s_instance  = null;
 
     public static GameUIManager get_instance()
     {
-        return m_instance;
+        return s_instance;
     }
 
     /// <summary>
@@ -110,9 +110,9 @@ public class GameUIManager : UIPanelManager
     /// </summary>
     private void Awake()
     {
-        if (!m_instance)
+        if (!s_instance)
         {
-            m_instance  = this;
+            s_instance  = this;
         }
         else
         {

@@ -8,11 +8,11 @@ public class InputHelper : MonoBehaviour {
 	/// <summary>
 	/// Far-past start values stop the first release from counting as a double tap.
 	/// </summary>
-	private static float m_last_touch_began_time = -9000.0f;
-	private static float m_touch_began_time = -9000.0f;
+	private static float s_last_touch_began_time = -9000.0f;
+	private static float s_touch_began_time = -9000.0f;
 	
 	public delegate void TouchCallback(int touch);
-	static private event TouchCallback m_double_tap_event;
+	static private event TouchCallback s_double_tap_event;
 	
 	/// <summary>
 	/// Static and not called by Unity, so it must run once per frame before anything that relies on
@@ -30,19 +30,19 @@ public class InputHelper : MonoBehaviour {
 			if (phase == TouchPhase.Began) {
 				
 				// previous press
-				m_last_touch_began_time = m_touch_began_time;
+				s_last_touch_began_time = s_touch_began_time;
 				// this press
-				m_touch_began_time = Time.time;
+				s_touch_began_time = Time.time;
 				
 			} else if (phase == TouchPhase.Ended) {
 				
 				// button had been released within the time limit
-				if (Time.time - m_last_touch_began_time < DOUBLE_TAP_TIME_LIMIT) {
+				if (Time.time - s_last_touch_began_time < DOUBLE_TAP_TIME_LIMIT) {
 					
 					// callback if anyone is registered to receive it
-					if (m_double_tap_event != null) {
+					if (s_double_tap_event != null) {
 						// Passes the loop index, not a finger id.
-						m_double_tap_event(i);
+						s_double_tap_event(i);
 					}
 				}
 			}
@@ -68,12 +68,12 @@ public class InputHelper : MonoBehaviour {
 	}
 	
 	static public void register_double_tap_callback(TouchCallback cb) {
-		m_double_tap_event += cb;
+		s_double_tap_event += cb;
 	}
 	
 	static public void reset_double_tap( ) {
-		m_last_touch_began_time = -9000.0f;
-		m_touch_began_time = -9000.0f;
+		s_last_touch_began_time = -9000.0f;
+		s_touch_began_time = -9000.0f;
 	}
 	
 	static public Vector2 get_touch_viewport_position(int index) {

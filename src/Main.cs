@@ -29,7 +29,7 @@ public class Main : MonoBehaviour
 	private AchievementSystem m_achievement_system;
 
 	//UUID of the user; a unique identifier used for metrics and other tracking purposes
-	public static string m_user_id = string.Empty;
+	public static string s_user_id = string.Empty;
 
 	private float m_start_time;
 	
@@ -83,7 +83,7 @@ public class Main : MonoBehaviour
 
 		// This static flag can still be true from a previous quit_to_main, so it is cleared on
 		// every scene start.
-		GameBase.m_is_quitting_to_main = false;
+		GameBase.s_is_quitting_to_main = false;
 		
 		if(m_player == null)
 		{
@@ -371,7 +371,7 @@ public class Main : MonoBehaviour
 			if(m_link_btn_manager) m_link_btn_manager.quit_to_main();
 			if(m_achievement_system) m_achievement_system.quit_to_main();
 			if(m_mission_manager) m_mission_manager.quit_to_main();
-			GameBase.m_is_quitting_to_main = true;
+			GameBase.s_is_quitting_to_main = true;
 			PlayerPrefs.SetInt("Main::coming_from_machine", 1);
 			PlayerPrefs.SetString("LoadingScreen::SceneToLoad", "Clawz_MainScreen");
 
@@ -399,7 +399,7 @@ public class Main : MonoBehaviour
 		// Store the scene that this machine is assigned to
 		SaveSystem.set_int("Main::last_machine_played",  m_scene_number);
 		
-		SaveSystem.set_string("UUID::", m_user_id);
+		SaveSystem.set_string("UUID::", s_user_id);
 	
 		// Make sure all scripts are loaded
 		if(m_player) m_player.save_instance_data( m_scene_number );
@@ -430,7 +430,7 @@ public class Main : MonoBehaviour
 	public void load_instance()
 	{
 		// If no id has been saved yet, the user id falls back to an empty string.
-		m_user_id = SaveSystem.get_string("UUID::", string.Empty);
+		s_user_id = SaveSystem.get_string("UUID::", string.Empty);
 
 		// Make sure all scripts are loaded
 		if(m_player) m_player.load_instance_data( m_bonus_manager, m_game, m_scene_number );
