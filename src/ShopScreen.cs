@@ -15,7 +15,7 @@ public class ShopScreen : MonoBehaviour
 		m_game_ui_manager = gui_manager;
 
 		// Children are switched on so GetComponentsInChildren also finds objects that start
-		// inactive. Line 117 hides them again once wiring is done.
+		// inactive. The end of init hides them again once wiring is done.
 		gameObject.SetActiveRecursively(true);
 
 		// Get Children
